@@ -1,0 +1,7 @@
+namespace WELVAVEX.Api
+{
+    public interface IDisplayRms
+    {
+        void DisplayRms(bool onOff);
+    }
+}

@@ -1,0 +1,12 @@
+using WELVAVEX.Api.Devices;
+
+namespace WELVAVEX.Api
+{
+    /// <summary>
+    /// Universal interface to close the Cassy Explorer / Labs etc.
+    /// </summary>
+    public interface ILogOff
+    {
+        void LogOff();
+    }
+}

@@ -1,0 +1,11 @@
+namespace WELVAVEX.Api
+{
+	public enum OscilloscopeStates
+	{
+		Run,
+		TriggerWaiting,
+		Stopped,
+		ThreadStopped,
+		Complete
+	}
+}

@@ -1,0 +1,9 @@
+namespace WELVAVEX.Api.Ports
+{
+	/// <summary>
+	/// Empty; holds no native imports.
+	/// </summary>
+	public static class NativeMethods
+	{
+	}
+}
