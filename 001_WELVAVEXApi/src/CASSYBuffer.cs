@@ -132,7 +132,7 @@ namespace WELVAVEX.Api {
                     case Pids.CASSY2: if ((cassy.Index > 1)) { maxTime += (int)(Math.Min(1024, outputBufferSize) / 3.84); } break;
                     case Pids.MobileCASSY: maxTime <<= 1; break;
                 }
-                if ((cassy.Connection == Connection.Bluetooth) || ((cassy.CASSYClassType != CASSYClassNames.CassyLink) && (cassy.FirstCASSY.Connection == Connection.Lan))) { maxTime += 1000; }
+                if ((cassy.Connection == Connection.Bluetooth) || ((cassy.CASSYClassType != CASSYTypes.CassyLink) && (cassy.FirstCASSY.Connection == Connection.Lan))) { maxTime += 1000; }
                 // The extra second for a USB link back from idle is granted once, then the flag is
                 // cleared.
                 if ((cassy.Connection == Connection.Usb) && (cassy.UsbIdle)) { maxTime += 1000; cassy.UsbIdle = false; }

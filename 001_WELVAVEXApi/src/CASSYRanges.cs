@@ -46,6 +46,8 @@ namespace WELVAVEX.Api
         SD20 = SD0 | SD2,
         SD21 = SD1 | SD2,
         SD210 = SD0 | SD1 | SD2,
+        Pot0 = 0x800,
+        Pot1 = 0x1000,
 
         TypeK1V = 0x478,
         TypeK0V1 = 0x470,

@@ -93,6 +93,7 @@ namespace WELVAVEX.Api
         /// CassyId = 35
         /// </summary>
         UmiB = 0x23,
+        CassyLink = 0x24,
         /// <summary>
         /// CassyId = 48
         /// </summary>

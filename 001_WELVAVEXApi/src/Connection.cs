@@ -1,4 +1,3 @@
-using WELVAVEX.Api.Devices;
 
 namespace WELVAVEX.Api
 {

@@ -1,5 +1,4 @@
 using System;
-using WELVAVEX.Api.Devices;
 
 namespace WELVAVEX.Api
 {

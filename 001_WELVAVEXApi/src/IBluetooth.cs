@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using WELVAVEX.Api.Devices;
 
 namespace WELVAVEX.Api
 {

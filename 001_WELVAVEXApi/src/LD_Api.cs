@@ -112,6 +112,9 @@ namespace WELVAVEX.Api
     /// Shares the value 0x80 with SetSource.
     /// </summary>
     UipScope    = 0x80, // = SetSource
+    WaitSync    = 0x100,
+    WaitChan1   = 0x200,
+    WaitChan2   = 0x400,
   }
 
   public enum WiFiMode
@@ -202,6 +205,8 @@ namespace WELVAVEX.Api
     /// one.
     /// </summary>
     Invalid   = 4,
+    Waiting   = 8,
+    Disabled  = 16,
   }
 
   public enum Watchdog

@@ -9,5 +9,12 @@ namespace WELVAVEX.Api
 		{
 			get {return true;}
 		}
+
+		/// <summary>
+		/// Keeping the system awake is not needed on this platform.
+		/// </summary>
+		public static void ThreadPreventStandBy(bool preventStandBy)
+		{
+		}
 	}
 }

@@ -10,7 +10,7 @@ namespace WELVAVEX.Api
 	/// <summary>
 	/// Provides access to all oszilloscope and timer functions of CASSY.
 	/// </summary>
-	public abstract class OscTimerCASSY : CASSY
+	public abstract class OscTimerCASSY : CASSY, ITimer, IOscilloscope
 	{
 		int nextTxdDelay;
 		OscilloscopeStates oscilloscopeStatus;
@@ -463,9 +463,10 @@ namespace WELVAVEX.Api
 				{
 					try
 					{
+						int l;
 						do
 						{
-							int l = j;
+							l = j;
 							// DIRECT PACKAGE
 							if ((buffer.GetByte(i) & 0xE0) == 0x00)
 							{
@@ -946,9 +947,10 @@ namespace WELVAVEX.Api
 				{
 					try
 					{
+						int l;
 						do
 						{
-							int l = j;
+							l = j;
 							// DOUBLE PACKAGE
 							if (i + 4 < buffer.InputBufferSize)
 							{
@@ -1050,9 +1052,10 @@ namespace WELVAVEX.Api
 					{
 						try
 						{
+							int l;
 							do
 							{
-								int l = j;
+								l = j;
 								// DIRECT PACKAGE
 								if ((buffer.GetByte(i) & 0xE0) == 0x00)
 								{

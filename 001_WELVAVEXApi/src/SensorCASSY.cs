@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using WELVAVEX.Api.IOs;
-using WELVAVEX.Api.Properties;
+using static WELVAVEX.Api.Properties;
 
 namespace WELVAVEX.Api
 {

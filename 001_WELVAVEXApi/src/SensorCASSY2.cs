@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using WELVAVEX.Api.IOs;
-using WELVAVEX.Api.Properties;
+using static WELVAVEX.Api.Properties;
 
 namespace WELVAVEX.Api
 {

@@ -65,7 +65,7 @@ namespace WELVAVEX.Api
         public WELVAVEX.Api.Communication.DeviceNode node;
         internal Boolean UsbIdle { get; set; }
         [Browsable(false)]
-        public Boolean IsConnecting => node.Parent.Desc.IsConnecting;
+        public Boolean IsConnecting => ((AbstractIO)node.Parent.Desc).IsConnecting;
         [Browsable(false)]
         public String DevicePath => devicePath;
         [Browsable(false)]

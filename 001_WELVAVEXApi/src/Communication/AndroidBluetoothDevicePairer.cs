@@ -10,7 +10,6 @@ using Java.Util.Regex;
 using Math = System.Math;
 using System.Threading;
 
-using WELVAVEX.Api.Communication.Bluetooth;
 
 namespace WELVAVEX.Api.Communication
 {

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.IO;
-using WELVAVEX.Api.Devices;
 using WELVAVEX.Api.Communication;
 using System.Net.Sockets;
 using Android.Net;
@@ -14,7 +13,7 @@ namespace WELVAVEX.Api.Communication
     /// <summary>
     /// Klasse die von IO erbt um IO-Operationen mit Geräten durchzuführen, die über Ethernet an einem Ethernetswitch angeschlossen sind.
     /// </summary>
-    public class NetworkIO : WELVAVEX.Api.IOs.AbstractIO
+    public class NetworkIO : WELVAVEX.Api.Communication.AbstractIO
     {
         public static bool IsWifiAvaible(Context AppContext)
         {

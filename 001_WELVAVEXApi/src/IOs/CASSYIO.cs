@@ -791,7 +791,7 @@ namespace WELVAVEX.Api.IOs {
         /// Adds a configuration to the configurations list.
         /// </summary>
         /// <param name="newQuantities">New quantities configuration to add to the list.</param>
-        protected void AddConfiguration(CASSYQuantity[] newQuantities) {
+        protected void AddConfiguration(params CASSYQuantity[] newQuantities) {
             AddConfiguration(newQuantities, true);
         }
 

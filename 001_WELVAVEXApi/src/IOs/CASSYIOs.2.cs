@@ -126,6 +126,13 @@ namespace WELVAVEX.Api.IOs
     void DoTare();
   }
 
+  /// <summary>
+  /// Marks a quantity whose value can be measured as RMS.
+  /// </summary>
+  public interface IRmsMeasurement
+  {
+  }
+
   public interface ITimerStop
   {
     bool TimerStop { get; set; }

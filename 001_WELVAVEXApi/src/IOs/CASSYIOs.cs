@@ -1825,12 +1825,12 @@ namespace WELVAVEX.Api.IOs
                             {
                                 if (quantity.IsSensor)
                                     channels |= quantity.AB == 0 ?
-                                        OscilloscopeChannels.Sensor0 :
-                                        OscilloscopeChannels.Sensor1;
+                                        OscilloscopeChannels.SensorA :
+                                        OscilloscopeChannels.SensorB;
                                 else
                                     channels |= quantity.AB == 0 ?
-                                        OscilloscopeChannels.Ua :
-                                        OscilloscopeChannels.Ub;
+                                        OscilloscopeChannels.InputA :
+                                        OscilloscopeChannels.InputB;
                             }
                         }
                     }

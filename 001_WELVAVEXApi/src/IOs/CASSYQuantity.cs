@@ -1415,7 +1415,7 @@ namespace WELVAVEX.Api.IOs
       {
         oscilloscopeMode = value;
         // Switching off marks the value as stale for the next SetMeasuredValue.
-        if (oscilloscopeMode == MeasurementMode.Off)
+        if (oscilloscopeMode == MeasurementMode.SingleMeasurement)
           oscilloscopeStopped = true;
         if (OscilloscopeModeChanged != null)
           OscilloscopeModeChanged(this, EventArgs.Empty);

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using WELVAVEX.Api.Devices;
 
 namespace WELVAVEX.Api.IOs
 {

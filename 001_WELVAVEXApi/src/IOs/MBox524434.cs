@@ -1,4 +1,3 @@
-using WELVAVEX.Api.Devices;
 using System.Collections.ObjectModel;
 
 namespace WELVAVEX.Api.IOs
