@@ -1,0 +1,275 @@
+// Stand-in for a measuring device: answers the byte protocol of shared/wire-protocol.md. Its
+// owner (host or test) sets the device type, the sensor boxes and what is present on the inputs;
+// readings are computed from those values.
+using System;
+using System.Collections.Generic;
+
+namespace WELVAVEX.Device
+{
+    /// <summary>A signal on an input: offset plus a 50 Hz sine of the given amplitude.</summary>
+    public struct Signal
+    {
+        public double Offset;
+        public double Amplitude;
+
+        public Signal(double offset, double amplitude = 0) { Offset = offset; Amplitude = amplitude; }
+
+        public double At(double phase) { return Offset + Amplitude * Math.Sin(2 * Math.PI * phase); }
+    }
+
+    public class SimulatedDevice
+    {
+        /// <summary>Full scale by the range byte on the wire; the current ranges read the current.</summary>
+        static readonly Dictionary<int, double> fullScales = new Dictionary<int, double>
+        {
+            { 0x89, 250 }, { 0x88, 100 }, { 0xA8, 30 }, { 0xC8, 10 }, { 0xE8, 3 }, { 0x80, 10 }, { 0xA0, 3 },
+            { 0xC0, 1 }, { 0xE0, 0.3 }, { 0x8F, 0.1 },
+            { 0x90, 3 }, { 0xB0, 1 }, { 0xD0, 0.3 }, { 0xF0, 0.1 }, { 0x97, 0.03 },
+            { 0x20, 3 }, { 0x10, 2.5 }, { 0x08, 1 }, { 0x28, 0.3 }, { 0x48, 0.1 }, { 0x68, 0.03 }, { 0x40, 0.01 },
+            { 0x60, 0.003 }, { 0x30, 3.3 }, { 0x38, 1 }, { 0x50, 0.33 }, { 0x18, 2.5 }, { 0x58, 1 }, { 0x78, 1 }, { 0x70, 0.1 },
+        };
+        static readonly HashSet<int> currentRanges = new HashSet<int> { 0x90, 0xB0, 0xD0, 0xF0, 0x97 };
+
+        /// <summary>Parameter bytes of each command the device knows.</summary>
+        static readonly Dictionary<int, int> parameterLengths = new Dictionary<int, int>
+        {
+            { 0x01, 0 }, { 0x02, 0 }, { 0x05, 6 }, { 0x06, 2 }, { 0x07, 2 }, { 0x0D, 1 }, { 0x10, 0 }, { 0x11, 0 },
+            { 0x12, 1 }, { 0x13, 1 }, { 0x16, 1 }, { 0x17, 1 }, { 0x1C, 0 }, { 0x22, 5 }, { 0x23, 5 }, { 0x2B, 1 },
+            { 0x2C, 1 }, { 0x2F, 2 }, { 0x42, 19 }, { 0x43, 19 }, { 0x50, 2 }, { 0x51, 2 }, { 0x7E, 4 }, { 0x7F, 4 },
+        };
+
+        readonly object sync = new object();
+        readonly List<byte> pending = new List<byte>();
+        readonly DateTime start = DateTime.UtcNow;
+
+        public SimulatedDevice(int type, int hardwareVersion = 1)
+        {
+            Type = type;
+            HardwareVersion = hardwareVersion;
+            MeanTime = 100;
+            Voltage = new Signal[2];
+            Current = new Signal[2];
+            SensorBoxes = new int[2];
+            Registers = new Dictionary<int, int>();
+            Settings = new Dictionary<int, int>();
+        }
+
+        /// <summary>The device type, a CASSYTypes number.</summary>
+        public int Type { get; set; }
+        public int HardwareVersion { get; set; }
+        /// <summary>A silent device answers nothing.</summary>
+        public bool Silent { get; set; }
+
+        /// <summary>Article number of the sensor box on input A and B, 0 for none.</summary>
+        public int[] SensorBoxes { get; private set; }
+        public Signal[] Voltage { get; private set; }
+        public Signal[] Current { get; private set; }
+
+        /// <summary>What the device's own front end divides an input by (Micro devices scale their input).</summary>
+        public double Gain
+        {
+            get
+            {
+                switch (Type)
+                {
+                    case 16: return (3.3 + 2.244) / 1.011 / 2.0 / 30.72 * 1000 / 68;
+                    case 17: return (3.3 + 2.244) / 1.015 / 2.0 / 3.072 / 4.7 * 10;
+                    default: return 1.0;
+                }
+            }
+        }
+
+        // State the commands set.
+        public int MeanTime { get; private set; }
+        public bool Relay { get; private set; }
+        public int Source { get; private set; }
+        public int Watchdog { get; private set; }
+        public IDictionary<int, int> Registers { get; private set; }
+        public IDictionary<int, int> Settings { get; private set; }
+        public string[] Display { get; } = new string[2];
+        /// <summary>Ranges of the last readings, for the record.</summary>
+        public int LastRange { get; private set; }
+
+        /// <summary>Takes request bytes as they arrive and returns the answers of the requests they complete.</summary>
+        public byte[] Receive(byte[] buffer, int offset, int count)
+        {
+            var answers = new List<byte>();
+            lock (sync)
+            {
+                for (int i = 0; i < count; i++)
+                    pending.Add(buffer[offset + i]);
+                byte[] answer;
+                while (TryRequest(out answer))
+                    if (answer != null && !Silent)
+                        answers.AddRange(answer);
+            }
+            return answers.ToArray();
+        }
+
+        /// <summary>Un-doubles one request from the pending bytes; false until it is complete.</summary>
+        bool TryRequest(out byte[] answer)
+        {
+            answer = null;
+            int first = pending.IndexOf(0x1B);
+            if (first < 0) { pending.Clear(); return false; }
+            pending.RemoveRange(0, first);
+            var bytes = new List<byte>();
+            int i = 1;
+            // address, command, parameters: each 1B stands doubled
+            int needed = 2;
+            while (bytes.Count < needed)
+            {
+                if (i >= pending.Count) return false;
+                byte b = pending[i++];
+                if (b == 0x1B)
+                {
+                    if (i >= pending.Count) return false;
+                    i++;
+                }
+                bytes.Add(b);
+                if (bytes.Count == 2)
+                {
+                    int length;
+                    if (!parameterLengths.TryGetValue(bytes[1], out length))
+                    {
+                        pending.RemoveRange(0, i);
+                        return true;
+                    }
+                    needed += length;
+                }
+            }
+            pending.RemoveRange(0, i);
+            // 00 is the broadcast address: it gets no answer
+            byte[] reply = Execute(bytes[1], bytes.GetRange(2, bytes.Count - 2).ToArray());
+            answer = bytes[0] == 0x00 ? null : reply;
+            return true;
+        }
+
+        static int Int16(byte[] p, int i) { return (short)(p[i] << 8 | p[i + 1]); }
+        static int Int32(byte[] p, int i) { return p[i] << 24 | p[i + 1] << 16 | p[i + 2] << 8 | p[i + 3]; }
+        static byte[] Ok(params int[] values)
+        {
+            var b = new byte[1 + values.Length];
+            b[0] = 1;
+            for (int i = 0; i < values.Length; i++)
+                b[i + 1] = (byte)values[i];
+            return b;
+        }
+
+        byte[] Execute(int command, byte[] p)
+        {
+            int ab = command & 1;
+            switch (command)
+            {
+                case 0x01: return Ok(Type, HardwareVersion);
+                case 0x02: return Ok(1, 0);
+                case 0x05: Registers[Int16(p, 0)] = Int32(p, 2); return Ok();
+                case 0x06:
+                    {
+                        int value;
+                        Registers.TryGetValue(Int16(p, 0), out value);
+                        return Ok(value >> 24, value >> 16, value >> 8, value);
+                    }
+                case 0x07:
+                    if (p[0] == 0 || p[0] == 4 || p[0] == 5)
+                    {
+                        Settings[p[0]] = p[1];
+                        return Ok();
+                    }
+                    if (p[1] != 0xFF)
+                        Settings[p[0]] = p[1];
+                    int setting;
+                    Settings.TryGetValue(p[0], out setting);
+                    return Ok(setting);
+                case 0x0D: Watchdog = p[0]; return null;
+                case 0x10:
+                case 0x11:
+                case 0x7E:
+                case 0x7F:
+                    return Ok(SensorBoxes[ab] == 0 ? 0 : 1);
+                case 0x12:
+                case 0x13:
+                    {
+                        double fs = FullScale(p[0]);
+                        double value = Input(ab, p[0], (DateTime.UtcNow - start).TotalSeconds * 50 % 1);
+                        return Reading(RangeStatus(value, value, fs), Count(value, fs));
+                    }
+                case 0x16:
+                case 0x17:
+                    return Statistics(ab, p[0]);
+                case 0x1C: return Ok();
+                case 0x22:
+                case 0x23: return Ok();
+                case 0x2B: Relay = p[0] != 0; return Ok();
+                case 0x2C: Source = p[0]; return Ok();
+                case 0x2F: MeanTime = (ushort)Int16(p, 0); return Ok();
+                case 0x42:
+                case 0x43: Display[ab] = System.Text.Encoding.ASCII.GetString(p).TrimEnd('\0'); return Ok();
+                case 0x50:
+                case 0x51:
+                    {
+                        // the box memory holds its article number at 0x400
+                        int value = Int16(p, 0) == 0x400 ? SensorBoxes[ab] : 0;
+                        return Ok(value >> 24, value >> 16, value >> 8, value);
+                    }
+            }
+            return null;
+        }
+
+        double FullScale(int range)
+        {
+            LastRange = range;
+            double fs;
+            if (fullScales.TryGetValue(range, out fs) || fullScales.TryGetValue(range & 0xF8, out fs))
+                return fs;
+            return 1.0;
+        }
+
+        /// <summary>The input as the device's converter sees it, at a phase of the 50 Hz period.</summary>
+        double Input(int ab, int range, double phase)
+        {
+            Signal s = currentRanges.Contains(range) ? Current[ab] : Voltage[ab];
+            return s.At(phase) / Gain;
+        }
+
+        static int Count(double value, double fs)
+        {
+            return (int)Math.Max(-2048, Math.Min(2047, Math.Round(value * 2000.0 / fs)));
+        }
+
+        static int RangeStatus(double min, double max, double fs)
+        {
+            return max > fs ? 2 : min < -fs ? 3 : 1;
+        }
+
+        static byte[] Reading(int status, int count)
+        {
+            return new byte[] { (byte)status, (byte)(count >> 8), (byte)count };
+        }
+
+        /// <summary>Min, max, mean and mean square of the counts over whole periods of the mean time.</summary>
+        byte[] Statistics(int ab, int range)
+        {
+            double fs = FullScale(range);
+            int n = 200;
+            double min = double.MaxValue, max = double.MinValue, sum = 0, squares = 0;
+            int cmin = int.MaxValue, cmax = int.MinValue;
+            for (int i = 0; i < n; i++)
+            {
+                double value = Input(ab, range, (double)i / n);
+                int c = Count(value, fs);
+                min = Math.Min(min, value);
+                max = Math.Max(max, value);
+                cmin = Math.Min(cmin, c);
+                cmax = Math.Max(cmax, c);
+                sum += c;
+                squares += (double)c * c;
+            }
+            double meanFactor = Type == 28 ? 8.0 : 1.0, rmsFactor = Type == 28 ? 125.0 : 1.0;
+            int mean = (int)Math.Round(sum / n * meanFactor);
+            int square = (int)Math.Round(squares / n * rmsFactor);
+            return new byte[] { (byte)RangeStatus(min, max, fs), (byte)(cmin >> 8), (byte)cmin, (byte)(cmax >> 8), (byte)cmax,
+                (byte)(mean >> 8), (byte)mean, (byte)(square >> 24), (byte)(square >> 16), (byte)(square >> 8), (byte)square };
+        }
+    }
+}
