@@ -59,5 +59,89 @@ namespace WELVAVEX.Tests
             int found = cassy.GetSensorBox(0);
             Assert.IsType(expected, CASSYIO.Create(cassy, 0, found, false));
         }
+    
+        [Theory]
+        [InlineData(Measurement.Normal, 3.2, 0.0, 3.2)]
+        [InlineData(Measurement.Mean, 3.2, 0.0, 3.2)]
+        [InlineData(Measurement.Rms, 0.0, 2.0, 1.41421)]
+        [InlineData(Measurement.Peak, 0.0, 2.0, 2.0)]
+        [InlineData(Measurement.AC, 1.0, 2.0, 1.41421)]
+        public void SingleMeasurementGivesThePresentValue(Measurement measurement, double offset, double amplitude, double expected)
+        {
+            var device = new SimulatedDevice(3);
+            device.Voltage[0] = new Signal(offset, amplitude);
+            CASSYQuantity u;
+            CASSYIOs inputs = Bench.Select(Bench.Open(device), 0, out u);
+            u.RangeIndex = 3; // 10 V
+            u.Measurement = measurement;
+
+            inputs.DoSingleMeasurement();
+
+            Assert.Equal(expected, u.Value, 0.01);
+            Assert.False(u.OverRange);
+        }
+
+        [Fact]
+        public void SingleMeasurementOfCurrent()
+        {
+            var device = new SimulatedDevice(3);
+            device.Current[0] = new Signal(0.25);
+            CASSYQuantity i;
+            CASSYIOs inputs = Bench.Select(Bench.Open(device), 1, out i);
+            i.RangeIndex = 1; // 1 A
+
+            inputs.DoSingleMeasurement();
+
+            Assert.Equal(0.25, i.Value, 0.001);
+            Assert.Equal(0xB0, device.LastRange);
+        }
+
+        [Fact]
+        public void AValueBeyondTheRangeIsOverRangeUntilTheRangeIsWidened()
+        {
+            var device = new SimulatedDevice(3);
+            device.Voltage[0] = new Signal(12);
+            CASSYQuantity u;
+            CASSYIOs inputs = Bench.Select(Bench.Open(device), 0, out u);
+            u.RangeIndex = 3; // 10 V
+            inputs.DoSingleMeasurement();
+            Assert.True(u.OverRange);
+
+            u.RangeIndex = 2; // 30 V
+            inputs.DoSingleMeasurement();
+
+            Assert.False(u.OverRange);
+            Assert.Equal(12, u.Value, 0.02);
+            Assert.Equal(0xA8, device.LastRange);
+        }
+
+        [Fact]
+        public void TareZeroesTheReading()
+        {
+            var device = new SimulatedDevice(16);
+            device.Voltage[0] = new Signal(1.5);
+            CASSYQuantity u;
+            CASSYIOs inputs = Bench.Select(Bench.Open(device), 0, out u);
+            inputs.DoSingleMeasurement();
+            Assert.Equal(1.5, u.Value, 0.05);
+
+            ((ITare)u).DoTare();
+            inputs.DoSingleMeasurement();
+
+            Assert.Equal(0, u.Value, 0.05);
+        }
+
+        [Fact]
+        public void RelayAndSourceReachTheDevice()
+        {
+            var device = new SimulatedDevice(1);
+            var cassy = (SensorCASSY)Bench.Open(device);
+            cassy.Relay = true;
+            cassy.Source = 0.42;
+            Assert.True(device.Relay);
+            Assert.Equal(42, device.Source);
+            cassy.Relay = false;
+            Assert.False(device.Relay);
+        }
     }
 }
