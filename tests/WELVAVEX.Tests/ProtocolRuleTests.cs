@@ -1,0 +1,57 @@
+using WELVAVEX.Api;
+using WELVAVEX.Device;
+using Xunit;
+
+namespace WELVAVEX.Tests
+{
+    public class ProtocolRuleTests
+    {
+        [Theory]
+        [InlineData(0.027, 27)]      // 00 1B
+        [InlineData(6.939, 6939)]    // 1B 1B
+        public void EscapeBytesInAParameterAreDoubled(double meanTime, int sent)
+        {
+            var device = new SimulatedDevice(1);
+            CASSY cassy = Bench.Open(device);
+            cassy.MeanTime = meanTime;
+            Assert.Equal(sent, device.MeanTime);
+            ((SensorCASSY)cassy).Relay = true;
+            Assert.True(device.Relay);
+        }
+
+        [Theory]
+        [InlineData(5, false, false)]
+        [InlineData(12, true, false)]
+        [InlineData(-12, false, true)]
+        public void TheStatusByteSetsOverAndUnderRange(double volts, bool over, bool under)
+        {
+            var device = new SimulatedDevice(1);
+            device.Voltage[0] = new Signal(volts);
+            CASSY cassy = Bench.Open(device);
+            cassy.GetInput(0, CASSYRanges.U10V);
+            Assert.Equal(over, cassy.OverRange);
+            Assert.Equal(under, cassy.UnderRange);
+        }
+
+        [Fact]
+        public void AMissingAnswerIsACassyException()
+        {
+            var device = new SimulatedDevice(1);
+            CASSY cassy = Bench.Open(device);
+            device.Silent = true;
+            Assert.Throws<CASSYException>(() => cassy.GetInput(0, CASSYRanges.U10V));
+            Assert.Throws<CASSYException>(() => cassy.GetSensorBox(0));
+            Assert.False(cassy.Valid);
+        }
+
+        [Fact]
+        public void CommandsFromSixteenOnWaitForAValidDevice()
+        {
+            var device = new SimulatedDevice(1);
+            CASSY cassy = Bench.Identify(Bench.Node(device));
+            Assert.Throws<CASSYException>(() => cassy.GetInput(0, CASSYRanges.U10V));
+            Assert.Equal(CASSYTypes.Sensor, cassy.CASSYType);
+            cassy.GetInput(0, CASSYRanges.U10V);
+        }
+    }
+}
