@@ -157,13 +157,13 @@ namespace WELVAVEX.Multimeter
 
 			var text = view.FindViewById<TextView> (Resource.Id.lg_label);
 			switch (group.ConnectionType) {
-			case Connection.UsbSerialCommunication:
+			case Connection.Usb:
 				text.Text = main.GetString (Resource.String.connections_usb);
 				break;
-			case Connection.BluetoothCommunication:
+			case Connection.Bluetooth:
 				text.Text = main.GetString (Resource.String.connections_bluetooth);
 				break;
-			case Connection.NetworkCommunication:
+			case Connection.Lan:
 				text.Text = main.GetString (Resource.String.connections_network);
 				break;
 			}
@@ -183,7 +183,7 @@ namespace WELVAVEX.Multimeter
 			if (gpos >= groups.Count())
 				return;
 			// Expanding the Bluetooth group switches on the Bluetooth IO so devices can be found.
-			if (groups [gpos] == Connection.BluetoothCommunication)
+			if (groups [gpos] == Connection.Bluetooth)
 				AndroidBluetoothIO.GetInstance.State = true;
 		}
 
@@ -196,7 +196,7 @@ namespace WELVAVEX.Multimeter
 		{
 			var view = e.ClickedView;
 			if (!isExpanded) {
-				if (groups [e.GroupPosition] == Connection.BluetoothCommunication)
+				if (groups [e.GroupPosition] == Connection.Bluetooth)
 					AndroidBluetoothIO.GetInstance.State = true;
 
 				view.FindViewById <ProgressBar> (Resource.Id.throber).Visibility = ViewStates.Visible;
@@ -313,17 +313,17 @@ namespace WELVAVEX.Multimeter
 		{
 			// An open non-network device is suspended during the search; with a network device,
 			// searching happens only when forced.
-			if (main.Device.CurrentCASSY != null && main.Device.CurrentCASSY.node.ConnectionType != Connection.NetworkCommunication) {
+			if (main.Device.CurrentCASSY != null && main.Device.CurrentCASSY.node.ConnectionType != Connection.Lan) {
 				main.Device.Suspend ();
-				DeviceManager.Instance.InvokeEvent(DeviceManager.Event.StartSearch, null);
+				DeviceManager.Instance.InvokeEvent(DeviceManager.Event.StartDeviceSearch, null);
 			}else if(main.Device.CurrentCASSY == null || force){
-				DeviceManager.Instance.InvokeEvent(DeviceManager.Event.StartSearch, null);
+				DeviceManager.Instance.InvokeEvent(DeviceManager.Event.StartDeviceSearch, null);
 			}
 		}
 
 		public void StopSearch(bool removeDevices = false)
 		{
-			DeviceManager.Instance.InvokeEvent(DeviceManager.Event.StopSearch, null);
+			DeviceManager.Instance.InvokeEvent(DeviceManager.Event.StopDeviceSearch, null);
 			//when there is no cassy connected after stopping the search return to normal measurement.
 			main.Device.Resume ();
 			//Purge all unconnected Devices
@@ -336,13 +336,13 @@ namespace WELVAVEX.Multimeter
 				return;
 
 			switch (connection) {
-				case Connection.BluetoothCommunication:
+				case Connection.Bluetooth:
 					icon.SetImageResource (isConnected ? Resource.Drawable.ic_connected_bt : Resource.Drawable.ic_disconnected_bt);
 					break;
-				case Connection.UsbSerialCommunication:
+				case Connection.Usb:
 					icon.SetImageResource (isConnected ? Resource.Drawable.ic_connected_usb : Resource.Drawable.ic_disconnected_usb);
 					break;
-				case Connection.NetworkCommunication:
+				case Connection.Lan:
 					icon.SetImageResource (isConnected ? Resource.Drawable.ic_connected_wifi : Resource.Drawable.ic_disconnected_wifi);
 					break;
 				default:

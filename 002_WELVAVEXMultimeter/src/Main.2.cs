@@ -86,6 +86,9 @@ namespace WELVAVEX.Multimeter
 				networkIO.ConnectionClosed += OnConnectionClosed;
 			}
 			
+			// The sub-IOs are only queued; they must be in the tree before it is read below.
+			DeviceManager.Instance.DispatchEvent();
+			
 			intentFilter = new IntentFilter();
 			intentFilter.AddAction("android.net.wifi.STATE_CHANGE");
 			intentFilter.AddAction("android.net.wifi.WIFI_AP_STATE_CHANGED");
@@ -108,7 +111,7 @@ namespace WELVAVEX.Multimeter
 				{
 					// A device reached over WiFi is stopped before its transport is removed, so no
 					// reads are left running on an IO that no longer exists.
-					if (Device.CurrentCASSY != null && Device.CurrentCASSY.node.ConnectionType == Connection.WiFi)
+					if (Device.CurrentCASSY != null && Device.CurrentCASSY.node.ConnectionType == Connection.Lan)
 					{
 						Device.Stop();
 					}
@@ -116,7 +119,7 @@ namespace WELVAVEX.Multimeter
 					// Unsubscribed before removal so the handler created above is not kept alive
 					// by a closed NetworkIO.
 					NetworkIO.GetInstance.ConnectionClosed -= OnConnectionClosed;
-					DeviceManager.Instance.RemoveSubIO(Connection.WiFi);
+					DeviceManager.Instance.RemoveSubIO(Connection.Lan);
 				}
 			};
 			
@@ -169,6 +172,8 @@ namespace WELVAVEX.Multimeter
 			ConnectDialog = new ProgressDialog(this);
 			ConnectDialog.SetTitle(Resources.GetString(Resource.String.dialog_connect));
 			ConnectDialog.SetMessage(Resources.GetString(Resource.String.please_wait));
+			
+			LeftMenu.Instance.StartSearch();
 		}
 		
 		protected override void OnRestart()
@@ -252,14 +257,14 @@ namespace WELVAVEX.Multimeter
 				listView.ExpandGroup((int)LeftMenu.Instance.GetGroupIdOf(Connection.Bluetooth));
 			}
 			
-			listView.ExpandGroup((int)LeftMenu.Instance.GetGroupIdOf(Connection.USB));
-			listView.ExpandGroup((int)LeftMenu.Instance.GetGroupIdOf(Connection.WiFi));
+			listView.ExpandGroup((int)LeftMenu.Instance.GetGroupIdOf(Connection.Usb));
+			listView.ExpandGroup((int)LeftMenu.Instance.GetGroupIdOf(Connection.Lan));
 			
 			// Raising the attached event again lets the freshly built menu show a device that is
 			// already connected.
 			if (Device.CurrentCASSY != null && Device.IsConnected)
 			{
-				DeviceManager.Instance.InvokeEvent(DeviceManager.Event.DEVICE_ATTACHED, Device.CurrentCASSY.node);
+				DeviceManager.Instance.InvokeEvent(DeviceManager.Event.AddDevice, Device.CurrentCASSY.node);
 			}
 			
 			AnalogMeter.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
@@ -331,7 +336,7 @@ namespace WELVAVEX.Multimeter
 				// network cannot be shared again.
 				if (Device.CurrentCASSY != null && Device.CurrentCASSY.IsOpen)
 				{
-					if(Device.CurrentCASSY.node.ConnectionType != Connection.USB)
+					if(Device.CurrentCASSY.node.ConnectionType != Connection.Usb)
 					{
 						ThrowError(GetString(Resource.String.tcp_cantSharedBySharing));
 					}
@@ -350,10 +355,10 @@ namespace WELVAVEX.Multimeter
 			};
 			
 			Switch measurementSwitcher = FindViewById<Switch>(Resource.Id.switchMeasurement);
-			measurementSwitcher.Checked = AnalogMeter.Measurement == WELVAVEX.Api.IOs.Measurement.DC;
+			measurementSwitcher.Checked = AnalogMeter.Measurement == WELVAVEX.Api.IOs.Measurement.Mean;
 			measurementSwitcher.CheckedChange += (sender, e) =>
 			{
-				AnalogMeter.Measurement = e.IsChecked ? WELVAVEX.Api.IOs.Measurement.DC : WELVAVEX.Api.IOs.Measurement.AC;
+				AnalogMeter.Measurement = e.IsChecked ? WELVAVEX.Api.IOs.Measurement.Mean : WELVAVEX.Api.IOs.Measurement.AC;
 			};
 			
 			NetworkIO networkIO = NetworkIO.GetInstance;
@@ -403,7 +408,7 @@ namespace WELVAVEX.Multimeter
 					id = Resource.String.device_noDataReceived; 
 					break;
 					
-				case CommunicationError.OPEN_FAILED: 
+				case CommunicationError.CANNOT_OPEN: 
 					id = Resource.String.device_connectionError; 
 					break;
 					
@@ -428,7 +433,7 @@ namespace WELVAVEX.Multimeter
 					
 				// A hang-up also stops the device, so reading does not go on after the other side
 				// has closed.
-				case CommunicationError.HANG_UP: 
+				case CommunicationError.SERVER_CONNECTION_CLOSED: 
 					Device.Stop();
 					id = Resource.String.device_hangUp; 
 					break;
@@ -456,14 +461,14 @@ namespace WELVAVEX.Multimeter
 			
 			if (Device.CurrentCASSY != null)
 			{
-				DeviceManager.Instance.InvokeEvent(DeviceManager.Event.DEVICE_OPEN, Device.CurrentCASSY.node);
+				DeviceManager.Instance.InvokeEvent(DeviceManager.Event.OpenDevice, Device.CurrentCASSY.node);
 				
 				// A one-shot handler. It removes itself after the first DeviceOpened, so a later
 				// open does not raise attached again.
 				EventHandler<DeviceNode> handler = null;
 				handler = delegate
 				{
-					DeviceManager.Instance.InvokeEvent(DeviceManager.Event.DEVICE_ATTACHED, Device.CurrentCASSY.node);
+					DeviceManager.Instance.InvokeEvent(DeviceManager.Event.AddDevice, Device.CurrentCASSY.node);
 					DeviceManager.Instance.DeviceOpened -= handler;
 				};
 				DeviceManager.Instance.DeviceOpened += handler;

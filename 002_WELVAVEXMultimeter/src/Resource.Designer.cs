@@ -152,6 +152,30 @@ namespace WELVAVEX.Multimeter {
 			// aapt resource value: 0x7f02001f
 			public const int zero = 2130837535;
 			
+			// aapt resource value: 0x7f020020
+			public const int button_play = 2130837536;
+			
+			// aapt resource value: 0x7f020021
+			public const int button_pause = 2130837537;
+			
+			// aapt resource value: 0x7f020022
+			public const int ic_connected_bt = 2130837538;
+			
+			// aapt resource value: 0x7f020023
+			public const int ic_disconnected_bt = 2130837539;
+			
+			// aapt resource value: 0x7f020024
+			public const int ic_connected_usb = 2130837540;
+			
+			// aapt resource value: 0x7f020025
+			public const int ic_disconnected_usb = 2130837541;
+			
+			// aapt resource value: 0x7f020026
+			public const int ic_connected_wifi = 2130837542;
+			
+			// aapt resource value: 0x7f020027
+			public const int ic_disconnected_wifi = 2130837543;
+			
 			static Drawable() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -291,6 +315,105 @@ namespace WELVAVEX.Multimeter {
 			// aapt resource value: 0x7f050012
 			public const int zeroText = 2131034130;
 			
+			// aapt resource value: 0x7f05002b
+			public const int main_graphView = 2131034155;
+			
+			// aapt resource value: 0x7f05002c
+			public const int expandableListView = 2131034156;
+			
+			// aapt resource value: 0x7f05002d
+			public const int sidebar = 2131034157;
+			
+			// aapt resource value: 0x7f05002e
+			public const int controls = 2131034158;
+			
+			// aapt resource value: 0x7f05002f
+			public const int sideContainer = 2131034159;
+			
+			// aapt resource value: 0x7f050030
+			public const int button_playPause = 2131034160;
+			
+			// aapt resource value: 0x7f050031
+			public const int button_share = 2131034161;
+			
+			// aapt resource value: 0x7f050032
+			public const int about = 2131034162;
+			
+			// aapt resource value: 0x7f050033
+			public const int resetOffset = 2131034163;
+			
+			// aapt resource value: 0x7f050034
+			public const int enableVoltageMeasurement = 2131034164;
+			
+			// aapt resource value: 0x7f050035
+			public const int switchMeasurement = 2131034165;
+			
+			// aapt resource value: 0x7f050036
+			public const int SourceSwitch = 2131034166;
+			
+			// aapt resource value: 0x7f050037
+			public const int ResultSwitch = 2131034167;
+			
+			// aapt resource value: 0x7f050038
+			public const int ServerSwitch = 2131034168;
+			
+			// aapt resource value: 0x7f050039
+			public const int swap = 2131034169;
+			
+			// aapt resource value: 0x7f05003a
+			public const int swmr = 2131034170;
+			
+			// aapt resource value: 0x7f05003b
+			public const int InformationTab = 2131034171;
+			
+			// aapt resource value: 0x7f05003c
+			public const int ServeringTab = 2131034172;
+			
+			// aapt resource value: 0x7f05003d
+			public const int ServeringTextView = 2131034173;
+			
+			// aapt resource value: 0x7f05003e
+			public const int input = 2131034174;
+			
+			// aapt resource value: 0x7f05003f
+			public const int tare = 2131034175;
+			
+			// aapt resource value: 0x7f050040
+			public const int degC = 2131034176;
+			
+			// aapt resource value: 0x7f050041
+			public const int wholedialog = 2131034177;
+			
+			// aapt resource value: 0x7f050042
+			public const int okBtn = 2131034178;
+			
+			// aapt resource value: 0x7f050043
+			public const int helpBtn = 2131034179;
+			
+			// aapt resource value: 0x7f050044
+			public const int arrow1 = 2131034180;
+			
+			// aapt resource value: 0x7f050045
+			public const int arrow2 = 2131034181;
+			
+			// aapt resource value: 0x7f050046
+			public const int checkDontShowHint = 2131034182;
+			
+			// aapt resource value: 0x7f050047
+			public const int lms_loadingitem = 2131034183;
+			
+			// aapt resource value: 0x7f050048
+			public const int device_label = 2131034184;
+			
+			// aapt resource value: 0x7f050049
+			public const int bullet = 2131034185;
+			
+			// aapt resource value: 0x7f05004a
+			public const int lg_label = 2131034186;
+			
+			// aapt resource value: 0x7f05004b
+			public const int throber = 2131034187;
+			
 			static Id() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -324,6 +447,24 @@ namespace WELVAVEX.Multimeter {
 			
 			// aapt resource value: 0x7f030007
 			public const int MenuLayout_item = 2130903047;
+			
+			// aapt resource value: 0x7f030008
+			public const int main = 2130903048;
+			
+			// aapt resource value: 0x7f030009
+			public const int about = 2130903049;
+			
+			// aapt resource value: 0x7f03000a
+			public const int dialog_overlay = 2130903050;
+			
+			// aapt resource value: 0x7f03000b
+			public const int device_not_found = 2130903051;
+			
+			// aapt resource value: 0x7f03000c
+			public const int list_item = 2130903052;
+			
+			// aapt resource value: 0x7f03000d
+			public const int list_group = 2130903053;
 			
 			static Layout() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -473,6 +614,81 @@ namespace WELVAVEX.Multimeter {
 			
 			// aapt resource value: 0x7f040026
 			public const int zero = 2130968614;
+			
+			// aapt resource value: 0x7f04002a
+			public const int dialog_connect = 2130968618;
+			
+			// aapt resource value: 0x7f04002b
+			public const int please_wait = 2130968619;
+			
+			// aapt resource value: 0x7f04002c
+			public const int error_title = 2130968620;
+			
+			// aapt resource value: 0x7f04002d
+			public const int device_notConnected = 2130968621;
+			
+			// aapt resource value: 0x7f04002e
+			public const int tcp_cantSharedBySharing = 2130968622;
+			
+			// aapt resource value: 0x7f04002f
+			public const int tcp_connectionClosed = 2130968623;
+			
+			// aapt resource value: 0x7f040030
+			public const int device_noDataReceived = 2130968624;
+			
+			// aapt resource value: 0x7f040031
+			public const int device_connectionError = 2130968625;
+			
+			// aapt resource value: 0x7f040032
+			public const int device_connecting = 2130968626;
+			
+			// aapt resource value: 0x7f040033
+			public const int device_notFound = 2130968627;
+			
+			// aapt resource value: 0x7f040034
+			public const int no_permission_denied = 2130968628;
+			
+			// aapt resource value: 0x7f040035
+			public const int no_connection_permission = 2130968629;
+			
+			// aapt resource value: 0x7f040036
+			public const int tcp_limitConnections = 2130968630;
+			
+			// aapt resource value: 0x7f040037
+			public const int device_hangUp = 2130968631;
+			
+			// aapt resource value: 0x7f040038
+			public const int serveringText = 2130968632;
+			
+			// aapt resource value: 0x7f040039
+			public const int waitingText = 2130968633;
+			
+			// aapt resource value: 0x7f04003a
+			public const int connections_usb = 2130968634;
+			
+			// aapt resource value: 0x7f04003b
+			public const int connections_bluetooth = 2130968635;
+			
+			// aapt resource value: 0x7f04003c
+			public const int connections_network = 2130968636;
+			
+			// aapt resource value: 0x7f04003d
+			public const int noinput = 2130968637;
+			
+			// aapt resource value: 0x7f04003e
+			public const int typebox = 2130968638;
+			
+			// aapt resource value: 0x7f04003f
+			public const int xylbox = 2130968639;
+			
+			// aapt resource value: 0x7f040040
+			public const int ab200box = 2130968640;
+			
+			// aapt resource value: 0x7f040041
+			public const int ab200d10box = 2130968641;
+			
+			// aapt resource value: 0x7f040042
+			public const int urlHelp = 2130968642;
 			
 			static String() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

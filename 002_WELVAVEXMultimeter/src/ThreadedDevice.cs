@@ -14,6 +14,7 @@ using WELVAVEX.Api;
 using WELVAVEX.Api.IOs;
 using WELVAVEX.Api.Communication;
 using WELVAVEX.Multimeter.Extensions;
+using Switch = Android.Widget.Switch;
 
 namespace WELVAVEX.Multimeter
 {
@@ -101,7 +102,7 @@ namespace WELVAVEX.Multimeter
 			CASSY newCASSY = null;
 			// A throwaway probe of unknown type only reads the device type; the typed instance
 			// built from it keeps the node, and the probe is disposed.
-			using (CASSY conCASSY = new CASSY (Pids.Unknown)) {
+			using (CASSY conCASSY = new CASSY (WELVAVEX.Api.Pids.None)) {
 				conCASSY.node = e;
 
 				for (int i = 0; i < MAXPOLLS; i++) {
@@ -127,7 +128,7 @@ namespace WELVAVEX.Multimeter
 			main.RunOnUiThread (() => {
 				main.ConnectDialog.Dismiss();
 				if(newCASSY == null)
-					DeviceManager.Instance.InvokeError ( new CommunicationException (CommunicationError.Timeout));
+					DeviceManager.Instance.InvokeError ( new CommunicationException (CommunicationError.TIMEOUT));
 			});
 
 			// Resume only starts measuring if the connection is open and sharing is off.
@@ -140,7 +141,7 @@ namespace WELVAVEX.Multimeter
 				var inputLabel = main.FindViewById<TextView> (Resource.Id.input);
 				inputLabel.Text = main.Resources.GetString (Resource.String.noinput);
 				main.AnalogMeter.Ranges = CASSYRangeUI.NoInput;
-				main.AnalogMeter.Origin = Origin.Zero;
+				main.AnalogMeter.Origin = Origin.Center;
 				main.AnalogMeter.TargetValue = 0;
 				main.AnalogMeter.IsError = false;
 				ResetSwitches ();
@@ -271,7 +272,7 @@ namespace WELVAVEX.Multimeter
 		public void ApplyUI()
 		{
 			if(inputs.Count == 0) {
-				main.AnalogMeter.Origin = Origin.Zero;
+				main.AnalogMeter.Origin = Origin.Center;
 				main.AnalogMeter.TargetValue = 0;
 				main.AnalogMeter.IsError = false;
 				ResetSwitches ();
@@ -310,7 +311,7 @@ namespace WELVAVEX.Multimeter
 			tareQueued = false;
 
 			if (IsConnected) {
-				inputs.Add (CASSYIO.Create (CurrentCASSY, 0, CurrentCASSY.GetSensorBox (0)));
+				inputs.Add (CASSYIO.Create (CurrentCASSY, 0, CurrentCASSY.GetSensorBox (0), false));
 			}
 
 			main.RunOnUiThread (() => { ApplyUI(); });

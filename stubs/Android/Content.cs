@@ -68,9 +68,19 @@ namespace Android.Content
                 case ConnectivityService: return Android.Net.ConnectivityManager.Instance;
                 case WifiService: return Android.Net.Wifi.WifiManager.Instance;
                 case UsbService: return Android.Hardware.Usb.UsbManager.Instance;
+                case WindowService: return Android.Views.WindowManager.Instance;
             }
             return null;
         }
+
+        public Android.Content.Res.Resources Resources { get { return new Android.Content.Res.Resources(this); } }
+
+        public string GetString(int resId) { return Resources.GetString(resId); }
+
+        public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) { return new SharedPreferences(name); }
+
+        /// <summary>Stand-in only: the folder where preferences are kept.</summary>
+        public static string PreferencesFolder { set { SharedPreferences.Folder = value; } }
 
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {

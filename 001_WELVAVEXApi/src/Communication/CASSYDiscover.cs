@@ -82,10 +82,10 @@ namespace WELVAVEX.Api.Communication
             IPEndPoint server_e = new IPEndPoint(IPAddress.Any, UDP_PORT);
             IPEndPoint client_e = new IPEndPoint(broad, UDP_PORT);
             udpServer.e = server_e;
-            udpServer.c = new UdpClient(server_e);
+            udpServer.c = Bind(server_e);
             udpServer.c.EnableBroadcast = true;
             udpClient.e = client_e;
-            udpClient.c = new UdpClient(client_e);
+            udpClient.c = Bind(client_e);
             udpClient.c.EnableBroadcast = true;
             // Connecting fixes the broadcast endpoint as the default target for BeginSend.
             udpClient.c.Connect(client_e);
@@ -93,6 +93,16 @@ namespace WELVAVEX.Api.Communication
             // Receiving starts at once; packets are only turned into devices while searchDevice is
             // true.
             udpServer.c.BeginReceive(new AsyncCallback(OnDeviceEvent), udpServer);
+        }
+        /// <summary>
+        /// Both sockets use the same port, so each allows the address to be shared.
+        /// </summary>
+        private static UdpClient Bind(IPEndPoint e)
+        {
+            UdpClient c = new UdpClient();
+            c.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            c.Client.Bind(e);
+            return c;
         }
         public void OnUDPSended(IAsyncResult e)
         {

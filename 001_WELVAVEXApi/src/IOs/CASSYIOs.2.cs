@@ -23,7 +23,7 @@ namespace WELVAVEX.Api.IOs
 
   #endregion
 
-  public enum Measurement { Normal, Mean, Rms, Peak, AC }
+  public enum Measurement { Normal, Mean, Rms, Peak, AC, Manual }
   public enum Origin { Left, Center, Right }
 
   public enum ValueDisplay { None, Boolean, Percent }

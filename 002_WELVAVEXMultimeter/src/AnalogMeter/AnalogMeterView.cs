@@ -8,10 +8,18 @@ using Android.Util;
 using Android.Views;
 
 using WELVAVEX.Api.IOs;
-using WELVAVEX.Api.Network;
 
 namespace WELVAVEX.Multimeter.AnalogMeter
 {
+	/// <summary>
+	/// Values of AnalogMeterView.Mode: which of the meter's ranges are listed.
+	/// </summary>
+	public static class Mode
+	{
+		public const int Voltmeter = 0;
+		public const int Amperemeter = 1;
+	}
+
 	/// <summary>
 	/// Zeigerinstrument mit mehreren umschaltbaren Messbereichen
 	/// </summary>
@@ -62,9 +70,9 @@ namespace WELVAVEX.Multimeter.AnalogMeter
 			set
 			{
 				targetValue = value;
-				if (measurement == Measurement.Manual || origin == Origin.Minimal)
+				if (measurement == Measurement.Manual || origin == Origin.Left)
 					needleAnimator.Target = CASSYRangeUI.ClipToRange(2 * value / CurrentRange.ScaledMaximum - 1, 1f, 200f);
-				else if (origin == Origin.Maximum)
+				else if (origin == Origin.Right)
 					needleAnimator.Target = CASSYRangeUI.ClipToRange(2 * value / CurrentRange.ScaledMaximum + 1, 1f, 200f);
 				else
 					needleAnimator.Target = CASSYRangeUI.ClipToRange(value / CurrentRange.ScaledMaximum, 1f, 200f);
@@ -172,7 +180,7 @@ namespace WELVAVEX.Multimeter.AnalogMeter
 			get { return Ranges[Mode][RoundedRangeIndex]; }
 		}
 
-		private Measurement measurement = Measurement.Bipolar;
+		private Measurement measurement = Measurement.Mean;
 		/// <summary>
 		/// Aktuelle Messungsauswahl
 		/// </summary>
@@ -186,7 +194,7 @@ namespace WELVAVEX.Multimeter.AnalogMeter
 			}
 		}
 
-		private Origin origin = Origin.Default;
+		private Origin origin = Origin.Center;
 		/// <summary>
 		/// Aktuelle Ursprungsauswahl
 		/// </summary>
@@ -485,14 +493,14 @@ namespace WELVAVEX.Multimeter.AnalogMeter
 			int divs = (int)(range.Maximum / range.NumberDistance * range.SmallDivs * range.LargeDivs);
 			// Minimal and Manual draw 0 through divs across the whole arc. Maximum draws -divs
 			// through 0. Default draws both sides of a centred zero.
-			for (int i = (measurement == Measurement.Manual || origin == Origin.Minimal) ? 0 : -divs;
-				 i <= ((!(measurement == Measurement.Manual || origin == Origin.Minimal)) && origin == Origin.Maximum ? 0 : divs);
+			for (int i = (measurement == Measurement.Manual || origin == Origin.Left) ? 0 : -divs;
+				 i <= ((!(measurement == Measurement.Manual || origin == Origin.Left)) && origin == Origin.Right ? 0 : divs);
 				 i++)
 			{
 				float angleRatio;
 
-				if ((measurement == Measurement.Manual || origin == Origin.Minimal)) angleRatio = 2 * i / (float)divs - 1;
-				else if (origin == Origin.Maximum) angleRatio = 2 * i / (float)divs + 1;
+				if ((measurement == Measurement.Manual || origin == Origin.Left)) angleRatio = 2 * i / (float)divs - 1;
+				else if (origin == Origin.Right) angleRatio = 2 * i / (float)divs + 1;
 				else angleRatio = i * 1f / divs;
 
 				// berechnet Sinus und Cosinus des Winkels
@@ -693,18 +701,18 @@ namespace WELVAVEX.Multimeter.AnalogMeter
 					{
 						switch (master.Origin)
 						{
-							case Origin.Minimal: return false;
-							case Origin.Default: master.Origin = Origin.Minimal; break;
-							case Origin.Maximum: master.Origin = Origin.Default; break;
+							case Origin.Left: return false;
+							case Origin.Center: master.Origin = Origin.Left; break;
+							case Origin.Right: master.Origin = Origin.Center; break;
 						}
 					}
 					else if (velocityX > MINIMUM_VELOCITY)
 					{
 						switch (master.Origin)
 						{
-							case Origin.Minimal: master.Origin = Origin.Default; break;
-							case Origin.Default: master.Origin = Origin.Maximum; break;
-							case Origin.Maximum: return false;
+							case Origin.Left: master.Origin = Origin.Center; break;
+							case Origin.Center: master.Origin = Origin.Right; break;
+							case Origin.Right: return false;
 						}
 					}
 					else
