@@ -111,7 +111,7 @@ namespace WELVAVEX.Multimeter
 				CASSYRange range = quantity.Ranges[index];
 				Quantity = quantity;
 				// Shifts the index down by one, so quantity indices 0 and 1 both map to 0.
-				Index = index > 0 ? index - 1 : 0;
+				Index = index;
 				ScaleFactor = GetScaleFactor(range.Max);
 				Maximum = ScaleFactor * range.Max;
 				NumberDistance = ScaleFactor * range.Scale;

@@ -62,12 +62,12 @@ namespace WELVAVEX.Multimeter
 						string prefix = main.Device.CurrentCASSY.CASSYClassType + ".";
 						if (!Pref.GetBoolean(prefix, false))
 							return false;
-						var source = main.FindViewById<Switch>(Resource.Id.SourceSwitch);
-						source.Checked = Pref.GetBoolean(prefix + "input", false);
-						// The meter mode follows the "input" key, the same one that drives the
-						// source switch.
+						var source = main.FindViewById<Switch>(Resource.Id.enableVoltageMeasurement);
+						source.Checked = !Pref.GetBoolean(prefix + "input", false);
+						// The meter mode follows the "input" key (current chosen), the same one that
+						// drives the voltage switch.
 						main.AnalogMeter.Mode = Pref.GetBoolean(prefix + "input", false) ? (byte)1 : (byte)0;
-						var result = main.FindViewById<Switch>(Resource.Id.ResultSwitch);
+						var result = main.FindViewById<Switch>(Resource.Id.switchMeasurement);
 						result.Checked = Pref.GetBoolean(prefix + "mode", false);
 						main.AnalogMeter.RoundedRangeIndex = Pref.GetInt(prefix + "rangeIndex", 0);
 						main.AnalogMeter.Origin = (Origin)Pref.GetInt(prefix + "rangeOrigin", 0);
@@ -82,10 +82,10 @@ namespace WELVAVEX.Multimeter
 						var editor = Pref.Edit();
 						string prefix = main.Device.CurrentCASSY.CASSYClassType + ".";
 						editor.PutBoolean(prefix, true);
-						var source = main.FindViewById<Switch>(Resource.Id.SourceSwitch);
-						editor.PutBoolean(prefix + "input", source.Checked);
+						var source = main.FindViewById<Switch>(Resource.Id.enableVoltageMeasurement);
+						editor.PutBoolean(prefix + "input", !source.Checked);
 						
-						var result = main.FindViewById<Switch>(Resource.Id.ResultSwitch);
+						var result = main.FindViewById<Switch>(Resource.Id.switchMeasurement);
 						editor.PutBoolean(prefix + "mode", result.Checked);
 						editor.PutInt(prefix + "rangeIndex", main.AnalogMeter.RoundedRangeIndex);
 						editor.PutInt(prefix + "rangeOrigin", (int)main.AnalogMeter.Origin);

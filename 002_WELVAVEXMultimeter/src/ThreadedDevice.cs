@@ -449,6 +449,7 @@ namespace WELVAVEX.Multimeter
 						} else {
 							main.AnalogMeter.IsError = false;
 							main.AnalogMeter.TargetValue = (float)Measure();
+							main.AnalogMeter.OverRange = main.AnalogMeter.CurrentRange.Quantity.OverRange;
 						}
 						// A successful pass restarts the error timer, so only errors that persist
 						// beyond TIMEOUT set IsError.
@@ -464,7 +465,11 @@ namespace WELVAVEX.Multimeter
 							errorStopWatch.Start ();
 					}
 				}
-				DeviceManager.Instance.DispatchEvent ();
+				try {
+					DeviceManager.Instance.DispatchEvent ();
+				} catch(Exception ex) {
+					Console.WriteLine ("Dispatch: Caught exception: " + ex.Message);
+				}
 				Thread.Sleep(INTERVAL);
 			}
 		}

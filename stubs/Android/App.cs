@@ -154,12 +154,22 @@ namespace Android.App
                 Instrumentation.ShownDialogs.Remove(this);
         }
 
-        public virtual bool OnTouchEvent(MotionEvent e) { return false; }
+        /// <summary>Stand-in only: whether a touch outside cancels it, as for an alert.</summary>
+        internal bool CanceledOnTouchOutside { get; set; }
+
+        /// <summary>A touch outside cancels a dialog that allows it.</summary>
+        public virtual bool OnTouchEvent(MotionEvent e)
+        {
+            if (!CanceledOnTouchOutside || !IsShowing)
+                return false;
+            Dismiss();
+            return true;
+        }
     }
 
     public class AlertDialog : Dialog
     {
-        protected AlertDialog(Context context) : base(context) { }
+        protected AlertDialog(Context context) : base(context) { CanceledOnTouchOutside = true; }
 
         public void SetMessage(string message) { Message = message; }
 

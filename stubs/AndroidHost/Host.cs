@@ -37,16 +37,16 @@ namespace WELVAVEX.AndroidHost
             Type main = typeof(WELVAVEX.Multimeter.Main).Assembly.GetTypes()
                 .Single(t => t.GetCustomAttribute<ActivityAttribute>() != null && t.GetCustomAttribute<ActivityAttribute>().MainLauncher);
             resource = main.Assembly.GetType("WELVAVEX.Multimeter.Resource");
-            Remote = new BluetoothDevice("00:06:66:01:02:03", "CASSY " + device.Type, DeviceClass.ComputerWearable)
-            {
-                Connector = () => new DeviceLink(Device, true)
-            };
+            Remote = new BluetoothDevice("00:06:66:01:02:03", "CASSY " + device.Type, DeviceClass.ComputerWearable) { Connector = Connector };
             BluetoothAdapter.DefaultAdapter.DevicesInRange.Add(Remote);
             activity = (Activity)Activator.CreateInstance(main);
             BluetoothAdapter.DefaultAdapter.BroadcastContext = activity;
         }
 
         public SimulatedDevice Device { get; private set; }
+
+        /// <summary>Opens a link to the simulated device, as its Bluetooth socket connects.</summary>
+        Stream Connector() { return new DeviceLink(Device, true); }
         public BluetoothDevice Remote { get; private set; }
         public Activity Activity { get { return activity; } }
 
@@ -88,7 +88,7 @@ namespace WELVAVEX.AndroidHost
                 case "switch": ((CompoundButton)Find(w[1])).Checked = w[2] == "on"; break;
                 case "group": List.PerformGroupClick(int.Parse(w[1])); break;
                 case "row": List.ChildViews[int.Parse(w[1])][int.Parse(w[2])].PerformClick(); break;
-                case "swipe": Swipe(w[1] == "up" ? -1 : 1); break;
+                case "swipe": Swipe(w[1] == "up" ? -1 : 1); Run(800); break;
                 case "fling": Fling(w[1] == "left" ? -1 : 1); break;
                 case "touch": Instrumentation.ShownDialogs.Last().OnTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, 0)); break;
                 case "wifi":
@@ -112,6 +112,7 @@ namespace WELVAVEX.AndroidHost
                         break;
                     }
                 case "silent": Device.Silent = w[1] == "on"; break;
+                case "reachable": Remote.Connector = w[1] == "on" ? Connector : null; break;
                 case "wait": Run(int.Parse(w[1])); return true;
                 case "pause": Instrumentation.CallActivityOnPause(activity); break;
                 case "resume": Instrumentation.CallActivityOnResume(activity); break;
@@ -164,7 +165,7 @@ namespace WELVAVEX.AndroidHost
             return view;
         }
 
-        /// <summary>Moves a finger over the meter by one scale height, slowly, so that the range turns by one.</summary>
+        /// <summary>Moves a finger slowly over the meter by a little more than one scale height, so that the range turns by one.</summary>
         void Swipe(int direction)
         {
             View meter = Meter;
@@ -172,8 +173,8 @@ namespace WELVAVEX.AndroidHost
             float x = meter.Width / 2f, y = meter.Height / 2f;
             meter.OnTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, x, y, 0));
             for (int i = 1; i <= 10; i++)
-                meter.OnTouchEvent(MotionEvent.Obtain(0, 100 * i, MotionEventActions.Move, x, y + direction * height * i / 10, 0));
-            meter.OnTouchEvent(MotionEvent.Obtain(0, 2000, MotionEventActions.Up, x, y + direction * height, 0));
+                meter.OnTouchEvent(MotionEvent.Obtain(0, 100 * i, MotionEventActions.Move, x, y + direction * height * 1.3f * i / 10, 0));
+            meter.OnTouchEvent(MotionEvent.Obtain(0, 2000, MotionEventActions.Up, x, y + direction * height * 1.3f, 0));
         }
 
         /// <summary>A quick sideways stroke over the meter.</summary>

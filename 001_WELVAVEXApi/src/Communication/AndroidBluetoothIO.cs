@@ -128,10 +128,12 @@ namespace WELVAVEX.Api.Communication
 
                 if (btAdapter == null)
                 {
+                    isConnecting = false;
                     throw new CommunicationException(CommunicationError.BLUETOOTH_NOT_SUPPORTED);
                 }
                 if (btAdapter.State != Android.Bluetooth.State.On)
                 {
+                    isConnecting = false;
                     throw new CommunicationException(CommunicationError.BLUETOOTH_DISABLED);
                 }
 
@@ -161,11 +163,13 @@ namespace WELVAVEX.Api.Communication
                     catch (IOException)
                     {
                         _CloseDevice(btSocket);
+                        isConnecting = false;
                         throw new CommunicationException(CommunicationError.CANNOT_OPEN);
                     }
                     catch (System.Exception)
                     {
                         _CloseDevice(btSocket);
+                        isConnecting = false;
                         throw new CommunicationException(CommunicationError.CANNOT_OPEN);
                     }
                 }
