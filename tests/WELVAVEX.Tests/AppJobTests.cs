@@ -197,5 +197,28 @@ namespace WELVAVEX.Tests
                 Assert.Contains("background=button_pause", screen);
             }
         }
+    
+        [Fact]
+        public void WifiOffRemovesTheNetworkGroupAndOnBringsItBack()
+        {
+            using (var host = new HostProcess(3, HostProcess.NewDataFolder()))
+            {
+                Assert.Contains("group 2: Network", host.Screen("touch"));
+                Assert.DoesNotContain("Network", host.Screen("wifi off"));
+                Assert.Contains("group 2: Network", host.Screen("wifi on"));
+            }
+        }
+
+        [Fact]
+        public void SharingIsRefusedWithoutADeviceAndForABluetoothDevice()
+        {
+            using (var host = new HostProcess(3, HostProcess.NewDataFolder()))
+            {
+                Assert.Contains("message=\"No device is connected.\"", host.Screen("touch", "tap button_share"));
+                string screen = host.Screen("touch", "row 0 0", "wait 1000", "tap button_share");
+                Assert.Contains("message=\"Only a device connected over USB can be shared.\"", screen);
+                Assert.DoesNotContain("ServeringTab", screen);
+            }
+        }
     }
 }

@@ -2,6 +2,7 @@ using Xunit;
 
 namespace WELVAVEX.Tests
 {
+    /// <summary>Tests of the app and of port 9001; they run one after another.</summary>
     [CollectionDefinition("host", DisableParallelization = true)]
     public class HostCollection { }
 
