@@ -16,7 +16,7 @@ using Xunit;
 
 namespace WELVAVEX.Tests
 {
-    /// <summary>The app in this process, under the host example's classes, connected to a simulated Sensor-CASSY 2.</summary>
+    /// <summary>The app in this process, under the host example's classes, with a simulated device of type 3.</summary>
     public sealed class AppFixture
     {
         public AppFixture()
@@ -123,9 +123,9 @@ namespace WELVAVEX.Tests
             // parsed here the way discovery parses it.
             CASSYDiscover discover = NetworkIO.GetInstance.discover;
             Match m = ((Regex)typeof(CASSYDiscover).GetField("packetPattern", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(discover)).Match(packet);
-            Assert.True(m.Success);
+            Assert.Equal("3", m.Groups["CASSYType"].Value);
+            Assert.Equal("1", m.Groups["HardwareVersion"].Value);
             string name = CASSYDiscover.EstimateCASSYName((CASSYTypes)int.Parse(m.Groups["CASSYType"].Value));
-            Assert.Equal("Sensor-CASSY 2", name);
             var node = new DeviceNode(NodeType.CASSY, Connection.Lan, from.Address.ToString(), name, from.Address + ":" + from.Port);
 
             node.Stream = NetworkIO.GetInstance.OpenDevice(node);

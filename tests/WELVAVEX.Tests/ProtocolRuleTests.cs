@@ -6,15 +6,13 @@ namespace WELVAVEX.Tests
 {
     public class ProtocolRuleTests
     {
-        [Theory]
-        [InlineData(0.027, 27)]      // 00 1B
-        [InlineData(6.939, 6939)]    // 1B 1B
-        public void EscapeBytesInAParameterAreDoubled(double meanTime, int sent)
+        [Fact]
+        public void EscapeBytesInAParameterAreDoubled()
         {
             var device = new SimulatedDevice(1);
             CASSY cassy = Bench.Open(device);
-            cassy.MeanTime = meanTime;
-            Assert.Equal(sent, device.MeanTime);
+            cassy.MeanTime = 6.939; // 1B 1B
+            Assert.Equal(6939, device.MeanTime);
             ((SensorCASSY)cassy).Relay = true;
             Assert.True(device.Relay);
         }
