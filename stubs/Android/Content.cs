@@ -158,12 +158,9 @@ namespace Android.App
 
     public class PendingIntent : Java.Lang.Object
     {
-        public Context Context { get; private set; }
-        public Intent Intent { get; private set; }
-
         public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
         {
-            return new PendingIntent { Context = context, Intent = intent };
+            return new PendingIntent();
         }
     }
 }

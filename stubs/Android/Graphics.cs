@@ -17,8 +17,6 @@ namespace Android.Graphics
         public static Color White { get { return new Color(255, 255, 255); } }
         public static Color Red { get { return new Color(255, 0, 0); } }
         public static Color Transparent { get { return new Color(0, 0, 0, 0); } }
-
-        public override string ToString() { return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", A, R, G, B); }
     }
 
     public class Paint : Java.Lang.Object
@@ -98,8 +96,6 @@ namespace Android.Graphics.Drawables
 
     public class ColorDrawable : Drawable
     {
-        public ColorDrawable(Color color) { Color = color; }
-
-        public Color Color { get; private set; }
+        public ColorDrawable(Color color) { }
     }
 }

@@ -23,10 +23,9 @@ namespace Android.Views
 
         bool attached;
 
-        public View(Context context) { Context = context; }
+        public View(Context context) { }
         public View(Context context, IAttributeSet attrs) : this(context) { }
 
-        public Context Context { get; private set; }
         public event EventHandler Click;
         public int Id { get; set; }
         public ViewStates Visibility { get; set; }
@@ -244,12 +243,11 @@ namespace Android.Views
         float x, y;
 
         public MotionEventActions Action { get; private set; }
-        public long DownTime { get; private set; }
         public long EventTime { get; private set; }
 
         public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState)
         {
-            return new MotionEvent { DownTime = downTime, EventTime = eventTime, Action = action, x = x, y = y };
+            return new MotionEvent { EventTime = eventTime, Action = action, x = x, y = y };
         }
 
         public float GetX() { return x; }

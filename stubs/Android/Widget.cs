@@ -15,9 +15,8 @@ namespace Android.Widget
         public TextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public string Text { get; set; }
-        public Color TextColor { get; private set; }
 
-        public void SetTextColor(Color color) { TextColor = color; }
+        public void SetTextColor(Color color) { }
     }
 
     public class Button : TextView
@@ -199,7 +198,7 @@ namespace Android.Widget
         /// <summary>A tap on a group row: the app's handler decides, otherwise the group toggles.</summary>
         public bool PerformGroupClick(int groupPosition)
         {
-            var e = new GroupClickEventArgs(this, GroupViews[groupPosition], groupPosition, groupPosition);
+            var e = new GroupClickEventArgs(GroupViews[groupPosition], groupPosition);
             EventHandler<GroupClickEventArgs> handler = GroupClick;
             if (handler != null)
                 handler(this, e);
@@ -242,20 +241,16 @@ namespace Android.Widget
 
         public class GroupClickEventArgs : EventArgs
         {
-            public GroupClickEventArgs(ExpandableListView parent, View clickedView, int groupPosition, long id)
+            public GroupClickEventArgs(View clickedView, int groupPosition)
             {
-                Parent = parent;
                 ClickedView = clickedView;
                 GroupPosition = groupPosition;
-                Id = id;
                 Handled = true;
             }
 
             public bool Handled { get; set; }
-            public ExpandableListView Parent { get; private set; }
             public View ClickedView { get; private set; }
             public int GroupPosition { get; private set; }
-            public long Id { get; private set; }
         }
     }
 }

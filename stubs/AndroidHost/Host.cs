@@ -111,7 +111,6 @@ namespace WELVAVEX.AndroidHost
                             Device.Voltage[ab] = signal;
                         break;
                     }
-                case "silent": Device.Silent = w[1] == "on"; break;
                 case "reachable": Remote.Connector = w[1] == "on" ? Connector : null; break;
                 case "wait": Run(int.Parse(w[1])); return true;
                 case "pause": Instrumentation.CallActivityOnPause(activity); break;

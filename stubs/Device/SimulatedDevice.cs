@@ -33,9 +33,9 @@ namespace WELVAVEX.Device
         /// <summary>Parameter bytes of each command the device knows.</summary>
         static readonly Dictionary<int, int> parameterLengths = new Dictionary<int, int>
         {
-            { 0x01, 0 }, { 0x02, 0 }, { 0x05, 6 }, { 0x06, 2 }, { 0x07, 2 }, { 0x0D, 1 }, { 0x10, 0 }, { 0x11, 0 },
+            { 0x01, 0 }, { 0x05, 6 }, { 0x06, 2 }, { 0x07, 2 }, { 0x0D, 1 }, { 0x10, 0 }, { 0x11, 0 },
             { 0x12, 1 }, { 0x13, 1 }, { 0x16, 1 }, { 0x17, 1 }, { 0x1C, 0 }, { 0x22, 5 }, { 0x23, 5 }, { 0x2B, 1 },
-            { 0x2C, 1 }, { 0x2F, 2 }, { 0x42, 19 }, { 0x43, 19 }, { 0x50, 2 }, { 0x51, 2 }, { 0x7E, 4 }, { 0x7F, 4 },
+            { 0x2C, 1 }, { 0x2F, 2 }, { 0x50, 2 }, { 0x51, 2 }, { 0x7E, 4 }, { 0x7F, 4 },
         };
 
         readonly object sync = new object();
@@ -86,7 +86,6 @@ namespace WELVAVEX.Device
         public int Watchdog { get; private set; }
         public IDictionary<int, int> Registers { get; private set; }
         public IDictionary<int, int> Settings { get; private set; }
-        public string[] Display { get; } = new string[2];
         /// <summary>Ranges of the last readings, for the record.</summary>
         public int LastRange { get; private set; }
 
@@ -162,7 +161,6 @@ namespace WELVAVEX.Device
             switch (command)
             {
                 case 0x01: return Ok(Type, HardwareVersion);
-                case 0x02: return Ok(1, 0);
                 case 0x05: Registers[Int16(p, 0)] = Int32(p, 2); return Ok();
                 case 0x06:
                     {
@@ -203,8 +201,6 @@ namespace WELVAVEX.Device
                 case 0x2B: Relay = p[0] != 0; return Ok();
                 case 0x2C: Source = p[0]; return Ok();
                 case 0x2F: MeanTime = (ushort)Int16(p, 0); return Ok();
-                case 0x42:
-                case 0x43: Display[ab] = System.Text.Encoding.ASCII.GetString(p).TrimEnd('\0'); return Ok();
                 case 0x50:
                 case 0x51:
                     {

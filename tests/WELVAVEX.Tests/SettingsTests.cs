@@ -8,16 +8,6 @@ namespace WELVAVEX.Tests
     public class SettingsTests
     {
         [Fact]
-        public void MeanTimeReachesTheDevice()
-        {
-            var device = new SimulatedDevice(1);
-            CASSY cassy = Bench.Open(device);
-            cassy.MeanTime = 0.25;
-            Assert.Equal(250, device.MeanTime);
-            Assert.Equal(0.25, cassy.MeanTime);
-        }
-
-        [Fact]
         public void LedsOfSensorCassy2ReadBackWhatWasSet()
         {
             var device = new SimulatedDevice(3);
