@@ -12,7 +12,9 @@ namespace WELVAVEX.Tests
     {
         readonly Process process;
         readonly StringBuilder received = new StringBuilder();
+        readonly StringBuilder errors = new StringBuilder();
         int read;
+        bool ended;
 
         public HostProcess(int deviceType, string dataFolder, int box = 0)
         {
@@ -26,7 +28,7 @@ namespace WELVAVEX.Tests
             foreach (string a in new[] { Path.Combine(AppContext.BaseDirectory, "AndroidHost.dll"), "--device", deviceType.ToString(), "--box", box.ToString(), "--data", dataFolder })
                 start.ArgumentList.Add(a);
             process = Process.Start(start);
-            process.ErrorDataReceived += (s, e) => { };
+            process.ErrorDataReceived += (s, e) => { lock (errors) errors.Append(e.Data).Append('\n'); };
             process.BeginErrorReadLine();
             new Thread(() =>
             {
@@ -37,6 +39,11 @@ namespace WELVAVEX.Tests
                         received.Append((char)c);
                         Monitor.PulseAll(received);
                     }
+                lock (received)
+                {
+                    ended = true;
+                    Monitor.PulseAll(received);
+                }
             }) { IsBackground = true }.Start();
             Prompt();
         }
@@ -81,7 +88,16 @@ namespace WELVAVEX.Tests
                             read = i + 2;
                             return part;
                         }
-                    Assert.True(DateTime.Now < end, "the host did not answer: " + s.Substring(read));
+                    if (DateTime.Now >= end || ended)
+                    {
+                        if (ended)
+                            process.WaitForExit();
+                        lock (errors)
+                        {
+                            string e = errors.ToString();
+                            Assert.Fail("the host did not answer: " + s.Substring(read) + "\nits standard error ends: " + e.Substring(Math.Max(0, e.Length - 3000)));
+                        }
+                    }
                     Monitor.Wait(received, 1000);
                 }
             }
