@@ -110,7 +110,6 @@ namespace WELVAVEX.Multimeter
 			{
 				CASSYRange range = quantity.Ranges[index];
 				Quantity = quantity;
-				// Shifts the index down by one, so quantity indices 0 and 1 both map to 0.
 				Index = index;
 				ScaleFactor = GetScaleFactor(range.Max);
 				Maximum = ScaleFactor * range.Max;

@@ -148,8 +148,8 @@ namespace WELVAVEX.Multimeter
 				var informationTab = main.FindViewById(Resource.Id.InformationTab);
 				var serveringTab = main.FindViewById<RelativeLayout>(Resource.Id.ServeringTab);
 				
-				var source = main.FindViewById<Switch>(Resource.Id.SourceSwitch);
-				var result = main.FindViewById<Switch>(Resource.Id.ResultSwitch);
+				var source = main.FindViewById<Switch>(Resource.Id.enableVoltageMeasurement);
+				var result = main.FindViewById<Switch>(Resource.Id.switchMeasurement);
 				var server = main.FindViewById<Switch>(Resource.Id.ServerSwitch);
 				
 				if (sharing)

@@ -348,12 +348,6 @@ namespace WELVAVEX.Multimeter {
 			// aapt resource value: 0x7f050035
 			public const int switchMeasurement = 2131034165;
 			
-			// aapt resource value: 0x7f050036
-			public const int SourceSwitch = 2131034166;
-			
-			// aapt resource value: 0x7f050037
-			public const int ResultSwitch = 2131034167;
-			
 			// aapt resource value: 0x7f050038
 			public const int ServerSwitch = 2131034168;
 			

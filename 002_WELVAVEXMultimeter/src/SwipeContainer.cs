@@ -1,5 +1,6 @@
 using Android.Content;
 using Android.Util;
+using Android.Views;
 using Android.Widget;
 
 namespace WELVAVEX.Multimeter
@@ -9,8 +10,6 @@ namespace WELVAVEX.Multimeter
 	/// </summary>
 	public class SwipeContainer : RelativeLayout
 	{
-		private bool opened = true;
-
 		public SwipeContainer(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
 		}
@@ -20,18 +19,13 @@ namespace WELVAVEX.Multimeter
 		/// </summary>
 		public bool AnimatedOpened
 		{
-			get { return opened; }
+			get { return Visibility == ViewStates.Visible; }
 			set { SetOpened(value, true); }
-		}
-
-		public override bool IsShown
-		{
-			get { return opened && base.IsShown; }
 		}
 
 		public void SetOpened(bool opened, bool animated)
 		{
-			this.opened = opened;
+			Visibility = opened ? ViewStates.Visible : ViewStates.Gone;
 		}
 	}
 }

@@ -465,11 +465,7 @@ namespace WELVAVEX.Multimeter
 							errorStopWatch.Start ();
 					}
 				}
-				try {
-					DeviceManager.Instance.DispatchEvent ();
-				} catch(Exception ex) {
-					Console.WriteLine ("Dispatch: Caught exception: " + ex.Message);
-				}
+				DeviceManager.Instance.DispatchEvent ();
 				Thread.Sleep(INTERVAL);
 			}
 		}

@@ -95,6 +95,9 @@ namespace WELVAVEX.AndroidHost
                     ConnectivityManager.WifiConnected = w[1] == "on";
                     activity.SendBroadcast(new Intent("android.net.wifi.STATE_CHANGE").PutExtra("networkInfo", new NetworkInfo(w[1] == "on")));
                     break;
+                case "hotspot":
+                    activity.SendBroadcast(new Intent("android.net.wifi.WIFI_AP_STATE_CHANGED").PutExtra("wifi_state", w[1] == "on" ? 13 : 11));
+                    break;
                 case "bluetooth":
                     if (w[1] == "on")
                         BluetoothAdapter.DefaultAdapter.Enable();
@@ -113,6 +116,7 @@ namespace WELVAVEX.AndroidHost
                     }
                 case "reachable": Remote.Connector = w[1] == "on" ? Connector : null; break;
                 case "wait": Run(int.Parse(w[1])); return true;
+                case "rotate": activity.OnConfigurationChanged(new Android.Content.Res.Configuration()); break;
                 case "pause": Instrumentation.CallActivityOnPause(activity); break;
                 case "resume": Instrumentation.CallActivityOnResume(activity); break;
                 case "stop": Instrumentation.CallActivityOnStop(activity); break;

@@ -1,4 +1,4 @@
-// Stand-in for a measuring device: answers the byte protocol of shared/wire-protocol.md. Its
+// Stand-in for a measuring device: answers the byte protocol the library's device classes speak. Its
 // owner (host or test) sets the device type, the sensor boxes and what is present on the inputs;
 // readings are computed from those values.
 using System;
@@ -46,7 +46,6 @@ namespace WELVAVEX.Device
         {
             Type = type;
             HardwareVersion = hardwareVersion;
-            MeanTime = 100;
             Voltage = new Signal[2];
             Current = new Signal[2];
             SensorBoxes = new int[2];

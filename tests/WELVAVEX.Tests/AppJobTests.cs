@@ -191,20 +191,26 @@ namespace WELVAVEX.Tests
             {
                 Assert.Contains("background=button_play", host.Screen("pause"));
                 Assert.Contains("background=button_pause", host.Screen("resume"));
+                string screen = host.Screen("rotate");
+                Assert.Contains("background=button_pause", screen);
+                Assert.Contains("max=250 V", screen);
+                Assert.Contains("row 0 0: CASSY 3", screen);
                 Assert.Contains("max=10 V", host.Screen("pause", "stop"));
-                string screen = host.Screen("restart", "wait 1500");
+                screen = host.Screen("restart", "wait 1500");
                 Assert.Contains("max=250 V", screen);
                 Assert.Contains("background=button_pause", screen);
             }
         }
     
         [Fact]
-        public void WifiOffRemovesTheNetworkGroupAndOnBringsItBack()
+        public void WifiOrHotspotOffRemovesTheNetworkGroupAndOnBringsItBack()
         {
             using (var host = new HostProcess(3, HostProcess.NewDataFolder()))
             {
                 Assert.Contains("group 2: Network", host.Screen("touch"));
                 Assert.DoesNotContain("Network", host.Screen("wifi off"));
+                Assert.Contains("group 2: Network", host.Screen("hotspot on"));
+                Assert.DoesNotContain("Network", host.Screen("hotspot off"));
                 Assert.Contains("group 2: Network", host.Screen("wifi on"));
             }
         }

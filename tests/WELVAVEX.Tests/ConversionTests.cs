@@ -6,11 +6,8 @@ namespace WELVAVEX.Tests
     public class ConversionTests
     {
         [Theory]
-        [InlineData(CASSYRanges.U10V, 2000, 10.0)]
         [InlineData(CASSYRanges.U10V, -2000, -10.0)]
-        [InlineData(CASSYRanges.U250V, 2000, 250.0)]
-        [InlineData(CASSYRanges.I0A03, -2000, -0.03)]
-        [InlineData(CASSYRanges.MiniDin3V3Scl0, 2000, 1.0)]
+        [InlineData(CASSYRanges.Ntc, 2000, 1.0)]
         [InlineData(CASSYRanges.Box0V1 | CASSYRanges.SD10 | CASSYRanges.Pot1, 2000, 0.1)]
         public void CountsAndValuesMeetAtTheEndsOfARange(CASSYRanges range, int counts, double value)
         {

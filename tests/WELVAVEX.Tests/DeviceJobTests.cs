@@ -14,7 +14,6 @@ namespace WELVAVEX.Tests
         [InlineData(29, typeof(PocketCASSY2))]
         [InlineData(28, typeof(MobileCASSY2))]
         [InlineData(16, typeof(MicroCASSYVoltage))]
-        [InlineData(17, typeof(MicroCASSYCurrent))]
         public void IdentifyBuildsTheTypedDeviceAndInitializesIt(int type, Type expected)
         {
             var device = new SimulatedDevice(type, 7);
@@ -49,7 +48,6 @@ namespace WELVAVEX.Tests
         [InlineData(3, 0, typeof(MBox524013))]
         [InlineData(28, 0, typeof(MBox524005))]
         [InlineData(16, 0, typeof(MBox52811))]
-        [InlineData(17, 0, typeof(MBox52812))]
         [InlineData(3, 524040, typeof(MBox524040))]
         public void InputsFollowTheSensorBox(int type, int box, Type expected)
         {

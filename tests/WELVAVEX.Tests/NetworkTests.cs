@@ -51,10 +51,17 @@ namespace WELVAVEX.Tests
             Assert.True(Until(() => Main.FindViewById<TextView>(Resource.Id.ServeringTextView).Text == "Shared with 127.0.0.1"));
         }
 
+        /// <summary>Sharing on, with the measurement's switches locked while it lasts.</summary>
         public void Share()
         {
             Main.RunOnUiThread(() => Main.Sharing = true);
             Assert.True(Until(() => Main.Device.Sharing));
+            Assert.False(SwitchesEnabled);
+        }
+
+        bool SwitchesEnabled
+        {
+            get { return Main.FindViewById(Resource.Id.enableVoltageMeasurement).Enabled && Main.FindViewById(Resource.Id.switchMeasurement).Enabled; }
         }
 
         /// <summary>When the client has left, sharing ends with a message and the device is connected again.</summary>
@@ -62,6 +69,7 @@ namespace WELVAVEX.Tests
         {
             Assert.True(Until(() => !Main.Device.Sharing && Main.Device.IsConnected && Main.Device.IsRunning));
             Assert.Contains(Android.App.Instrumentation.ShownDialogs, d => d.Message == "The network connection was closed.");
+            Assert.True(SwitchesEnabled);
             Host.Execute("touch");
         }
     }

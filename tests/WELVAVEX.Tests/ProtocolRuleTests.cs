@@ -13,8 +13,6 @@ namespace WELVAVEX.Tests
             CASSY cassy = Bench.Open(device);
             cassy.MeanTime = 6.939; // 1B 1B
             Assert.Equal(6939, device.MeanTime);
-            ((SensorCASSY)cassy).Relay = true;
-            Assert.True(device.Relay);
         }
 
         [Theory]

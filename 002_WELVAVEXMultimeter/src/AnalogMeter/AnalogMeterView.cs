@@ -491,8 +491,8 @@ namespace WELVAVEX.Multimeter.AnalogMeter
 			// The total minor-tick count for one side of the scale. For example, Maximum 10,
 			// NumberDistance 2, SmallDivs 5 and LargeDivs 2 give 50 ticks.
 			int divs = (int)(range.Maximum / range.NumberDistance * range.SmallDivs * range.LargeDivs);
-			// Minimal and Manual draw 0 through divs across the whole arc. Maximum draws -divs
-			// through 0. Default draws both sides of a centred zero.
+			// Left and Manual draw 0 through divs across the whole arc. Right draws -divs
+			// through 0. Center draws both sides of a centred zero.
 			for (int i = (measurement == Measurement.Manual || origin == Origin.Left) ? 0 : -divs;
 				 i <= ((!(measurement == Measurement.Manual || origin == Origin.Left)) && origin == Origin.Right ? 0 : divs);
 				 i++)
@@ -690,7 +690,7 @@ namespace WELVAVEX.Multimeter.AnalogMeter
 			public override bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY)
 			{
 				IsScrolling = false;
-				// A horizontal fling steps the origin Minimal ↔ Default ↔ Maximum. It goes no
+				// A horizontal fling steps the origin Left ↔ Center ↔ Right. It goes no
 				// further at either end.
 				if (Math.Abs(velocityX) > 2 * Math.Abs(velocityY))
 				{
