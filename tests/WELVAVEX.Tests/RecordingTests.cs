@@ -37,6 +37,26 @@ namespace WELVAVEX.Tests
         }
 
         [Fact]
+        public void RepeatedSlowRecordingsEachTakeValuesAtTheIntervalAskedFor()
+        {
+            var device = new SimulatedDevice(3);
+            device.Voltage[0] = new Signal(1);
+            CASSYQuantity u;
+            CASSYIOs inputs = Bench.Select(Bench.Open(device), 0, out u);
+            inputs.MeasurementMode = MeasurementMode.SlowOscilloscope;
+            inputs.OscilloscopeInterval = 0.5;
+            for (int recording = 0; recording < 2; recording++)
+            {
+                Assert.Equal(OscilloscopeError.None, inputs.StartOscilloscope());
+                Thread.Sleep(300);
+                Assert.True(inputs.OscilloscopeElapsedTime > 0.2, "elapsed: " + inputs.OscilloscopeElapsedTime);
+                Thread.Sleep(950);
+                inputs.StopOscilloscope();
+                Assert.Equal(new[] { 0, 0.5, 1 }, inputs.GetTimes().Select(t => System.Math.Round(t, 1)));
+            }
+        }
+
+        [Fact]
         public void SetupWrittenAsXmlReadsBackTheSame()
         {
             var device = new SimulatedDevice(3);

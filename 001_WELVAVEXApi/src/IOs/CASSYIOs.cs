@@ -2003,7 +2003,6 @@ namespace WELVAVEX.Api.IOs
             oscilloscopeTimer.Interval = Math.Min(
                 10, (int)Math.Round(1000 * OscilloscopeInterval));
             oscilloscopeTimer.MinInterval = 2;
-            oscilloscopeTimer.Enabled = true;
 
             oscilloscopeWatch.Reset();
 
@@ -2017,6 +2016,7 @@ namespace WELVAVEX.Api.IOs
                 -OscilloscopeInterval / 10 - 0.002;
             if (nextTime < -0.05)
                 nextTime = -0.05;
+            oscilloscopeTimer.Enabled = true;
         }
 
         private void oscilloscopeTimer_ThreadedTick(object sender, TimerEventArgs e)
