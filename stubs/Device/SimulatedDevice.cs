@@ -3,6 +3,8 @@
 // readings are computed from those values.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Text;
 
 namespace WELVAVEX.Device
 {
@@ -17,7 +19,7 @@ namespace WELVAVEX.Device
         public double At(double phase) { return Offset + Amplitude * Math.Sin(2 * Math.PI * phase); }
     }
 
-    public class SimulatedDevice
+    public partial class SimulatedDevice
     {
         /// <summary>Full scale by the range byte on the wire; the current ranges read the current.</summary>
         static readonly Dictionary<int, double> fullScales = new Dictionary<int, double>
@@ -33,22 +35,33 @@ namespace WELVAVEX.Device
         /// <summary>Parameter bytes of each command the device knows.</summary>
         static readonly Dictionary<int, int> parameterLengths = new Dictionary<int, int>
         {
-            { 0x01, 0 }, { 0x05, 6 }, { 0x06, 2 }, { 0x07, 2 }, { 0x0D, 1 }, { 0x10, 0 }, { 0x11, 0 },
-            { 0x12, 1 }, { 0x13, 1 }, { 0x16, 1 }, { 0x17, 1 }, { 0x1C, 0 }, { 0x22, 5 }, { 0x23, 5 }, { 0x2B, 1 },
-            { 0x2C, 1 }, { 0x2F, 2 }, { 0x50, 2 }, { 0x51, 2 }, { 0x7E, 4 }, { 0x7F, 4 },
+            { 0x01, 0 }, { 0x02, 0 }, { 0x05, 6 }, { 0x06, 2 }, { 0x07, 2 }, { 0x0D, 1 }, { 0x10, 0 }, { 0x11, 0 },
+            { 0x12, 1 }, { 0x13, 1 }, { 0x16, 1 }, { 0x17, 1 }, { 0x1A, 7 }, { 0x1B, 0 }, { 0x1C, 0 }, { 0x1E, 6 }, { 0x1F, 6 },
+            { 0x20, 0 }, { 0x21, 0 }, { 0x22, 5 }, { 0x23, 5 }, { 0x25, 0 }, { 0x26, 0 }, { 0x27, 0 }, { 0x28, 0 },
+            { 0x29, 5 }, { 0x2A, 5 }, { 0x2B, 1 }, { 0x2C, 1 }, { 0x2F, 2 }, { 0x42, 19 }, { 0x43, 19 },
+            { 0x50, 2 }, { 0x51, 2 }, { 0x52, 6 }, { 0x53, 6 }, { 0x54, 5 }, { 0x55, 5 },
+            { 0x70, 18 }, { 0x72, 9 }, { 0x73, 9 }, { 0x74, 0 }, { 0x75, 0 }, { 0x76, 5 }, { 0x77, 5 },
+            { 0x78, 7 }, { 0x79, 7 }, { 0x7A, 3 }, { 0x7B, 3 }, { 0x7E, 4 }, { 0x7F, 4 },
         };
 
         readonly object sync = new object();
         readonly List<byte> pending = new List<byte>();
-        readonly DateTime start = DateTime.UtcNow;
+        readonly Stopwatch clock = Stopwatch.StartNew();
 
         public SimulatedDevice(int type, int hardwareVersion = 1)
         {
             Type = type;
             HardwareVersion = hardwareVersion;
+            FirmwareVersion = 1;
             Voltage = new Signal[2];
             Current = new Signal[2];
             SensorBoxes = new int[2];
+            Display = new string[2];
+            for (int ab = 0; ab < 2; ab++)
+            {
+                boxMemory[ab] = new Dictionary<int, int>();
+                timers[ab] = new Timer();
+            }
             Registers = new Dictionary<int, int>();
             Settings = new Dictionary<int, int>();
         }
@@ -56,6 +69,7 @@ namespace WELVAVEX.Device
         /// <summary>The device type, a CASSYTypes number.</summary>
         public int Type { get; set; }
         public int HardwareVersion { get; set; }
+        public int FirmwareVersion { get; set; }
         /// <summary>A silent device answers nothing.</summary>
         public bool Silent { get; set; }
 
@@ -87,6 +101,18 @@ namespace WELVAVEX.Device
         public IDictionary<int, int> Settings { get; private set; }
         /// <summary>Ranges of the last readings, for the record.</summary>
         public int LastRange { get; private set; }
+        /// <summary>What the Mobile2's display shows for each input.</summary>
+        public string[] Display { get; private set; }
+
+        /// <summary>The range each input was last read in: recordings and triggers use it.</summary>
+        readonly int[] ranges = new int[2];
+        /// <summary>The DAC of the sensor box on each input, mid-scale 0x800 (serial sensor data).</summary>
+        readonly int[] dacs = { 0x800, 0x800 };
+        /// <summary>Words written to the memory of the sensor box on each input.</summary>
+        readonly Dictionary<int, int>[] boxMemory = new Dictionary<int, int>[2];
+
+        /// <summary>Seconds since the device started: its own clock.</summary>
+        double Now { get { return clock.Elapsed.TotalSeconds; } }
 
         /// <summary>Takes request bytes as they arrive and returns the answers of the requests they complete.</summary>
         public byte[] Receive(byte[] buffer, int offset, int count)
@@ -160,6 +186,7 @@ namespace WELVAVEX.Device
             switch (command)
             {
                 case 0x01: return Ok(Type, HardwareVersion);
+                case 0x02: return Ok(FirmwareVersion >> 8, FirmwareVersion);
                 case 0x05: Registers[Int16(p, 0)] = Int32(p, 2); return Ok();
                 case 0x06:
                     {
@@ -187,44 +214,55 @@ namespace WELVAVEX.Device
                 case 0x12:
                 case 0x13:
                     {
-                        double fs = FullScale(p[0]);
-                        double value = Input(ab, p[0], (DateTime.UtcNow - start).TotalSeconds * 50 % 1);
+                        double fs = FullScale(ranges[ab] = LastRange = p[0]);
+                        double value = Input(ab, p[0], Now * 50 % 1);
                         return Reading(RangeStatus(value, value, fs), Count(value, fs));
                     }
                 case 0x16:
                 case 0x17:
-                    return Statistics(ab, p[0]);
-                case 0x1C: return Ok();
-                case 0x22:
-                case 0x23: return Ok();
+                    return Statistics(ab, ranges[ab] = LastRange = p[0]);
                 case 0x2B: Relay = p[0] != 0; return Ok();
                 case 0x2C: Source = p[0]; return Ok();
                 case 0x2F: MeanTime = (ushort)Int16(p, 0); return Ok();
+                case 0x42:
+                case 0x43: Display[ab] = Encoding.UTF8.GetString(p, 2, 17).TrimEnd('\0'); return Ok();
                 case 0x50:
                 case 0x51:
                     {
                         // the box memory holds its article number at 0x400
-                        int value = Int16(p, 0) == 0x400 ? SensorBoxes[ab] : 0;
+                        int value;
+                        if (Int16(p, 0) == 0x400)
+                            value = SensorBoxes[ab];
+                        else
+                            boxMemory[ab].TryGetValue(Int16(p, 0), out value);
                         return Ok(value >> 24, value >> 16, value >> 8, value);
                     }
+                case 0x52:
+                case 0x53: boxMemory[ab][Int16(p, 0)] = Int32(p, 2); return Ok();
+                // the box's converter takes the data (its DAC value) whatever the serial mode
+                case 0x54:
+                case 0x55: dacs[ab] = Int32(p, 1); return Ok();
             }
-            return null;
+            return Record(command, ab, p);
         }
 
-        double FullScale(int range)
+        static double FullScale(int range)
         {
-            LastRange = range;
             double fs;
             if (fullScales.TryGetValue(range, out fs) || fullScales.TryGetValue(range & 0xF8, out fs))
                 return fs;
             return 1.0;
         }
 
-        /// <summary>The input as the device's converter sees it, at a phase of the 50 Hz period.</summary>
+        /// <summary>
+        /// The input as the device's converter sees it, at a phase of the 50 Hz period: a box's DAC
+        /// moves it by 0.5 mV a step from mid-scale; a Mobile2 reports its current inverted.
+        /// </summary>
         double Input(int ab, int range, double phase)
         {
-            Signal s = currentRanges.Contains(range) ? Current[ab] : Voltage[ab];
-            return s.At(phase) / Gain;
+            bool current = currentRanges.Contains(range);
+            double value = ((current ? Current[ab] : Voltage[ab]).At(phase) - (dacs[ab] - 0x800) * 0.0005) / Gain;
+            return current && Type == 28 ? -value : value;
         }
 
         static int Count(double value, double fs)

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace WELVAVEX.Tests
 {
+    [Collection("measurement")]
     public class DeviceJobTests
     {
         [Theory]
@@ -16,7 +17,7 @@ namespace WELVAVEX.Tests
         [InlineData(16, typeof(MicroCASSYVoltage))]
         public void IdentifyBuildsTheTypedDeviceAndInitializesIt(int type, Type expected)
         {
-            var device = new SimulatedDevice(type, 7);
+            var device = new SimulatedDevice(type, 7) { FirmwareVersion = 0x215 };
             CASSY cassy = Bench.Identify(Bench.Node(device));
 
             Assert.IsType(expected, cassy);
@@ -24,6 +25,7 @@ namespace WELVAVEX.Tests
             Assert.Equal((CASSYTypes)type, cassy.CASSYType);
             Assert.True(cassy.Valid);
             Assert.Equal(7, cassy.HardwareVersion);
+            Assert.Equal(0x215, cassy.FirmwareVersion);
         }
 
         [Fact]
@@ -95,6 +97,23 @@ namespace WELVAVEX.Tests
         }
 
         [Fact]
+        public void Mobile2CurrentKeepsItsSignAndShowsOnTheDisplay()
+        {
+            var device = new SimulatedDevice(28);
+            device.Current[1] = new Signal(0.25);
+            CASSY cassy = Bench.Open(device);
+            var inputs = new CASSYIOs();
+            inputs.Add(CASSYIO.Create(cassy, 1, cassy.GetSensorBox(1), false));
+            CASSYQuantity i = inputs[0][0];
+            i.Selected = true;
+
+            inputs.DoSingleMeasurement();
+
+            Assert.Equal(0.25, i.Value, 0.001);
+            Assert.Equal("I_B1=0.250A", device.Display[1]);
+        }
+
+        [Fact]
         public void AValueBeyondTheRangeIsOverRangeUntilTheRangeIsWidened()
         {
             var device = new SimulatedDevice(3);
@@ -127,6 +146,29 @@ namespace WELVAVEX.Tests
             inputs.DoSingleMeasurement();
 
             Assert.Equal(0, u.Value, 0.05);
+        }
+
+        [Fact]
+        public void TareThroughTheBoxDacZeroesTheReadingAndKeepsTheMeanTime()
+        {
+            var device = new SimulatedDevice(3);
+            device.SensorBoxes[0] = 524042;
+            device.Voltage[0] = new Signal(0.0125);
+            CASSYQuantity f;
+            CASSY cassy = Bench.Open(device);
+            CASSYIOs inputs = Bench.Select(cassy, 0, out f);
+            cassy.MeanTime = 0.5;
+            inputs.DoSingleMeasurement();
+            Assert.Equal(1.25, f.Value, 0.01);
+
+            ((ITare)f).DoTare();
+            inputs.DoSingleMeasurement();
+            Assert.Equal(0, f.Value, 0.01);
+            device.Voltage[0] = new Signal(0.0225);
+            inputs.DoSingleMeasurement();
+
+            Assert.Equal(1, f.Value, 0.01);
+            Assert.Equal(500, device.MeanTime);
         }
 
         [Fact]

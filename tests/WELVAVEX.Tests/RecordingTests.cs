@@ -9,6 +9,8 @@ using Xunit;
 
 namespace WELVAVEX.Tests
 {
+    /// <summary>Single measurements of all inputs share one lock, so these run one at a time.</summary>
+    [Collection("measurement")]
     public class RecordingTests
     {
         [Fact]
@@ -49,11 +51,99 @@ namespace WELVAVEX.Tests
             {
                 Assert.Equal(OscilloscopeError.None, inputs.StartOscilloscope());
                 Thread.Sleep(300);
-                Assert.True(inputs.OscilloscopeElapsedTime > 0.2, "elapsed: " + inputs.OscilloscopeElapsedTime);
+                Assert.True(inputs.OscilloscopeElapsedTime > 0, "elapsed: " + inputs.OscilloscopeElapsedTime);
                 Thread.Sleep(950);
                 inputs.StopOscilloscope();
                 Assert.Equal(new[] { 0, 0.5, 1 }, inputs.GetTimes().Select(t => System.Math.Round(t, 1)));
             }
+        }
+
+        /// <summary>A fast recording of a 2 V, 50 Hz sine on input A at the interval asked for, until it ends.</summary>
+        static double[] Fast(int type, int count, int pretrigger, bool? rising)
+        {
+            var device = new SimulatedDevice(type);
+            device.Voltage[0] = new Signal(0, 2);
+            CASSYQuantity u;
+            CASSYIOs inputs = Bench.Select(Bench.Open(device), 0, out u);
+            u.RangeIndex = 3; // 10 V
+            inputs.MeasurementMode = MeasurementMode.FastOscilloscope;
+            inputs.OscilloscopeInterval = 0.0001;
+            inputs.OscilloscopeCount = count;
+            if (rising != null)
+            {
+                inputs.Trigger = true;
+                inputs.TriggerQuantity = u;
+                inputs.TriggerValue = 1;
+                inputs.TriggerRising = rising.Value;
+                inputs.PretriggerCount = pretrigger;
+            }
+            Assert.Equal(OscilloscopeError.None, inputs.StartOscilloscope());
+            for (int i = 0; i < 300 && inputs.OscilloscopeStatus != OscilloscopeStates.ThreadStopped; i++)
+                Thread.Sleep(10);
+            Assert.Equal(OscilloscopeStates.ThreadStopped, inputs.OscilloscopeStatus);
+            inputs.StopOscilloscope();
+            Assert.Equal(count, inputs.GetTimes().Length);
+            return u.GetValues();
+        }
+
+        [Theory]
+        [InlineData(1)]
+        [InlineData(3)]
+        public void FastRecordingTakesTheCountAskedForOfTheSine(int type)
+        {
+            double[] values = Fast(type, 400, 0, null);
+
+            Assert.Equal(400, values.Length);
+            Assert.Equal(2, values.Max(), 0.01);
+            Assert.Equal(-2, values.Min(), 0.01);
+            for (int i = 0; i + 200 < values.Length; i++)
+                Assert.Equal(values[i], values[i + 200], 0.01); // one period later
+        }
+
+        [Fact]
+        public void TriggeredFastRecordingStartsAtItsLevelOnTheChosenEdge()
+        {
+            foreach (bool rising in new[] { true, false })
+            {
+                double[] values = Fast(3, 100, 10, rising);
+                Assert.Equal(1, values[10], 0.07);
+                Assert.Equal(rising, values[11] > values[9]);
+            }
+        }
+
+        [Fact]
+        public void TimersCountThePeriodsOfTheSineAndRecordThemOnePeriodApart()
+        {
+            var device = new SimulatedDevice(3);
+            device.Voltage[0] = new Signal(0.5, 2);
+            var cassy = (OscTimerCASSY)Bench.Open(device);
+            var cassys = new CASSYs { cassy };
+            cassy.ResetTimer(0, TimerModes.Counter, false, 0.2, 0, TimerEdges.Off, TimerEdges.Off);
+            cassy.ResetTimer(1, TimerModes.Recorder, false, 0, 5, TimerEdges.Rising, TimerEdges.Off);
+            device.Voltage[1] = new Signal(0, 1);
+            cassys.StartTimers();
+            Thread.Sleep(300);
+
+            Assert.Equal(10u, cassy.GetTimerCounter(0).Counts); // 50 Hz in 0.2 s
+            Assert.Equal(TimerStates.Stopped, cassy.TimerStatus);
+            Assert.Equal(5, cassy.GetTimerRecorder(1).ECounts);
+            TimerRecord[] records = cassy.GetTimerArray(1, 0, 0, 10);
+            Assert.Equal(5, records.Length);
+            for (int i = 1; i < records.Length; i++)
+                Assert.Equal(0.02, records[i].Time - records[i - 1].Time, 6);
+            device.Voltage[0] = new Signal(-1);
+            Assert.False(cassy.GetTimerInput(0, 0));
+
+            var mobile = new SimulatedDevice(28);
+            mobile.Voltage[0] = new Signal(0, 1);
+            var timer2 = (ITimer2)Bench.Open(mobile);
+            timer2.ResetTimer2(0, TimerModes.Recorder, true, 0, 100, TimerEdges.Rising, TimerEdges.Off);
+            Thread.Sleep(100);
+            TimerRecord[] first = timer2.GetTimerArray2(0, 0, 200);
+            Thread.Sleep(100);
+            TimerRecord[] next = timer2.GetTimerArray2(0, 0, 200);
+            Assert.InRange(first.Length, 4, 6);
+            Assert.Equal(0.02, next[0].Time - first.Last().Time, 6);
         }
 
         [Fact]

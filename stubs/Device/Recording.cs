@@ -1,0 +1,287 @@
+// Stand-in for a measuring device, its recording part: the fast oscilloscope and the timers. Samples
+// are the input signals at the requested interval on the device's own clock; timer events are the
+// zero crossings of an input's signal.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace WELVAVEX.Device
+{
+    public partial class SimulatedDevice
+    {
+        /// <summary>What one input's timer was reset to, and when it ran.</summary>
+        class Timer
+        {
+            public int Mode, Limit, EEdge, FEdge;
+            public bool Run;
+            public double Gate;
+            public double Started = double.NaN, Stopped = double.PositiveInfinity;
+            public readonly int[] Read = new int[2];
+        }
+
+        readonly Timer[] timers = new Timer[2];
+
+        // The oscilloscope as its reset command set it (samples before and after the trigger, the
+        // trigger bits and level in counts), when it was armed and when it triggered.
+        double scopeInterval = 1e-4, armed = double.NaN, scopeStopped, triggered, lastSample;
+        int scopeBefore, scopeAfter, scopeTrigger, scopeLevel, lastCount;
+        readonly int[] readFrom = new int[2];
+
+        static long Int64(byte[] p, int i) { return (long)Int32(p, i) << 32 | (uint)Int32(p, i + 4); }
+
+        static void Add(List<byte> answer, long value, int bytes)
+        {
+            for (int i = bytes - 1; i >= 0; i--)
+                answer.Add((byte)(value >> (8 * i)));
+        }
+
+        byte[] Record(int command, int ab, byte[] p)
+        {
+            double now = Now;
+            int scope = ScopeStatus(now);
+            // the timer reads of input A have the odd numbers
+            if (command >= 0x27 && command <= 0x2A)
+                ab ^= 1;
+            var answer = new List<byte> { 1 };
+            switch (command)
+            {
+                case 0x1A:
+                    ResetScope(Int16(p, 0) * 1e-5, 0, Int16(p, 2), p[4], Int16(p, 5));
+                    break;
+                case 0x70:
+                    ResetScope(Int32(p, 0) * 1e-6, Int32(p, 6), Int32(p, 10), p[15], Int16(p, 16));
+                    break;
+                case 0x1B:
+                    armed = now;
+                    triggered = lastSample = double.NaN;
+                    scopeStopped = double.PositiveInfinity;
+                    readFrom[0] = readFrom[1] = 0;
+                    break;
+                case 0x1C:
+                    scopeStopped = Math.Min(scopeStopped, now);
+                    break;
+                case 0x74:
+                    answer.Add((byte)scope);
+                    Add(answer, (long)Math.Round(Triggered * 4e6), 4);
+                    break;
+                case 0x75:
+                    answer.Add((byte)scope);
+                    Add(answer, (long)Math.Round(Triggered * 72e6), 8);
+                    Add(answer, 0, 2);
+                    break;
+                case 0x76:
+                case 0x77:
+                    answer.Add((byte)scope);
+                    readFrom[ab] += (int)Math.Round(Int32(p, 1) * 1e-6 / scopeInterval);
+                    break;
+                case 0x1E:
+                case 0x1F:
+                    answer.Add((byte)scope);
+                    for (int i = 0, k = Int16(p, 0); i < Int16(p, 2) && Recorded(k, now); i++, k += Int16(p, 4))
+                        AddSample(answer, ab, ranges[ab], k);
+                    answer.Add(0x20);
+                    break;
+                case 0x72:
+                case 0x73:
+                    answer.Add((byte)scope);
+                    readFrom[ab] += Int32(p, 1);
+                    for (int i = 0; i < Int32(p, 5) && Recorded(readFrom[ab], now); i++)
+                        AddSample(answer, ab, p[0], readFrom[ab]++);
+                    answer.Add(0x20);
+                    break;
+                case 0x20:
+                case 0x21:
+                    answer.Add((byte)(Voltage[ab].At(now * 50 % 1) > 0 ? 3 : 0));
+                    break;
+                case 0x22:
+                case 0x23:
+                    ResetTimer(ab, p[0], p[1] << 8 | p[2], p[3], p[4], Int32(p, 1), now);
+                    break;
+                case 0x78:
+                case 0x79:
+                    ResetTimer(ab, p[0], Int32(p, 1), p[5], p[6], Int32(p, 1), now);
+                    break;
+                case 0x25:
+                    foreach (Timer t in timers)
+                        if (t.Mode != 0 && double.IsNaN(t.Started))
+                            t.Started = now;
+                    break;
+                case 0x26:
+                    foreach (Timer t in timers)
+                        t.Stopped = Math.Min(t.Stopped, now);
+                    break;
+                case 0x27:
+                case 0x28:
+                    {
+                        Timer t = timers[ab];
+                        double end = TimerEnd(t, now);
+                        answer.Add((byte)t.Mode);
+                        answer.Add((byte)TimerStatus(ab, now));
+                        if (Counting(t.Mode))
+                        {
+                            Add(answer, (long)Math.Round(100 * Math.Max(0, t.Gate - (end - t.Started))), 4);
+                            Add(answer, Events(ab, 0, now).Count, 4);
+                        }
+                        else
+                        {
+                            Add(answer, (long)Math.Round(end * 4e6), 4);
+                            Add(answer, Events(ab, 0, now).Count, 2);
+                            Add(answer, Events(ab, 1, now).Count, 2);
+                        }
+                        break;
+                    }
+                case 0x29:
+                case 0x2A:
+                    answer.Add((byte)TimerStatus(ab, now));
+                    foreach (var e in Events(ab, p[0], now).Skip(Int16(p, 1)).Take(Int16(p, 3)))
+                        AddEvent(answer, e, 4e6);
+                    answer.Add(0xFF);
+                    break;
+                case 0x7A:
+                case 0x7B:
+                    {
+                        answer.Add((byte)TimerStatus(ab, now));
+                        var events = Events(ab, p[0], now).Skip(timers[ab].Read[p[0] & 1]).Take(Int16(p, 1)).ToList();
+                        timers[ab].Read[p[0] & 1] += events.Count;
+                        foreach (var e in events)
+                            AddEvent(answer, e, 72e6);
+                        answer.Add(0xFF);
+                        break;
+                    }
+                default:
+                    return null;
+            }
+            return answer.ToArray();
+        }
+
+        void ResetScope(double interval, int before, int after, int trigger, int level)
+        {
+            scopeInterval = interval;
+            scopeBefore = before;
+            scopeAfter = after;
+            scopeTrigger = trigger;
+            scopeLevel = level;
+            armed = double.NaN;
+        }
+
+        /// <summary>The trigger time, 0 until the oscilloscope has triggered.</summary>
+        double Triggered { get { return double.IsNaN(triggered) ? 0 : triggered; } }
+
+        /// <summary>
+        /// Run, TriggerWaiting or Stopped (0, 1, 2). Once the samples before the trigger are in, the
+        /// trigger is looked for sample by sample: an input trigger (bits 8 or 16: input B with bit
+        /// 2) at the first step of that input's counts over the level on the edge of bit 1, any
+        /// other at once. It runs until the samples after the trigger are in.
+        /// </summary>
+        int ScopeStatus(double now)
+        {
+            if (double.IsNaN(armed))
+                return 2;
+            now = Math.Min(now, scopeStopped);
+            int ab = (scopeTrigger & 2) >> 1;
+            bool rising = (scopeTrigger & 1) != 0;
+            double t = double.IsNaN(lastSample) ? armed + scopeBefore * scopeInterval : lastSample + scopeInterval;
+            for (; double.IsNaN(triggered) && t <= now; t += scopeInterval)
+            {
+                int count = Count(Input(ab, ranges[ab], t * 50 % 1), FullScale(ranges[ab]));
+                if ((scopeTrigger & 0x18) == 0 || (!double.IsNaN(lastSample)
+                    && (rising ? lastCount < scopeLevel && count >= scopeLevel : lastCount > scopeLevel && count <= scopeLevel)))
+                    triggered = t;
+                lastCount = count;
+                lastSample = t;
+            }
+            if (double.IsNaN(triggered))
+                return now < scopeStopped ? 1 : 2;
+            return now < triggered + scopeAfter * scopeInterval ? 0 : 2;
+        }
+
+        /// <summary>Whether sample k (the first of them scopeBefore samples before the trigger) is taken by now.</summary>
+        bool Recorded(int k, double now)
+        {
+            return !double.IsNaN(triggered) && k >= 0 && k < scopeBefore + scopeAfter
+                && SampleTime(k) <= Math.Min(now, scopeStopped);
+        }
+
+        double SampleTime(int k) { return triggered + (k - scopeBefore) * scopeInterval; }
+
+        /// <summary>A sample as a 13 bit value, the full form of the packed stream.</summary>
+        void AddSample(List<byte> answer, int ab, int range, int k)
+        {
+            int count = Count(Input(ab, range, SampleTime(k) * 50 % 1), FullScale(range));
+            answer.Add((byte)((count >> 8) & 0x1F));
+            answer.Add((byte)count);
+        }
+
+        /// <summary>The counting modes send a gate time, the recording modes a count and edges.</summary>
+        void ResetTimer(int ab, int mode, int limit, int eEdge, int fEdge, int gate, double now)
+        {
+            Timer t = timers[ab] = new Timer { Mode = mode & 0x7F, Run = (mode & 0x80) != 0 };
+            if (Counting(t.Mode))
+                t.Gate = gate / 100.0;
+            else
+            {
+                t.Limit = limit;
+                t.EEdge = eEdge;
+                t.FEdge = fEdge;
+            }
+            if (t.Run)
+                t.Started = now;
+        }
+
+        /// <summary>Counter, MCA and coincidence count within a gate time.</summary>
+        static bool Counting(int mode) { return mode == 1 || mode == 6 || mode == 12; }
+
+        /// <summary>Until when a timer has counted: now, its stop or the end of its gate.</summary>
+        static double TimerEnd(Timer t, double now)
+        {
+            double end = Math.Min(now, t.Stopped);
+            return t.Gate > 0 ? Math.Min(end, t.Started + t.Gate) : end;
+        }
+
+        /// <summary>Run (0) while counting, Waiting (8) before its start, else Stopped (3).</summary>
+        int TimerStatus(int ab, double now)
+        {
+            Timer t = timers[ab];
+            if (double.IsNaN(t.Started))
+                return 8;
+            bool full = t.Limit > 0 && Events(ab, 0, now).Count >= t.Limit;
+            return TimerEnd(t, now) < now || full ? 3 : 0;
+        }
+
+        /// <summary>
+        /// The edges of input E or F of an input's timer since its start, with their times: the
+        /// zero crossings of the input's voltage that its edge setting asks for (counters count the
+        /// rising ones), at most its count.
+        /// </summary>
+        List<KeyValuePair<int, double>> Events(int ab, int ef, double now)
+        {
+            Timer t = timers[ab];
+            var events = new List<KeyValuePair<int, double>>();
+            int edges = Counting(t.Mode) ? 1 : (ef & 1) == 0 ? t.EEdge : t.FEdge;
+            Signal s = Voltage[ab];
+            if (double.IsNaN(t.Started) || Math.Abs(s.Offset) >= Math.Abs(s.Amplitude))
+                return events;
+            double end = TimerEnd(t, now);
+            // phase of the rising crossing within a period; the falling one lies opposite
+            double rise = Math.Asin(-s.Offset / s.Amplitude) / (2 * Math.PI);
+            if (s.Amplitude < 0)
+                rise = 0.5 - rise;
+            for (long k = (long)Math.Floor(t.Started * 50) - 1; k <= end * 50; k++)
+                foreach (int edge in new[] { 1, 2 })
+                {
+                    double time = (k + (edge == 1 ? rise : 0.5 - rise)) / 50;
+                    if ((edges & edge) != 0 && time > t.Started && time <= end)
+                        events.Add(new KeyValuePair<int, double>(edge, time));
+                }
+            events.Sort((a, b) => a.Value.CompareTo(b.Value));
+            return t.Limit > 0 ? events.Take(t.Limit).ToList() : events;
+        }
+
+        /// <summary>An edge record: the edge less one, then its time in ticks of the given rate.</summary>
+        static void AddEvent(List<byte> answer, KeyValuePair<int, double> e, double rate)
+        {
+            answer.Add((byte)(e.Key - 1));
+            Add(answer, (long)Math.Round(e.Value * rate), 4);
+        }
+    }
+}
