@@ -1,6 +1,7 @@
 // Stand-in for a measuring device, its recording part: the fast oscilloscope and the timers. Samples
 // are the input signals at the requested interval on the device's own clock; timer events are the
-// zero crossings of an input's signal.
+// zero crossings of an input's signal, or the edges of the LIN frames on its bus; the MCA counts
+// the pulses on an input, and CAN frames are found on its bus.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -148,6 +149,47 @@ namespace WELVAVEX.Device
                         answer.Add(0xFF);
                         break;
                     }
+                case 0x3C:
+                case 0x3D:
+                    {
+                        answer.Add((byte)TimerStatus(ab, now));
+                        Dictionary<int, int> spectrum = Spectrum(ab, now);
+                        for (int j = 0; j < Int16(p, 2); j++)
+                        {
+                            int n = 0, c;
+                            for (int k = 0; k < Math.Max(1, (int)p[6]); k++)
+                                n += spectrum.TryGetValue(Int16(p, 0) + j * Int16(p, 4) + k, out c) ? c : 0;
+                            Add(answer, Math.Min(n, 0x1FFF), 2);
+                        }
+                        answer.Add(0x20);
+                        break;
+                    }
+                case 0x3E:
+                case 0x3F:
+                    {
+                        // the frames as CAN sends them: a start bit, the 11 bit id, RTR, IDE, r0, the
+                        // 4 bit length and the data; the first of the id asked for from the offset on
+                        var bits = new List<bool>();
+                        int found = -1;
+                        foreach (Frame f in Bus[ab])
+                        {
+                            bits.Add(false);
+                            if (found < 0 && bits.Count >= Int16(p, 0) && f.Id == Int16(p, 2))
+                                found = bits.Count;
+                            AddBits(bits, f.Id << 7 | f.Data.Length, 18);
+                            foreach (byte b in f.Data)
+                                AddBits(bits, b, 8);
+                        }
+                        int n = found < 0 ? 0 : Math.Min(p[4], bits.Count - found), skipped = found < 0 ? 0 : found - Int16(p, 0);
+                        answer.Add((byte)TimerStatus(ab, now));
+                        Add(answer, skipped, 2);
+                        answer.Add((byte)n);
+                        Add(answer, 2 * n, 2); // 500 kbit/s: 2 µs a bit
+                        Add(answer, skipped, 2);
+                        for (int k = 0; k < n; k += 8)
+                            answer.Add((byte)Enumerable.Range(0, Math.Min(8, n - k)).Sum(j => bits[found + k + j] ? 0x80 >> j : 0));
+                        break;
+                    }
                 default:
                     return null;
             }
@@ -218,7 +260,7 @@ namespace WELVAVEX.Device
             Timer t = timers[ab] = new Timer { Mode = mode & 0x7F, Run = (mode & 0x80) != 0 };
             if (Counting(t.Mode))
                 t.Gate = gate / 100.0;
-            else
+            else if (t.Mode != 7) // the coincidence MCA sends settings of its own
             {
                 t.Limit = limit;
                 t.EEdge = eEdge;
@@ -249,32 +291,90 @@ namespace WELVAVEX.Device
         }
 
         /// <summary>
-        /// The edges of input E or F of an input's timer since its start, with their times: the
-        /// zero crossings of the input's voltage that its edge setting asks for (counters count the
-        /// rising ones), at most its count.
+        /// The edges of input E or F of an input's timer since its start, with their times, that its
+        /// edge setting asks for (counters count the rising ones), at most its count.
         /// </summary>
         List<KeyValuePair<int, double>> Events(int ab, int ef, double now)
         {
             Timer t = timers[ab];
             var events = new List<KeyValuePair<int, double>>();
-            int edges = Counting(t.Mode) ? 1 : (ef & 1) == 0 ? t.EEdge : t.FEdge;
-            Signal s = Voltage[ab];
-            if (double.IsNaN(t.Started) || Math.Abs(s.Offset) >= Math.Abs(s.Amplitude))
+            if (double.IsNaN(t.Started))
                 return events;
+            int edges = Counting(t.Mode) ? 1 : (ef & 1) == 0 ? t.EEdge : t.FEdge;
             double end = TimerEnd(t, now);
+            foreach (var e in t.Mode == 10 ? LinEdges(ab, t.Started, end) : Crossings(ab, t.Started, end))
+                if ((edges & e.Key) != 0 && e.Value >= t.Started && e.Value <= end)
+                    events.Add(e);
+            events.Sort((a, b) => a.Value.CompareTo(b.Value));
+            return t.Limit > 0 ? events.Take(t.Limit).ToList() : events;
+        }
+
+        /// <summary>The zero crossings of an input's voltage, rising (1) and falling (2), around a time span.</summary>
+        IEnumerable<KeyValuePair<int, double>> Crossings(int ab, double from, double to)
+        {
+            Signal s = Voltage[ab];
+            if (Math.Abs(s.Offset) >= Math.Abs(s.Amplitude))
+                yield break;
             // phase of the rising crossing within a period; the falling one lies opposite
             double rise = Math.Asin(-s.Offset / s.Amplitude) / (2 * Math.PI);
             if (s.Amplitude < 0)
                 rise = 0.5 - rise;
-            for (long k = (long)Math.Floor(t.Started * 50) - 1; k <= end * 50; k++)
-                foreach (int edge in new[] { 1, 2 })
+            for (long k = (long)Math.Floor(from * 50) - 1; k <= to * 50; k++)
+            {
+                yield return new KeyValuePair<int, double>(1, (k + rise) / 50);
+                yield return new KeyValuePair<int, double>(2, (k + 0.5 - rise) / 50);
+            }
+        }
+
+        /// <summary>
+        /// The edges of the LIN frames on an input's bus, one frame each 10 ms from the given time on
+        /// and over again, at 19200 baud: a break of 13 dominant bits and a recessive one, then the
+        /// bytes 55, the id and the data, each a dominant start bit, its bits from the lowest (a 0
+        /// dominant) and a recessive stop bit. Dominant begins on a falling edge (2).
+        /// </summary>
+        IEnumerable<KeyValuePair<int, double>> LinEdges(int ab, double from, double to)
+        {
+            Frame[] frames = Bus[ab];
+            for (int slot = 0; frames.Length > 0 && from + slot * 0.01 <= to; slot++)
+            {
+                Frame f = frames[slot % frames.Length];
+                var dominant = Enumerable.Repeat(true, 13).Concat(new[] { false }).ToList();
+                foreach (byte b in new[] { (byte)0x55, (byte)f.Id }.Concat(f.Data))
                 {
-                    double time = (k + (edge == 1 ? rise : 0.5 - rise)) / 50;
-                    if ((edges & edge) != 0 && time > t.Started && time <= end)
-                        events.Add(new KeyValuePair<int, double>(edge, time));
+                    dominant.Add(true);
+                    for (int k = 0; k < 8; k++)
+                        dominant.Add((b >> k & 1) == 0);
+                    dominant.Add(false);
                 }
-            events.Sort((a, b) => a.Value.CompareTo(b.Value));
-            return t.Limit > 0 ? events.Take(t.Limit).ToList() : events;
+                for (int k = 0; k < dominant.Count; k++)
+                    if (dominant[k] != (k > 0 && dominant[k - 1]))
+                        yield return new KeyValuePair<int, double>(dominant[k] ? 2 : 1, from + slot * 0.01 + k / 19200.0);
+            }
+        }
+
+        /// <summary>
+        /// The MCA's spectrum: each kind of pulse in the channel of its height's count in the input's
+        /// range, as often as it arrived while the timer ran.
+        /// </summary>
+        Dictionary<int, int> Spectrum(int ab, double now)
+        {
+            Timer t = timers[ab];
+            var spectrum = new Dictionary<int, int>();
+            double time = double.IsNaN(t.Started) ? 0 : TimerEnd(t, now) - t.Started;
+            foreach (Pulse pulse in Pulses[ab])
+            {
+                int channel = Count(pulse.Height / Gain, FullScale(ranges[ab])), n;
+                spectrum.TryGetValue(channel, out n);
+                spectrum[channel] = n + (int)(pulse.Rate * time);
+            }
+            return spectrum;
+        }
+
+        /// <summary>The lowest bits of a value, the highest first.</summary>
+        static void AddBits(List<bool> bits, int value, int count)
+        {
+            for (int k = count - 1; k >= 0; k--)
+                bits.Add((value >> k & 1) != 0);
         }
 
         /// <summary>An edge record: the edge less one, then its time in ticks of the given rate.</summary>

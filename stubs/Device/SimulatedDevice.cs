@@ -1,6 +1,7 @@
 // Stand-in for a measuring device: answers the byte protocol the library's device classes speak. Its
 // owner (host or test) sets the device type, the sensor boxes and what is present on the inputs;
-// readings are computed from those values.
+// readings are computed from those values. Devices of a cascade share one link, each answering the
+// address of its place.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -19,6 +20,24 @@ namespace WELVAVEX.Device
         public double At(double phase) { return Offset + Amplitude * Math.Sin(2 * Math.PI * phase); }
     }
 
+    /// <summary>Pulses of one height in volts arriving on an input at a rate per second, for the MCA.</summary>
+    public struct Pulse
+    {
+        public double Height;
+        public double Rate;
+
+        public Pulse(double height, double rate) { Height = height; Rate = rate; }
+    }
+
+    /// <summary>A frame on the bus of an input: an identifier and its data bytes (CAN and LIN).</summary>
+    public struct Frame
+    {
+        public int Id;
+        public byte[] Data;
+
+        public Frame(int id, params byte[] data) { Id = id; Data = data; }
+    }
+
     public partial class SimulatedDevice
     {
         /// <summary>Full scale by the range byte on the wire; the current ranges read the current.</summary>
@@ -30,6 +49,8 @@ namespace WELVAVEX.Device
             { 0x20, 3 }, { 0x10, 2.5 }, { 0x08, 1 }, { 0x28, 0.3 }, { 0x48, 0.1 }, { 0x68, 0.03 }, { 0x40, 0.01 },
             { 0x60, 0.003 }, { 0x30, 3.3 }, { 0x38, 1 }, { 0x50, 0.33 }, { 0x18, 2.5 }, { 0x58, 1 }, { 0x78, 1 }, { 0x70, 0.1 },
         };
+        /// <summary>The address of each place in a cascade, the first device's at 1; 00 is every device's.</summary>
+        static readonly byte[] codes = { 0x00, 0xFF, 0xFE, 0xFC, 0xF8, 0xF0, 0xE0, 0xC0, 0x80 };
         static readonly HashSet<int> currentRanges = new HashSet<int> { 0x90, 0xB0, 0xD0, 0xF0, 0x97 };
 
         /// <summary>Parameter bytes of each command the device knows.</summary>
@@ -38,7 +59,9 @@ namespace WELVAVEX.Device
             { 0x01, 0 }, { 0x02, 0 }, { 0x05, 6 }, { 0x06, 2 }, { 0x07, 2 }, { 0x0D, 1 }, { 0x10, 0 }, { 0x11, 0 },
             { 0x12, 1 }, { 0x13, 1 }, { 0x16, 1 }, { 0x17, 1 }, { 0x1A, 7 }, { 0x1B, 0 }, { 0x1C, 0 }, { 0x1E, 6 }, { 0x1F, 6 },
             { 0x20, 0 }, { 0x21, 0 }, { 0x22, 5 }, { 0x23, 5 }, { 0x25, 0 }, { 0x26, 0 }, { 0x27, 0 }, { 0x28, 0 },
-            { 0x29, 5 }, { 0x2A, 5 }, { 0x2B, 1 }, { 0x2C, 1 }, { 0x2F, 2 }, { 0x42, 19 }, { 0x43, 19 },
+            { 0x29, 5 }, { 0x2A, 5 }, { 0x2B, 1 }, { 0x2C, 1 }, { 0x2F, 2 }, { 0x30, 3 }, { 0x31, 4 }, { 0x32, 10 },
+            { 0x33, 0 }, { 0x34, 0 }, { 0x35, 0 }, { 0x3C, 7 }, { 0x3D, 7 }, { 0x3E, 5 }, { 0x3F, 5 }, { 0x40, 3 }, { 0x41, 4 },
+            { 0x42, 19 }, { 0x43, 19 },
             { 0x50, 2 }, { 0x51, 2 }, { 0x52, 6 }, { 0x53, 6 }, { 0x54, 5 }, { 0x55, 5 },
             { 0x70, 18 }, { 0x72, 9 }, { 0x73, 9 }, { 0x74, 0 }, { 0x75, 0 }, { 0x76, 5 }, { 0x77, 5 },
             { 0x78, 7 }, { 0x79, 7 }, { 0x7A, 3 }, { 0x7B, 3 }, { 0x7E, 4 }, { 0x7F, 4 },
@@ -55,6 +78,8 @@ namespace WELVAVEX.Device
             FirmwareVersion = 1;
             Voltage = new Signal[2];
             Current = new Signal[2];
+            Pulses = new[] { new Pulse[0], new Pulse[0] };
+            Bus = new[] { new Frame[0], new Frame[0] };
             SensorBoxes = new int[2];
             Display = new string[2];
             for (int ab = 0; ab < 2; ab++)
@@ -72,11 +97,17 @@ namespace WELVAVEX.Device
         public int FirmwareVersion { get; set; }
         /// <summary>A silent device answers nothing.</summary>
         public bool Silent { get; set; }
+        /// <summary>The next device of a cascade, on the same link.</summary>
+        public SimulatedDevice Right { get; set; }
+        /// <summary>The name a Pocket2 gives itself over Bluetooth.</summary>
+        public string BluetoothName { get; set; }
 
         /// <summary>Article number of the sensor box on input A and B, 0 for none.</summary>
         public int[] SensorBoxes { get; private set; }
         public Signal[] Voltage { get; private set; }
         public Signal[] Current { get; private set; }
+        public Pulse[][] Pulses { get; private set; }
+        public Frame[][] Bus { get; private set; }
 
         /// <summary>What the device's own front end divides an input by (Micro devices scale their input).</summary>
         public double Gain
@@ -108,6 +139,9 @@ namespace WELVAVEX.Device
         readonly int[] ranges = new int[2];
         /// <summary>The DAC of the sensor box on each input, mid-scale 0x800 (serial sensor data).</summary>
         readonly int[] dacs = { 0x800, 0x800 };
+        /// <summary>What a Power device's outputs drive, in volts, and their limits in DA steps.</summary>
+        readonly double[] outputs = new double[2];
+        readonly int[] minLimits = { -2048, -2048 }, maxLimits = { 2047, 2047 };
         /// <summary>Words written to the memory of the sensor box on each input.</summary>
         readonly Dictionary<int, int>[] boxMemory = new Dictionary<int, int>[2];
 
@@ -140,8 +174,7 @@ namespace WELVAVEX.Device
             var bytes = new List<byte>();
             int i = 1;
             // address, command, parameters: each 1B stands doubled
-            int needed = 2;
-            while (bytes.Count < needed)
+            Func<bool> next = () =>
             {
                 if (i >= pending.Count) return false;
                 byte b = pending[i++];
@@ -151,22 +184,50 @@ namespace WELVAVEX.Device
                     i++;
                 }
                 bytes.Add(b);
-                if (bytes.Count == 2)
-                {
-                    int length;
-                    if (!parameterLengths.TryGetValue(bytes[1], out length))
-                    {
-                        pending.RemoveRange(0, i);
-                        return true;
-                    }
-                    needed += length;
-                }
+                return true;
+            };
+            if (!next() || !next())
+                return false;
+            var targets = new List<SimulatedDevice>();
+            int place = Array.IndexOf(codes, bytes[0]), k = 1;
+            for (SimulatedDevice d = this; d != null; d = d.Right, k++)
+                if (place == 0 || place == k)
+                    targets.Add(d);
+            int length = (targets.Count > 0 ? targets[0] : this).ParameterLength(bytes[1]);
+            if (length < 0)
+            {
+                pending.RemoveRange(0, i);
+                return true;
             }
+            if (bytes[1] == 0x33)
+                // a waveform table runs to its end code 20; a code with its top three bits clear starts a two byte value
+                while (true)
+                {
+                    if (!next()) return false;
+                    byte code = bytes[bytes.Count - 1];
+                    if (code == 0x20) break;
+                    if ((code & 0xE0) == 0 && !next()) return false;
+                }
+            else
+                while (bytes.Count < 2 + length)
+                    if (!next()) return false;
             pending.RemoveRange(0, i);
+            byte[] p = bytes.GetRange(2, bytes.Count - 2).ToArray();
+            foreach (SimulatedDevice d in targets)
+                answer = d.Execute(bytes[1], p);
             // 00 is the broadcast address: it gets no answer
-            byte[] reply = Execute(bytes[1], bytes.GetRange(2, bytes.Count - 2).ToArray());
-            answer = bytes[0] == 0x00 ? null : reply;
+            if (bytes[0] == 0x00)
+                answer = null;
             return true;
+        }
+
+        /// <summary>Parameter bytes of a command, -1 for one this device does not know; a Pocket2 and a Mobile2 use 0A/0B differently.</summary>
+        int ParameterLength(int command)
+        {
+            int length;
+            if (command == 0x0A || command == 0x0B)
+                return Type == 29 ? (command - 0x0A) * 20 : Type == 28 ? (command - 0x0A) * 7 : -1;
+            return parameterLengths.TryGetValue(command, out length) ? length : -1;
         }
 
         static int Int16(byte[] p, int i) { return (short)(p[i] << 8 | p[i + 1]); }
@@ -187,6 +248,18 @@ namespace WELVAVEX.Device
             {
                 case 0x01: return Ok(Type, HardwareVersion);
                 case 0x02: return Ok(FirmwareVersion >> 8, FirmwareVersion);
+                case 0x0A:
+                    if (Type != 29)
+                        return null;
+                    var name = new byte[21];
+                    name[0] = 1;
+                    Encoding.UTF8.GetBytes(BluetoothName ?? "").CopyTo(name, 1);
+                    return name;
+                case 0x0B:
+                    if (Type != 29)
+                        return null;
+                    BluetoothName = Encoding.UTF8.GetString(p).TrimEnd('\0');
+                    return Ok();
                 case 0x05: Registers[Int16(p, 0)] = Int32(p, 2); return Ok();
                 case 0x06:
                     {
@@ -224,6 +297,27 @@ namespace WELVAVEX.Device
                 case 0x2B: Relay = p[0] != 0; return Ok();
                 case 0x2C: Source = p[0]; return Ok();
                 case 0x2F: MeanTime = (ushort)Int16(p, 0); return Ok();
+                // a Power device's outputs, within their limits, and its function generator
+                case 0x30:
+                case 0x40:
+                    outputs[command >> 6] = Math.Max(minLimits[command >> 6], Math.Min(maxLimits[command >> 6], Int16(p, 1))) * FullScale(p[0]) / 2000;
+                    return Ok();
+                case 0x31:
+                case 0x41:
+                    minLimits[command >> 6] = Int16(p, 0);
+                    maxLimits[command >> 6] = Int16(p, 2);
+                    return Ok();
+                case 0x32:
+                case 0x34:
+                case 0x35: return Ok();
+                case 0x33:
+                    {
+                        // the count of values in the table: a code of its own each, two in a 4x code
+                        int n = 0;
+                        for (int k = 0; p[k] != 0x20; k += (p[k] & 0xE0) == 0 ? 2 : 1)
+                            n += (p[k] & 0xC0) == 0x40 ? 2 : 1;
+                        return Ok(n >> 8, n);
+                    }
                 case 0x42:
                 case 0x43: Display[ab] = Encoding.UTF8.GetString(p, 2, 17).TrimEnd('\0'); return Ok();
                 case 0x50:
@@ -256,11 +350,14 @@ namespace WELVAVEX.Device
 
         /// <summary>
         /// The input as the device's converter sees it, at a phase of the 50 Hz period: a box's DAC
-        /// moves it by 0.5 mV a step from mid-scale; a Mobile2 reports its current inverted.
+        /// moves it by 0.5 mV a step from mid-scale; a Mobile2 reports its current inverted; a Power
+        /// device reads what its output drives.
         /// </summary>
         double Input(int ab, int range, double phase)
         {
             bool current = currentRanges.Contains(range);
+            if (Type == 2)
+                return outputs[ab];
             double value = ((current ? Current[ab] : Voltage[ab]).At(phase) - (dacs[ab] - 0x800) * 0.0005) / Gain;
             return current && Type == 28 ? -value : value;
         }

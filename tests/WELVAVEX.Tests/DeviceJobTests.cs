@@ -1,4 +1,7 @@
 using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading;
 using WELVAVEX.Api;
 using WELVAVEX.Api.IOs;
 using WELVAVEX.Device;
@@ -36,6 +39,66 @@ namespace WELVAVEX.Tests
             Assert.Equal(1, device.Watchdog);
             Assert.Equal(100, device.MeanTime);
             Assert.Equal(100, device.Source);
+        }
+
+        [Fact]
+        public void DevicesOfACascadeShareTheLinkAndStartTheirTimersTogether()
+        {
+            var head = new SimulatedDevice(3) { Right = new SimulatedDevice(1) };
+            head.Voltage[0] = new Signal(1.5);
+            head.Right.Voltage[0] = new Signal(-2.5);
+            CASSY first = CASSYs.Create(CASSYTypes.Sensor2, null);
+            first.node = Bench.Node(head);
+            CASSY second = CASSYs.Create(CASSYTypes.Sensor, first);
+
+            Assert.Equal(CASSYTypes.Sensor2, first.CASSYType);
+            Assert.Equal(CASSYTypes.Sensor, second.CASSYType);
+            Assert.True(first.Valid && second.Valid);
+            Assert.Equal(1.5, first.GetInput(0, CASSYRanges.U10V), 2);
+            Assert.Equal(-2.5, second.GetInput(0, CASSYRanges.U10V), 2);
+            var cassys = new CASSYs { first, second };
+            Assert.False(cassys.HasMultipleCascades);
+            Assert.True(new CASSYs { first, second, Bench.Open(new SimulatedDevice(3)) }.HasMultipleCascades);
+
+            head.Voltage[0] = head.Right.Voltage[0] = new Signal(0, 1);
+            foreach (OscTimerCASSY timer in cassys)
+                timer.ResetTimer(0, TimerModes.Counter, false, 0, 0, TimerEdges.Off, TimerEdges.Off);
+            cassys.StartTimers();
+            Thread.Sleep(200);
+            CASSYs.StopTimers(new ReadOnlyCollection<CASSY>(cassys));
+            uint[] counts = cassys.Cast<OscTimerCASSY>().Select(timer => timer.GetTimerCounter(0).Counts).ToArray();
+            Assert.All(counts, n => Assert.True(n >= 9, "counts: " + n)); // 50 Hz for 0.2 s
+            Thread.Sleep(100);
+            foreach (OscTimerCASSY timer in cassys)
+            {
+                Assert.Equal(counts[cassys.IndexOf(timer)], timer.GetTimerCounter(0).Counts);
+                Assert.Equal(TimerStates.Stopped, timer.TimerStatus);
+            }
+        }
+
+        [Fact]
+        public void APowerDeviceIsValidAndItsOutputReadsBackWithinItsLimits()
+        {
+            var power = (PowerCASSY)Bench.Open(new SimulatedDevice(2));
+            Assert.Equal(CASSYTypes.Power, power.CASSYType);
+            Assert.True(power.Valid);
+
+            power.SetOutput(0, CASSYRanges.U10V, 3.3);
+            Assert.Equal(3.3, power.GetOutput(0, CASSYRanges.U10V), 2);
+            power.SetLimits(0, CASSYRanges.U10V, -5, 2);
+            power.SetOutput(0, CASSYRanges.U10V, 3.3);
+            Assert.Equal(2, power.GetOutput(0, CASSYRanges.U10V), 2);
+            Assert.Equal(5, power.SendWaveformArray(new short[] { 0, 1, 0, 27, 3000 }));
+        }
+
+        [Fact]
+        public void APocket2KeepsItsBluetoothName()
+        {
+            var device = new SimulatedDevice(29);
+            var pocket = (PocketCASSY2)Bench.Open(device);
+            pocket.BluetoothName = "Bench 2";
+            Assert.Equal("Bench 2", device.BluetoothName);
+            Assert.Equal("Bench 2", pocket.BluetoothName);
         }
 
         [Fact]

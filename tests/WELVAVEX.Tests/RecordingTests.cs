@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -144,6 +145,65 @@ namespace WELVAVEX.Tests
             TimerRecord[] next = timer2.GetTimerArray2(0, 0, 200);
             Assert.InRange(first.Length, 4, 6);
             Assert.Equal(0.02, next[0].Time - first.Last().Time, 6);
+        }
+
+        [Fact]
+        public void McaPulsesOfTwoHeightsGiveTwoPeaksAtTheirChannels()
+        {
+            var device = new SimulatedDevice(3);
+            device.Pulses[0] = new[] { new Pulse(0.5, 1000), new Pulse(1.5, 500) };
+            var cassy = (OscTimerCASSY)Bench.Open(device);
+            cassy.GetInput(0, CASSYRanges.U3V);
+            cassy.ResetMcaCoincidenceTimer(0, 0, 0, 0, 0);
+            cassy.StartTimer(false);
+            Thread.Sleep(200);
+            cassy.StopTimer(false);
+
+            ushort[] spectrum = cassy.GetMcaArray(0, 0, 2048, 1, 1);
+
+            Assert.Equal(2048, spectrum.Length);
+            Assert.Equal(new[] { 333, 1000 }, Enumerable.Range(0, 2048).Where(i => spectrum[i] > 0));
+            Assert.InRange(spectrum[1000], spectrum[333] / 2 - 1, spectrum[333] / 2 + 1); // 500 a second
+        }
+
+        [Fact]
+        public void ACanFrameOnTheBusIsFoundWithItsIdAndData()
+        {
+            var device = new SimulatedDevice(3);
+            device.Bus[0] = new[] { new Frame(0x123, 0xAB), new Frame(0x456, 1, 2) };
+            var cassy = (OscTimerCASSY)Bench.Open(device);
+            cassy.ResetTimer(0, TimerModes.Can, true, 0, 100, TimerEdges.Falling, TimerEdges.Off);
+            int offset = 0;
+
+            bool[] bits = cassy.FindCanMessage(0, ref offset, 0x456, 40);
+
+            Func<int, int, int> field = (from, count) => Enumerable.Range(from, count).Aggregate(0, (v, i) => v << 1 | (bits[i] ? 1 : 0));
+            Assert.Equal(34, bits.Length);
+            Assert.Equal(0x456, field(0, 11));
+            Assert.Equal(2, field(14, 4));
+            Assert.Equal(0x0102, field(18, 16));
+            Assert.True(offset > 0);
+        }
+
+        [Fact]
+        public void ALinFrameOnTheBusIsFoundWithItsIdAndData()
+        {
+            var device = new SimulatedDevice(3);
+            device.Bus[0] = new[] { new Frame(0x21, 0x12, 0x34) };
+            var cassy = (OscTimerCASSY)Bench.Open(device);
+            cassy.ResetTimer(0, TimerModes.Lin, true, 0, 1000, TimerEdges.Both, TimerEdges.Off);
+            Thread.Sleep(40);
+            int offset = 0;
+            bool sync = false;
+
+            // the break, then the start and end of each dominant pulse
+            double[] times = cassy.FindLinMessage(0, ref offset, ref sync);
+
+            double bit = times[3] - times[2]; // the start bit of the sync byte 55
+            Func<double, bool> dominant = t => Enumerable.Range(1, times.Length / 2 - 1).Any(k => t >= times[2 * k] && t < times[2 * k + 1]);
+            int[] bytes = Enumerable.Range(0, 4).Select(b => Enumerable.Range(0, 8).Sum(k => dominant(times[2] + (10 * b + k + 1.5) * bit) ? 0 : 1 << k)).ToArray();
+            Assert.Equal(new[] { 0x55, 0x21, 0x12, 0x34 }, bytes);
+            Assert.True(sync);
         }
 
         [Fact]
