@@ -355,9 +355,9 @@ namespace WELVAVEX.Device
         /// </summary>
         double Input(int ab, int range, double phase)
         {
-            bool current = currentRanges.Contains(range);
             if (Type == 2)
                 return outputs[ab];
+            bool current = currentRanges.Contains(range);
             double value = ((current ? Current[ab] : Voltage[ab]).At(phase) - (dacs[ab] - 0x800) * 0.0005) / Gain;
             return current && Type == 28 ? -value : value;
         }
