@@ -14,7 +14,6 @@ namespace WELVAVEX.Device
         class Timer
         {
             public int Mode, Limit, EEdge, FEdge;
-            public bool Run;
             public double Gate;
             public double Started = double.NaN, Stopped = double.PositiveInfinity;
             public readonly int[] Read = new int[2];
@@ -27,8 +26,6 @@ namespace WELVAVEX.Device
         double scopeInterval = 1e-4, armed = double.NaN, scopeStopped, triggered, lastSample;
         int scopeBefore, scopeAfter, scopeTrigger, scopeLevel, lastCount;
         readonly int[] readFrom = new int[2];
-
-        static long Int64(byte[] p, int i) { return (long)Int32(p, i) << 32 | (uint)Int32(p, i + 4); }
 
         static void Add(List<byte> answer, long value, int bytes)
         {
@@ -257,7 +254,7 @@ namespace WELVAVEX.Device
         /// <summary>The counting modes send a gate time, the recording modes a count and edges.</summary>
         void ResetTimer(int ab, int mode, int limit, int eEdge, int fEdge, int gate, double now)
         {
-            Timer t = timers[ab] = new Timer { Mode = mode & 0x7F, Run = (mode & 0x80) != 0 };
+            Timer t = timers[ab] = new Timer { Mode = mode & 0x7F };
             if (Counting(t.Mode))
                 t.Gate = gate / 100.0;
             else if (t.Mode != 7) // the coincidence MCA sends settings of its own
@@ -266,7 +263,7 @@ namespace WELVAVEX.Device
                 t.EEdge = eEdge;
                 t.FEdge = fEdge;
             }
-            if (t.Run)
+            if ((mode & 0x80) != 0) // run at once
                 t.Started = now;
         }
 
