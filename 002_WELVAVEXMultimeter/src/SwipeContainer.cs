@@ -6,7 +6,7 @@ using Android.Widget;
 namespace WELVAVEX.Multimeter
 {
 	/// <summary>
-	/// A panel that slides open and closed; while closed, neither it nor its content is shown.
+	/// A panel that is shown when opened and gone when closed, its content with it.
 	/// </summary>
 	public class SwipeContainer : RelativeLayout
 	{
@@ -15,7 +15,7 @@ namespace WELVAVEX.Multimeter
 		}
 
 		/// <summary>
-		/// Opens or closes the panel.
+		/// Whether the panel is shown; setting it shows or hides the panel.
 		/// </summary>
 		public bool AnimatedOpened
 		{

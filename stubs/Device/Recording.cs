@@ -22,9 +22,10 @@ namespace WELVAVEX.Device
         readonly Timer[] timers = new Timer[2];
 
         // The oscilloscope as its reset command set it (samples before and after the trigger, the
-        // trigger bits and level in counts), when it was armed and when it triggered.
+        // trigger bits and level in counts, the channels of the second form), when it was armed
+        // and when it triggered.
         double scopeInterval = 1e-4, armed = double.NaN, scopeStopped, triggered, lastSample;
-        int scopeBefore, scopeAfter, scopeTrigger, scopeLevel, lastCount;
+        int scopeBefore, scopeAfter, scopeTrigger, scopeLevel, scopeChannels, lastCount;
         readonly int[] readFrom = new int[2];
 
         static void Add(List<byte> answer, long value, int bytes)
@@ -48,6 +49,7 @@ namespace WELVAVEX.Device
                     break;
                 case 0x70:
                     ResetScope(Int32(p, 0) * 1e-6, Int32(p, 6), Int32(p, 10), p[15], Int16(p, 16));
+                    scopeChannels = p[14];
                     break;
                 case 0x1B:
                     armed = now;
@@ -67,6 +69,21 @@ namespace WELVAVEX.Device
                     Add(answer, (long)Math.Round(Triggered * 72e6), 8);
                     Add(answer, 0, 2);
                     break;
+                case 0x1D:
+                case 0x71:
+                    {
+                        // the values recorded so far: one count, or one per channel of the reset's mask, input A first
+                        int n = 0;
+                        while (Recorded(n, now))
+                            n++;
+                        answer.Add((byte)scope);
+                        if (command == 0x1D)
+                            Add(answer, n, 2);
+                        else
+                            for (int c = 0; c < 4; c++)
+                                Add(answer, (scopeChannels >> c & 1) * n, 4);
+                        break;
+                    }
                 case 0x76:
                 case 0x77:
                     answer.Add((byte)scope);
@@ -200,7 +217,7 @@ namespace WELVAVEX.Device
             scopeAfter = after;
             scopeTrigger = trigger;
             scopeLevel = level;
-            armed = double.NaN;
+            armed = triggered = double.NaN;
         }
 
         /// <summary>The trigger time, 0 until the oscilloscope has triggered.</summary>

@@ -56,14 +56,14 @@ namespace WELVAVEX.Device
         /// <summary>Parameter bytes of each command the device knows.</summary>
         static readonly Dictionary<int, int> parameterLengths = new Dictionary<int, int>
         {
-            { 0x01, 0 }, { 0x02, 0 }, { 0x05, 6 }, { 0x06, 2 }, { 0x07, 2 }, { 0x0D, 1 }, { 0x10, 0 }, { 0x11, 0 },
-            { 0x12, 1 }, { 0x13, 1 }, { 0x16, 1 }, { 0x17, 1 }, { 0x1A, 7 }, { 0x1B, 0 }, { 0x1C, 0 }, { 0x1E, 6 }, { 0x1F, 6 },
+            { 0x01, 0 }, { 0x02, 0 }, { 0x03, 0 }, { 0x04, 0 }, { 0x05, 6 }, { 0x06, 2 }, { 0x07, 2 }, { 0x08, 4 }, { 0x09, 0 }, { 0x0C, 0 }, { 0x0D, 1 }, { 0x10, 0 }, { 0x11, 0 },
+            { 0x12, 1 }, { 0x13, 1 }, { 0x16, 1 }, { 0x17, 1 }, { 0x1A, 7 }, { 0x1B, 0 }, { 0x1C, 0 }, { 0x1D, 0 }, { 0x1E, 6 }, { 0x1F, 6 },
             { 0x20, 0 }, { 0x21, 0 }, { 0x22, 5 }, { 0x23, 5 }, { 0x25, 0 }, { 0x26, 0 }, { 0x27, 0 }, { 0x28, 0 },
             { 0x29, 5 }, { 0x2A, 5 }, { 0x2B, 1 }, { 0x2C, 1 }, { 0x2F, 2 }, { 0x30, 3 }, { 0x31, 4 }, { 0x32, 10 },
-            { 0x33, 0 }, { 0x34, 0 }, { 0x35, 0 }, { 0x3C, 7 }, { 0x3D, 7 }, { 0x3E, 5 }, { 0x3F, 5 }, { 0x40, 3 }, { 0x41, 4 },
+            { 0x33, 0 }, { 0x34, 0 }, { 0x35, 0 }, { 0x36, 0 }, { 0x3C, 7 }, { 0x3D, 7 }, { 0x3E, 5 }, { 0x3F, 5 }, { 0x40, 3 }, { 0x41, 4 },
             { 0x42, 19 }, { 0x43, 19 },
             { 0x50, 2 }, { 0x51, 2 }, { 0x52, 6 }, { 0x53, 6 }, { 0x54, 5 }, { 0x55, 5 },
-            { 0x70, 18 }, { 0x72, 9 }, { 0x73, 9 }, { 0x74, 0 }, { 0x75, 0 }, { 0x76, 5 }, { 0x77, 5 },
+            { 0x70, 18 }, { 0x71, 0 }, { 0x72, 9 }, { 0x73, 9 }, { 0x74, 0 }, { 0x75, 0 }, { 0x76, 5 }, { 0x77, 5 },
             { 0x78, 7 }, { 0x79, 7 }, { 0x7A, 3 }, { 0x7B, 3 }, { 0x7E, 4 }, { 0x7F, 4 },
         };
 
@@ -92,9 +92,14 @@ namespace WELVAVEX.Device
         }
 
         /// <summary>The device type, a CASSYTypes number.</summary>
-        public int Type { get; set; }
-        public int HardwareVersion { get; set; }
+        public int Type { get; private set; }
+        public int HardwareVersion { get; private set; }
         public int FirmwareVersion { get; set; }
+        public int RomVersion { get; set; }
+        /// <summary>The serial number the device was last given.</summary>
+        public int SerialNumber { get; set; }
+        /// <summary>A count the device keeps; 0C adds one to it.</summary>
+        public int DemoCounter { get; set; }
         /// <summary>A silent device answers nothing.</summary>
         public bool Silent { get; set; }
         /// <summary>The next device of a cascade, on the same link.</summary>
@@ -110,7 +115,7 @@ namespace WELVAVEX.Device
         public Frame[][] Bus { get; private set; }
 
         /// <summary>What the device's own front end divides an input by (Micro devices scale their input).</summary>
-        public double Gain
+        double Gain
         {
             get
             {
@@ -129,7 +134,7 @@ namespace WELVAVEX.Device
         public int Source { get; private set; }
         public int Watchdog { get; private set; }
         public IDictionary<int, int> Registers { get; private set; }
-        public IDictionary<int, int> Settings { get; private set; }
+        IDictionary<int, int> Settings { get; set; }
         /// <summary>Ranges of the last readings, for the record.</summary>
         public int LastRange { get; private set; }
         /// <summary>What the Mobile2's display shows for each input.</summary>
@@ -144,6 +149,8 @@ namespace WELVAVEX.Device
         readonly int[] minLimits = { -2048, -2048 }, maxLimits = { 2047, 2047 };
         /// <summary>Words written to the memory of the sensor box on each input.</summary>
         readonly Dictionary<int, int>[] boxMemory = new Dictionary<int, int>[2];
+        /// <summary>The Power device's generator: its frequency in Hz, when it was started and stopped.</summary>
+        double generatorFrequency, generatorStarted = double.NaN, generatorStopped;
 
         /// <summary>Seconds since the device started: its own clock.</summary>
         double Now { get { return clock.Elapsed.TotalSeconds; } }
@@ -248,6 +255,13 @@ namespace WELVAVEX.Device
             {
                 case 0x01: return Ok(Type, HardwareVersion);
                 case 0x02: return Ok(FirmwareVersion >> 8, FirmwareVersion);
+                case 0x03: return Ok(RomVersion >> 8, RomVersion);
+                case 0x04: return Ok(SerialNumber >> 24, SerialNumber >> 16, SerialNumber >> 8, SerialNumber);
+                case 0x08: SerialNumber = Int32(p, 0); return Ok();
+                case 0x0C:
+                    DemoCounter++;
+                    goto case 0x09;
+                case 0x09: return Ok(DemoCounter >> 24, DemoCounter >> 16, DemoCounter >> 8, DemoCounter);
                 case 0x0A:
                     if (Type != 29)
                         return null;
@@ -307,9 +321,19 @@ namespace WELVAVEX.Device
                     minLimits[command >> 6] = Int16(p, 0);
                     maxLimits[command >> 6] = Int16(p, 2);
                     return Ok();
-                case 0x32:
+                case 0x32: generatorFrequency = Int32(p, 1) / 1000.0; return Ok();
                 case 0x34:
-                case 0x35: return Ok();
+                    generatorStarted = Now;
+                    generatorStopped = double.PositiveInfinity;
+                    return Ok();
+                case 0x35: generatorStopped = Math.Min(generatorStopped, Now); return Ok();
+                case 0x36:
+                    {
+                        // Run (0) from a start to a stop, else Stopped (1), and the periods run since the start
+                        double now = Now;
+                        int periods = double.IsNaN(generatorStarted) ? 0 : (int)((Math.Min(now, generatorStopped) - generatorStarted) * generatorFrequency);
+                        return Ok(generatorStopped > now ? 0 : 1, periods >> 8, periods);
+                    }
                 case 0x33:
                     {
                         // the count of values in the table: a code of its own each, two in a 4x code

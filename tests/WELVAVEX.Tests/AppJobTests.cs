@@ -190,8 +190,11 @@ namespace WELVAVEX.Tests
             using (var host = Connected(3))
             {
                 Assert.Contains("background=button_play", host.Screen("pause"));
-                Assert.Contains("background=button_pause", host.Screen("resume"));
-                string screen = host.Screen("rotate");
+                string screen = host.Screen("resume");
+                Assert.Contains("background=button_pause", screen);
+                Assert.DoesNotContain("SwipeContainer #sidebar", screen);
+                screen = host.Screen("rotate");
+                Assert.Contains("SwipeContainer #sidebar", screen);
                 Assert.Contains("background=button_pause", screen);
                 Assert.Contains("max=250 V", screen);
                 Assert.Contains("row 0 0: CASSY 3", screen);

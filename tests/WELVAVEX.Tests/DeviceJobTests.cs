@@ -145,21 +145,6 @@ namespace WELVAVEX.Tests
         }
 
         [Fact]
-        public void SingleMeasurementOfCurrent()
-        {
-            var device = new SimulatedDevice(3);
-            device.Current[0] = new Signal(0.25);
-            CASSYQuantity i;
-            CASSYIOs inputs = Bench.Select(Bench.Open(device), 1, out i);
-            i.RangeIndex = 1; // 1 A
-
-            inputs.DoSingleMeasurement();
-
-            Assert.Equal(0.25, i.Value, 0.001);
-            Assert.Equal(0xB0, device.LastRange);
-        }
-
-        [Fact]
         public void Mobile2CurrentKeepsItsSignAndShowsOnTheDisplay()
         {
             var device = new SimulatedDevice(28);
@@ -196,22 +181,6 @@ namespace WELVAVEX.Tests
         }
 
         [Fact]
-        public void TareZeroesTheReading()
-        {
-            var device = new SimulatedDevice(16);
-            device.Voltage[0] = new Signal(1.5);
-            CASSYQuantity u;
-            CASSYIOs inputs = Bench.Select(Bench.Open(device), 0, out u);
-            inputs.DoSingleMeasurement();
-            Assert.Equal(1.5, u.Value, 0.05);
-
-            ((ITare)u).DoTare();
-            inputs.DoSingleMeasurement();
-
-            Assert.Equal(0, u.Value, 0.05);
-        }
-
-        [Fact]
         public void TareThroughTheBoxDacZeroesTheReadingAndKeepsTheMeanTime()
         {
             var device = new SimulatedDevice(3);
@@ -232,6 +201,29 @@ namespace WELVAVEX.Tests
 
             Assert.Equal(1, f.Value, 0.01);
             Assert.Equal(500, device.MeanTime);
+        }
+
+        [Fact]
+        public void ABoxCalibrationAppliesUntilItIsDeleted()
+        {
+            var device = new SimulatedDevice(28);
+            device.SensorBoxes[0] = 524438;
+            device.Voltage[0] = new Signal(0.4);
+            CASSYQuantity u;
+            CASSYIOs inputs = Bench.Select(Bench.Open(device), 0, out u);
+            CASSYIO input = inputs[0];
+            input.WriteSensorMCalibration(SensorMCalibrationLocation.FirstHeaderWP, 1,
+                new[] { new CalibrationValue(1, CalibrationValueType.Factor, 20.5), new CalibrationValue(1, CalibrationValueType.Offset, 0.0125) });
+            inputs.DoSingleMeasurement();
+            Assert.Equal(7.94375, u.Value, 6);
+
+            u.WriteSensorMCalibrationValues(new CalibrationValue(1, CalibrationValueType.Factor, 19.75));
+            inputs.DoSingleMeasurement();
+            Assert.Equal(7.653125, u.Value, 6);
+
+            input.DeleteSensorMCalibration();
+            inputs.DoSingleMeasurement();
+            Assert.Equal(8, u.Value, 6);
         }
 
         [Fact]

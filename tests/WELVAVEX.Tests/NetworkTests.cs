@@ -56,12 +56,13 @@ namespace WELVAVEX.Tests
         {
             Main.RunOnUiThread(() => Main.Sharing = true);
             Assert.True(Until(() => Main.Device.Sharing));
-            Assert.False(SwitchesEnabled);
+            AssertSwitches(false);
         }
 
-        bool SwitchesEnabled
+        void AssertSwitches(bool enabled)
         {
-            get { return Main.FindViewById(Resource.Id.enableVoltageMeasurement).Enabled && Main.FindViewById(Resource.Id.switchMeasurement).Enabled; }
+            Assert.Equal(enabled, Main.FindViewById(Resource.Id.enableVoltageMeasurement).Enabled);
+            Assert.Equal(enabled, Main.FindViewById(Resource.Id.switchMeasurement).Enabled);
         }
 
         /// <summary>When the client has left, sharing ends with a message and the device is connected again.</summary>
@@ -69,7 +70,7 @@ namespace WELVAVEX.Tests
         {
             Assert.True(Until(() => !Main.Device.Sharing && Main.Device.IsConnected && Main.Device.IsRunning));
             Assert.Contains(Android.App.Instrumentation.ShownDialogs, d => d.Message == "The network connection was closed.");
-            Assert.True(SwitchesEnabled);
+            AssertSwitches(true);
             Host.Execute("touch");
         }
     }

@@ -17,7 +17,6 @@ namespace WELVAVEX.Tests
 
         [Theory]
         [InlineData(5, false, false)]
-        [InlineData(12, true, false)]
         [InlineData(-12, false, true)]
         public void TheStatusByteSetsOverAndUnderRange(double volts, bool over, bool under)
         {

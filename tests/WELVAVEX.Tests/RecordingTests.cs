@@ -15,47 +15,25 @@ namespace WELVAVEX.Tests
     public class RecordingTests
     {
         [Fact]
-        public void SlowRecordingCollectsValuesThatFollowTheInput()
+        public void SlowRecordingsTakeValuesThatFollowTheInputAtTheIntervalAskedFor()
         {
             var device = new SimulatedDevice(3);
-            device.Voltage[0] = new Signal(1);
             CASSYQuantity u;
             CASSYIOs inputs = Bench.Select(Bench.Open(device), 0, out u);
             u.RangeIndex = 3;
             inputs.MeasurementMode = MeasurementMode.SlowOscilloscope;
-            inputs.OscilloscopeInterval = 0.1;
-
-            Assert.Equal(OscilloscopeError.None, inputs.StartOscilloscope());
-            Thread.Sleep(600);
-            device.Voltage[0] = new Signal(2);
-            Thread.Sleep(600);
-            inputs.StopOscilloscope();
-
-            double[] values = u.GetValues();
-            Assert.True(values.Length >= 6, "values: " + values.Length);
-            Assert.Equal(values.Length, inputs.GetTimes().Length);
-            Assert.Equal(1, values.First(), 0.01);
-            Assert.Equal(2, values.Last(), 0.01);
-            Assert.True(inputs.GetTimes().Last() > 0.9);
-        }
-
-        [Fact]
-        public void RepeatedSlowRecordingsEachTakeValuesAtTheIntervalAskedFor()
-        {
-            var device = new SimulatedDevice(3);
-            device.Voltage[0] = new Signal(1);
-            CASSYQuantity u;
-            CASSYIOs inputs = Bench.Select(Bench.Open(device), 0, out u);
-            inputs.MeasurementMode = MeasurementMode.SlowOscilloscope;
             inputs.OscilloscopeInterval = 0.5;
             for (int recording = 0; recording < 2; recording++)
             {
+                device.Voltage[0] = new Signal(1);
                 Assert.Equal(OscilloscopeError.None, inputs.StartOscilloscope());
                 Thread.Sleep(300);
                 Assert.True(inputs.OscilloscopeElapsedTime > 0, "elapsed: " + inputs.OscilloscopeElapsedTime);
+                device.Voltage[0] = new Signal(2);
                 Thread.Sleep(950);
                 inputs.StopOscilloscope();
-                Assert.Equal(new[] { 0, 0.5, 1 }, inputs.GetTimes().Select(t => System.Math.Round(t, 1)));
+                Assert.Equal(new[] { 0, 0.5, 1 }, inputs.GetTimes().Select(t => Math.Round(t, 1)));
+                Assert.Equal(new[] { 1.0, 2, 2 }, u.GetValues().Select(v => Math.Round(v, 2)));
             }
         }
 
@@ -134,6 +112,8 @@ namespace WELVAVEX.Tests
                 Assert.Equal(0.02, records[i].Time - records[i - 1].Time, 6);
             device.Voltage[0] = new Signal(-1);
             Assert.False(cassy.GetTimerInput(0, 0));
+            device.Voltage[0] = new Signal(1);
+            Assert.True(cassy.GetTimerInput(0, 0));
 
             var mobile = new SimulatedDevice(28);
             mobile.Voltage[0] = new Signal(0, 1);

@@ -1662,6 +1662,9 @@ namespace WELVAVEX.Api.IOs
     /// </summary>
     protected void ReadSensorMCalibration()
     {
+      // A range left out of the table, or a deleted table, goes back to the range's own values.
+      foreach (CASSYRange range in Ranges)
+        range.ResetCalibration();
       if (Ranges.Count > 0)
         foreach (CalibrationValue value in ReadSensorMCalibrationValues())
         {

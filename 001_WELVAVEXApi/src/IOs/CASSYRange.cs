@@ -10,6 +10,7 @@ namespace WELVAVEX.Api.IOs
         CASSYRanges range2;
         double boxOffset;
         double boxScale;
+        double madeBoxScale;
         double min;
         double max;
         double scale;
@@ -54,6 +55,7 @@ namespace WELVAVEX.Api.IOs
             range1 = r1;
             range2 = r2;
             this.boxScale = boxScale;
+            madeBoxScale = boxScale;
             this.min = min;
             this.max = max;
             this.scale = scale;
@@ -72,6 +74,15 @@ namespace WELVAVEX.Api.IOs
                 this.unit = unit;
                 comment = "";
             }
+        }
+
+        /// <summary>
+        /// Goes back to the box scale the range was made with and no box offset.
+        /// </summary>
+        internal void ResetCalibration()
+        {
+            boxOffset = 0;
+            boxScale = madeBoxScale;
         }
 
         internal void SetCalibrationValue(int rangeMask, CalibrationValue value)
