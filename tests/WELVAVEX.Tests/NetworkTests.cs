@@ -138,9 +138,10 @@ namespace WELVAVEX.Tests
             var node = new DeviceNode(NodeType.CASSY, Connection.Lan, from.Address.ToString(), name, from.Address + ":" + from.Port);
 
             node.Stream = NetworkIO.GetInstance.OpenDevice(node);
-            // The first answers may take longer than a request waits, so it asks again, as the app does.
+            // The first answers may take longer than a request waits, so it asks again until the
+            // device has answered its type.
             CASSY cassy = null;
-            for (int i = 0; i < 5 && cassy == null; i++)
+            for (int i = 0; i < 5 && (cassy == null || cassy.CASSYType != CASSYTypes.Sensor2); i++)
                 cassy = Bench.Identify(node);
             Assert.Equal(CASSYTypes.Sensor2, cassy.CASSYType);
             Assert.Equal(3.2, cassy.GetInput(0, CASSYRanges.U10V), 2);
