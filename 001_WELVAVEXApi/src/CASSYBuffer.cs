@@ -41,9 +41,10 @@ namespace WELVAVEX.Api {
             // or the next add throws.
             outputBuffer = new Byte[10000];
             // Every packet opens with 0x1B, then the device address code (codes[0] is 0x00, used
-            // for broadcast), then the command byte.
+            // for broadcast), then the command byte. A device index out of range, which Send
+            // refuses, takes codes[0], so the buffer still exists to release the mutex.
             outputBuffer[outputBufferSize++] = 0x1B;
-            outputBuffer[outputBufferSize++] = codes[cassy.Index];
+            outputBuffer[outputBufferSize++] = cassy.Index >= 0 && cassy.Index < codes.Length ? codes[cassy.Index] : codes[0];
             outputBuffer[outputBufferSize++] = (byte)command;
             // A command byte of 0x1B is doubled, like any 0x1B added later, so it cannot be
             // confused with the 0x1B that opens a packet.

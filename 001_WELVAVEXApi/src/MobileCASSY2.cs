@@ -502,12 +502,12 @@ namespace WELVAVEX.Api
         }
         private void SetTouchTones(bool value)
         {
+            int sensitivity = 30 - (int)Math.Round(20.0 * GetTouchSensitivity()) << 1;
             using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 7, 2))
             {
                 cASSYBuffer.AddByte(2);
-                // This writes only the tone bit with the sensitivity bits zero. As read back, that
-                // gives 30/20 = 1.5, outside the 0..1 range the setter accepts.
-                cASSYBuffer.AddByte(value ? 1 : 0);
+                // The tone bit goes with the sensitivity bits as they are.
+                cASSYBuffer.AddByte(sensitivity | (value ? 1 : 0));
                 if (!cASSYBuffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.InvalidTouch);
@@ -541,12 +541,13 @@ namespace WELVAVEX.Api
             {
                 value = 1.0;
             }
+            int tone = GetTouchTones() ? 1 : 0;
             using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 7, 2))
             {
                 cASSYBuffer.AddByte(2);
                 // Because of operator precedence the shift applies to the whole difference. For
-                // example, 0.5 gives (30 - 10) << 1 = 40, and the tone bit is sent as 0.
-                cASSYBuffer.AddByte(30 - (int)Math.Round(20.0 * value) << 1);
+                // example, 0.5 gives (30 - 10) << 1 = 40, and the tone bit is sent as it is.
+                cASSYBuffer.AddByte(30 - (int)Math.Round(20.0 * value) << 1 | tone);
                 if (!cASSYBuffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.InvalidTouch);
@@ -906,9 +907,8 @@ namespace WELVAVEX.Api
             using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 5, 1))
             {
                 cASSYBuffer.AddInt16(-23);
-                // Only the milliseconds component (0..999) of the offset is sent. Seconds and
-                // larger parts are not included.
-                cASSYBuffer.AddInt32(offset.Milliseconds);
+                // The whole offset is sent in milliseconds.
+                cASSYBuffer.AddInt32((int)offset.TotalMilliseconds);
                 if (!cASSYBuffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.ErrorSettingTime);

@@ -1247,7 +1247,7 @@ namespace WELVAVEX.Api
 			while (records != 0 && offset - offsetMessage <= 100);
 			// Sync stays set only if nothing was read, so a later call can carry on from a sync
 			// mark already found.
-			sync = offset == offsetMessage;
+			sync = sync && offset == offsetMessage;
 			return new double[0];
 		}
 	}

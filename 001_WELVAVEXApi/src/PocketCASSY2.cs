@@ -247,7 +247,7 @@ namespace WELVAVEX.Api
                 for (int pos = 0 + 1; pos <= value.Length; ++pos)
                 {
                     var nameBytes = Encoding.UTF8.GetBytes(value.Substring(0, pos));
-                    if (nameBytes.Length < 20)
+                    if (nameBytes.Length < 20 && !char.IsHighSurrogate(value[pos - 1]))
                     {
                         bteName = nameBytes;
                     }

@@ -133,8 +133,7 @@ namespace WELVAVEX.Api
         {
             functionGeneratorStatus = FunctionGeneratorStates.Stopped;
 
-            // Both DA channels start at the full 12-bit range, so the first SetLimits call with
-            // these values sends nothing to the device.
+            // Both DA channels start at the full 12-bit range.
             minLimits = new int[2];
             maxLimits = new int[2];
             minLimits[0] = -2048;
@@ -153,7 +152,15 @@ namespace WELVAVEX.Api
 
             SetWatchdog(Watchdog.On);
             StopOscilloscope(false);
-            SetLimits(0, MinLimits[0], MaxLimits[0]);
+            // The new device does not hold the limits yet: a cached minimum that differs has them
+            // sent.
+            int min = MinLimits[0];
+            MinLimits[0] = ~min;
+            try {
+                SetLimits(0, min, MaxLimits[0]);
+            } finally {
+                MinLimits[0] = min;
+            }
             InitFunctionGenerator(Waveforms.Invalid, 0, 0, 0, 0);
         }
 
@@ -250,21 +257,21 @@ namespace WELVAVEX.Api
 
         /// <summary>
         /// Cached limits are compared first, so unchanged limits cause no device traffic. The cache
-        /// is updated before sending, so if the send throws, the cache already holds the new
-        /// limits. Command 49 or 65 selects the channel.
+        /// is updated once the device has taken them, so a send that throws is tried again by the
+        /// next call. Command 49 or 65 selects the channel.
         /// </summary>
         protected void SetLimits(int xy, int min, int max)
         {
             if (min != MinLimits[xy] || max != MaxLimits[xy]) {
-                MinLimits[xy] = min;
-                MaxLimits[xy] = max;
-
                 using (CASSYBuffer f = new CASSYBuffer(this, 49 + 16 * (xy & 1), 1)) {
                     f.AddInt16(min);
                     f.AddInt16(max);
                     if (!f.Send())
                         throw new CASSYException(Properties.Resources.InvalidOutput, (xy & 1) + 2);
                 }
+
+                MinLimits[xy] = min;
+                MaxLimits[xy] = max;
             }
         }
 

@@ -117,8 +117,7 @@ namespace WELVAVEX.Api
         private static bool GetPrefixFactor(char prefix, ref double factor)
         {
             // The factor is written only when the method returns true, so callers keep their
-            // preset 1 otherwise. 'c' and 'h' are not listed here, so centi and hecto units return
-            // false.
+            // preset 1 otherwise.
             switch (prefix)
             {
                 case 'p':
@@ -132,6 +131,12 @@ namespace WELVAVEX.Api
                 case 'm':
                 case 'м':
                     factor = 0.001; return true;
+                case 'c':
+                case 'с':
+                    factor = 0.01; return true;
+                case 'h':
+                case 'г':
+                    factor = 100; return true;
                 case 'k':
                 case 'к':
                     factor = 1000; return true;

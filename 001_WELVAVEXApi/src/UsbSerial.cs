@@ -81,9 +81,8 @@ namespace WELVAVEX.Api
         /// </summary>
         public Connection Connection
         {
-            // Reads the type from the node rather than the local field, so the getter throws while
-            // no node is set even though the setter works.
-            get => node.ConnectionType;
+            // The node's type once a node is set, else the one set here.
+            get => node != null ? node.ConnectionType : connection;
             set => SetConnection(value);
         }
         /// <summary>
@@ -216,7 +215,7 @@ namespace WELVAVEX.Api
             {
                 if (IsOpen)
                     throw new IOException(Properties.Resources.DeviceAlreadyOpened);
-                // This setter rewrites the port name but leaves the connection field unchanged.
+                connection = value;
                 switch (value)
                 {
                     case Connection.Usb:

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 using Android.OS;
 using Android.App;
@@ -27,6 +28,7 @@ namespace WELVAVEX.Multimeter
 		private Main   main;
 		private List<Connection>                      groups;
 		private Dictionary<Connection, List<string>>  devices;
+		private ConditionalWeakTable<View, int[]>     rowPositions = new ConditionalWeakTable<View, int[]> ();
 
 		public Main AppContext {
 			get { return main;}
@@ -130,11 +132,14 @@ namespace WELVAVEX.Multimeter
 			else
 				text.SetTextColor (new Color(230, 226, 225));
 
-			// The click handler is attached only to newly inflated views. A reused view keeps the
-			// cpos and gpos it captured when it was first created.
+			// The click handler is attached only to newly inflated views; it opens the row the view
+			// shows now, which a reused view changes.
+			rowPositions.AddOrUpdate (view, new int[] { cpos, gpos });
 			if (convertView == null || convertView.Id == Resource.Id.lms_loadingitem) {
 				view.Click += (sender, e) => {
-					OnClick (cpos, gpos);
+					int[] position;
+					rowPositions.TryGetValue (view, out position);
+					OnClick (position[0], position[1]);
 				};
 			}
 
@@ -234,23 +239,23 @@ namespace WELVAVEX.Multimeter
 		
 		public void OnDeviceAdded(object sender, DeviceNode node)
 		{
-			// A sub-IO node represents a connection type and becomes a group; any other node is
-			// listed as a device only if its group already exists.
-			if (node.IsSubIO) {
-				if (groups.Contains (node.ConnectionType))
-					return;
-				groups.Add (node.ConnectionType);
-				devices.Add (node.ConnectionType, new List<string> ());
-			}else {
-				if (groups.Contains (node.ConnectionType)) {
-					var pids = devices [node.ConnectionType];
-					if (!pids.Contains(node.Id))
-						pids.Add(node.Id);
-				}
-			}
-			// Device events can arrive off the UI thread, so the adapter is notified on the UI
-			// thread.
+			// Device events can arrive off the UI thread, so the lists the adapter reads are changed
+			// and the adapter is notified on the UI thread.
 			main.RunOnUiThread (() => {
+				// A sub-IO node represents a connection type and becomes a group; any other node is
+				// listed as a device only if its group already exists.
+				if (node.IsSubIO) {
+					if (groups.Contains (node.ConnectionType))
+						return;
+					groups.Add (node.ConnectionType);
+					devices.Add (node.ConnectionType, new List<string> ());
+				}else {
+					if (groups.Contains (node.ConnectionType)) {
+						var pids = devices [node.ConnectionType];
+						if (!pids.Contains(node.Id))
+							pids.Add(node.Id);
+					}
+				}
 				NotifyDataSetChanged ();
 				NotifyDataSetInvalidated ();
 			});
@@ -258,23 +263,23 @@ namespace WELVAVEX.Multimeter
 
 		public void OnDeviceRemoved(object sender, DeviceNode node)
 		{
-			List<string> pids;
-			devices.TryGetValue (node.ConnectionType, out pids);
-			if (node.IsSubIO) {
-				if (!groups.Contains (node.ConnectionType))
-					return;
-				groups.Remove (node.ConnectionType);
-				devices.Remove (node.ConnectionType);
-			}else {
-				if (pids != null && pids.Contains (node.Id)) {
-					pids.Remove (node.Id);
-					//Disconnect if the removed device is currently open
-					if(main.Device.CurrentCASSY != null && main.Device.CurrentCASSY.node.Id == node.Id && main.Device.CurrentCASSY.node.IsLocalDev) {
-						main.Device.Stop();
+			main.RunOnUiThread (() => {
+				List<string> pids;
+				devices.TryGetValue (node.ConnectionType, out pids);
+				if (node.IsSubIO) {
+					if (!groups.Contains (node.ConnectionType))
+						return;
+					groups.Remove (node.ConnectionType);
+					devices.Remove (node.ConnectionType);
+				}else {
+					if (pids != null && pids.Contains (node.Id)) {
+						pids.Remove (node.Id);
+						//Disconnect if the removed device is currently open
+						if(main.Device.CurrentCASSY != null && main.Device.CurrentCASSY.node.Id == node.Id && main.Device.CurrentCASSY.node.IsLocalDev) {
+							main.Device.Stop();
+						}
 					}
 				}
-			}
-			main.RunOnUiThread (() => {
 				NotifyDataSetChanged ();
 				NotifyDataSetInvalidated ();
 			});

@@ -40,6 +40,8 @@ namespace WELVAVEX.Multimeter
 		
 		private IntentFilter intentFilter;
 		
+		private EventHandler<bool> wifiConnectionChanged;
+		
 		public AnalogMeterView AnalogMeter { get; private set; }
 		
 		public ThreadedDevice Device { get; set; }
@@ -95,10 +97,10 @@ namespace WELVAVEX.Multimeter
 			networkEvent = new NetworkEvent();
 			RegisterReceiver(networkEvent, intentFilter);
 			
-			// Registered through a static event, so WiFi turning on or off is handled here for the
-			// whole lifetime of the process. A NetworkIO is only added when none exists, and only
-			// removed when one exists, so repeated broadcasts of the same state do nothing.
-			NetworkIO.WifiConnectionChanged += (sender, state) =>
+			// Registered through a static event until this activity is destroyed. A NetworkIO is
+			// only added when none exists, and only removed when one exists, so repeated broadcasts
+			// of the same state do nothing.
+			wifiConnectionChanged = (sender, state) =>
 			{
 				if (state && NetworkIO.GetInstance == null)
 				{
@@ -122,6 +124,7 @@ namespace WELVAVEX.Multimeter
 					DeviceManager.Instance.RemoveSubIO(Connection.Lan);
 				}
 			};
+			NetworkIO.WifiConnectionChanged += wifiConnectionChanged;
 			
 			EventBox   = new ServerEventBox(this);
 			Device     = new ThreadedDevice(this);
@@ -385,11 +388,13 @@ namespace WELVAVEX.Multimeter
 				EventBox.UpdateUI();
 			}
 			
-			// The previous dialog belongs to the old content and is dismissed before a new one is
-			// created. The overlay is also recreated on every rebuild, and its constructor only
-			// shows it on first start.
+			// The previous dialogs belong to the old content and are dismissed before new ones are
+			// created. The overlay is recreated on every rebuild, and its constructor only shows it
+			// on first start.
 			if (AboutDialog != null && AboutDialog.IsShowing)
 				AboutDialog.Dismiss();
+			if (Overlay != null && Overlay.IsShowing)
+				Overlay.Dismiss();
 			
 			AboutDialog  = new AboutDialog(this);
 			Overlay      = new ExplanationOverlay(this);
@@ -512,6 +517,11 @@ namespace WELVAVEX.Multimeter
 		protected override void OnDestroy()
 		{
 			base.OnDestroy();
+			
+			// The process and its singletons outlive this activity: they must not call it again.
+			NetworkIO.WifiConnectionChanged -= wifiConnectionChanged;
+			DeviceManager.Instance.DeviceError -= ErrorHandle;
+			UnregisterReceiver(networkEvent);
 		}
 		
 		protected override void OnSaveInstanceState(Bundle outState)

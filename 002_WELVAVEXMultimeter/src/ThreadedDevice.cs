@@ -451,11 +451,11 @@ namespace WELVAVEX.Multimeter
 							main.AnalogMeter.TargetValue = (float)Measure();
 							main.AnalogMeter.OverRange = main.AnalogMeter.CurrentRange.Quantity.OverRange;
 						}
-						// A successful pass restarts the error timer, so only errors that persist
-						// beyond TIMEOUT set IsError.
+						// A successful pass stops and clears the error timer, so only errors that
+						// persist beyond TIMEOUT set IsError.
 						if (errorStopWatch.IsRunning) {
 							errorStopWatch.Stop();
-							errorStopWatch.Restart ();
+							errorStopWatch.Reset ();
 						}
 					} catch(Exception ex) {
 						Console.WriteLine ("Measure: Caught exception: " + ex.Message);

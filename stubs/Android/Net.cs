@@ -13,21 +13,24 @@ namespace Android.Net
         public override string ToString() { return text; }
     }
 
+    public enum ConnectivityType { Mobile = 0, Wifi = 1 }
+
     public class NetworkInfo : Java.Lang.Object, Android.OS.IParcelable
     {
-        public NetworkInfo(bool connected) { IsConnected = connected; }
+        public NetworkInfo(bool connected, ConnectivityType type = ConnectivityType.Wifi) { IsConnected = connected; Type = type; }
 
         public bool IsConnected { get; private set; }
+        public ConnectivityType Type { get; private set; }
     }
 
     public sealed class ConnectivityManager : Java.Lang.Object
     {
         internal static readonly ConnectivityManager Instance = new ConnectivityManager();
 
-        /// <summary>Stand-in only: whether WiFi is connected; the host sets it.</summary>
+        /// <summary>Stand-in only: whether WiFi is connected, else mobile data is; the host sets it.</summary>
         public static bool WifiConnected { get; set; } = true;
 
-        public NetworkInfo ActiveNetworkInfo { get { return WifiConnected ? new NetworkInfo(true) : null; } }
+        public NetworkInfo ActiveNetworkInfo { get { return new NetworkInfo(true, WifiConnected ? ConnectivityType.Wifi : ConnectivityType.Mobile); } }
     }
 
     public class DhcpInfo : Java.Lang.Object
@@ -51,6 +54,7 @@ namespace Android.Net.Wifi
         public class WifiLock : Java.Lang.Object
         {
             public void Acquire() { }
+            public void Release() { }
         }
     }
 }

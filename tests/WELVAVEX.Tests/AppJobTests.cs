@@ -60,11 +60,11 @@ namespace WELVAVEX.Tests
         {
             using (var host = Connected(3))
             {
-                string screen = host.Screen("input A I 0.25", "switch enableVoltageMeasurement off", "wait 500");
-                Assert.Contains("mode=1", screen);
+                string screen = host.Screen("swipe down", "input A I 0.25", "switch enableVoltageMeasurement off", "wait 500");
+                Assert.Contains("mode=1 range=0", screen); // each mode keeps its own range
                 Assert.Contains("A measurement", screen);
                 Assert.Equal(0.25, Value(screen), 2);
-                Assert.Contains("mode=0", host.Screen("switch enableVoltageMeasurement on", "wait 300"));
+                Assert.Contains("mode=0 range=1", host.Screen("switch enableVoltageMeasurement on", "wait 300"));
             }
         }
 

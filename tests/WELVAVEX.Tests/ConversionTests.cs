@@ -1,4 +1,6 @@
 using WELVAVEX.Api;
+using WELVAVEX.Api.IOs;
+using WELVAVEX.Device;
 using Xunit;
 
 namespace WELVAVEX.Tests
@@ -13,6 +15,25 @@ namespace WELVAVEX.Tests
         {
             Assert.Equal(value, CASSY.ADToVA(counts, range), 9);
             Assert.Equal(counts, CASSY.VAToDA(value, range));
+        }
+
+        [Theory]
+        [InlineData(Origin.Left, 0, 10)]
+        [InlineData(Origin.Right, -10, 0)]
+        public void AScaleAcrossZeroEndsAtZeroOnTheSideOfItsOrigin(Origin origin, double min, double max)
+        {
+            CASSYQuantity u;
+            Bench.Select(Bench.Open(new SimulatedDevice(3)), 0, out u);
+            u.RangeIndex = 3; // 10 V
+            u.Origin = origin;
+            Assert.Equal(min, u.Min);
+            Assert.Equal(max, u.Max);
+        }
+
+        [Fact]
+        public void UnitFactorsFollowTheirPrefixes()
+        {
+            Assert.Equal(0.01, Units.GetUnitFactor("cm", "m"));
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using WELVAVEX.Api;
+using WELVAVEX.Api.Communication;
 using WELVAVEX.Api.IOs;
 using WELVAVEX.Device;
 using Xunit;
@@ -56,6 +57,10 @@ namespace WELVAVEX.Tests
             Assert.True(first.Valid && second.Valid);
             Assert.Equal(1.5, first.GetInput(0, CASSYRanges.U10V), 2);
             Assert.Equal(-2.5, second.GetInput(0, CASSYRanges.U10V), 2);
+            CASSY ninth = second;
+            for (int i = 2; i < 9; i++)
+                ninth = CASSYs.Create(CASSYTypes.Sensor, ninth);
+            Assert.Equal(CASSYTypes.Unknown, ninth.CASSYType); // no address beyond the eighth
             var cassys = new CASSYs { first, second };
             Assert.False(cassys.HasMultipleCascades);
             Assert.True(new CASSYs { first, second, Bench.Open(new SimulatedDevice(3)) }.HasMultipleCascades);
@@ -89,6 +94,15 @@ namespace WELVAVEX.Tests
             power.SetOutput(0, CASSYRanges.U10V, 3.3);
             Assert.Equal(2, power.GetOutput(0, CASSYRanges.U10V), 2);
             Assert.Equal(5, power.SendWaveformArray(new short[] { 0, 1, 0, 27, 3000 }));
+
+            // another device on the link: it is given the limits when it is found
+            var next = new SimulatedDevice(2) { Silent = true };
+            power.node.Stream = new DeviceLink(next);
+            Assert.Equal(CASSYTypes.Unknown, power.CASSYType);
+            next.Silent = false;
+            Assert.Equal(CASSYTypes.Power, power.CASSYType);
+            power.SetOutput(0, CASSYRanges.U10V, 3.3);
+            Assert.Equal(2, power.GetOutput(0, CASSYRanges.U10V), 2);
         }
 
         [Fact]
@@ -224,6 +238,20 @@ namespace WELVAVEX.Tests
             input.DeleteSensorMCalibration();
             inputs.DoSingleMeasurement();
             Assert.Equal(8, u.Value, 6);
+        }
+
+        [Fact]
+        public void ARemovedDeviceLeavesTheTree()
+        {
+            var manager = new DeviceManager();
+            var device = new DeviceNode(NodeType.CASSY, Connection.Usb, "sim", "sim");
+            manager.InvokeEvent(DeviceManager.Event.AddDevice, new DeviceNode(NodeType.SubIO, Connection.Usb, "usb"));
+            manager.InvokeEvent(DeviceManager.Event.AddDevice, device);
+            manager.DispatchEvent();
+            Assert.True(manager.Tree.HasAny());
+            manager.InvokeEvent(DeviceManager.Event.RemoveDevice, device);
+            manager.DispatchEvent();
+            Assert.False(manager.Tree.HasAny());
         }
 
         [Fact]

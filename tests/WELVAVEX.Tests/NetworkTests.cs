@@ -91,6 +91,18 @@ namespace WELVAVEX.Tests
             return udp;
         }
 
+        /// <summary>A client asks the relayed device (type 3) for its type.</summary>
+        static void AssertTheDeviceAnswersItsType(TcpClient client)
+        {
+            System.Net.Sockets.NetworkStream stream = client.GetStream();
+            stream.Write(new byte[] { 0x1B, 0xFF, 0x01 }, 0, 3);
+            var answer = new byte[3];
+            stream.ReadTimeout = 3000;
+            for (int n = 0; n < 3;)
+                n += stream.Read(answer, n, 3 - n);
+            Assert.Equal(new byte[] { 0x01, 0x03, 0x01 }, answer);
+        }
+
         [Fact]
         public void SharingAnnouncesTheDeviceAndRelaysAClient()
         {
@@ -104,16 +116,42 @@ namespace WELVAVEX.Tests
             }
             using (var client = new TcpClient("127.0.0.1", 9001))
             {
-                System.Net.Sockets.NetworkStream stream = client.GetStream();
-                stream.Write(new byte[] { 0x1B, 0xFF, 0x01 }, 0, 3);
-                var answer = new byte[3];
-                stream.ReadTimeout = 3000;
-                for (int n = 0; n < 3;)
-                    n += stream.Read(answer, n, 3 - n);
-                Assert.Equal(new byte[] { 0x01, 0x03, 0x01 }, answer);
+                AssertTheDeviceAnswersItsType(client);
                 app.AssertTheClientIsShown();
             }
             app.AssertSharingEndsAndTheDeviceComesBack();
+        }
+
+        [Fact]
+        public void ASharedStreamRelaysTheNextClientWhenOneHasLeft()
+        {
+            var io = new NetworkStreamIO { Stream = new DeviceLink(new SimulatedDevice(3)) };
+            io.Sharing = true;
+            try
+            {
+                for (int i = 0; i < 2; i++)
+                    using (var client = new TcpClient("127.0.0.1", 9001))
+                        AssertTheDeviceAnswersItsType(client);
+            }
+            finally
+            {
+                io.Close();
+            }
+        }
+
+        [Fact]
+        public void OnlyWifiCountsAsWifi()
+        {
+            Android.Net.ConnectivityManager.WifiConnected = false;
+            try
+            {
+                Assert.False(NetworkIO.IsWifiAvaible(app.Main)); // mobile data
+            }
+            finally
+            {
+                Android.Net.ConnectivityManager.WifiConnected = true;
+            }
+            Assert.True(NetworkIO.IsWifiAvaible(app.Main));
         }
 
         [Fact]

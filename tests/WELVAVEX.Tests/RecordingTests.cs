@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -35,6 +36,44 @@ namespace WELVAVEX.Tests
                 Assert.Equal(new[] { 0, 0.5, 1 }, inputs.GetTimes().Select(t => Math.Round(t, 1)));
                 Assert.Equal(new[] { 1.0, 2, 2 }, u.GetValues().Select(v => Math.Round(v, 2)));
             }
+        }
+
+        [Fact]
+        public void AFastRecordingKeepsTheRecordingTimeOfASlowOne()
+        {
+            CASSYQuantity u;
+            CASSYIOs inputs = Bench.Select(Bench.Open(new SimulatedDevice(3)), 0, out u);
+            inputs.MeasurementMode = MeasurementMode.SlowOscilloscope;
+            inputs.OscilloscopeInterval = 0.5;
+            inputs.OscilloscopeCount = 11;
+            inputs.MeasurementMode = MeasurementMode.FastOscilloscope;
+            Assert.Equal(0.05, inputs.OscilloscopeInterval);
+            Assert.Equal(101, inputs.OscilloscopeCount);
+        }
+
+        [Fact]
+        public void ATimerEnabledAgainTicksAtItsIntervalOnOneThread()
+        {
+            int ticks = 0;
+            var ticking = new ConcurrentDictionary<int, bool>();
+            var timer = new WELVAVEX.Components.ThreadedTimer { Interval = 50 };
+            timer.ThreadedTick += (sender, e) =>
+            {
+                if (Interlocked.Increment(ref ticks) == 1)
+                    Thread.Sleep(30); // still in its first tick when it is disabled and enabled again
+                ticking[Environment.CurrentManagedThreadId] = true;
+            };
+            timer.Enabled = true;
+            Thread.Sleep(10);
+            timer.Enabled = false;
+            timer.Enabled = true;
+            Thread.Sleep(100);
+            ticking.Clear();
+            int before = ticks;
+            Thread.Sleep(200);
+            timer.Enabled = false;
+            Assert.InRange(ticks - before, 2, 6);
+            Assert.Single(ticking);
         }
 
         /// <summary>A fast recording of a 2 V, 50 Hz sine on input A at the interval asked for, until it ends.</summary>
@@ -171,10 +210,12 @@ namespace WELVAVEX.Tests
             var device = new SimulatedDevice(3);
             device.Bus[0] = new[] { new Frame(0x21, 0x12, 0x34) };
             var cassy = (OscTimerCASSY)Bench.Open(device);
-            cassy.ResetTimer(0, TimerModes.Lin, true, 0, 1000, TimerEdges.Both, TimerEdges.Off);
-            Thread.Sleep(40);
             int offset = 0;
             bool sync = false;
+            Assert.Empty(cassy.FindLinMessage(0, ref offset, ref sync));
+            Assert.False(sync); // nothing read yet
+            cassy.ResetTimer(0, TimerModes.Lin, true, 0, 1000, TimerEdges.Both, TimerEdges.Off);
+            Thread.Sleep(40);
 
             // the break, then the start and end of each dominant pulse
             double[] times = cassy.FindLinMessage(0, ref offset, ref sync);

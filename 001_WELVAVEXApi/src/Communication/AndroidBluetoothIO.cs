@@ -163,12 +163,16 @@ namespace WELVAVEX.Api.Communication
                     catch (IOException)
                     {
                         _CloseDevice(btSocket);
+                        if (AppContext != null)
+                            AppContext.UnregisterReceiver(pairingReceiver);
                         isConnecting = false;
                         throw new CommunicationException(CommunicationError.CANNOT_OPEN);
                     }
                     catch (System.Exception)
                     {
                         _CloseDevice(btSocket);
+                        if (AppContext != null)
+                            AppContext.UnregisterReceiver(pairingReceiver);
                         isConnecting = false;
                         throw new CommunicationException(CommunicationError.CANNOT_OPEN);
                     }

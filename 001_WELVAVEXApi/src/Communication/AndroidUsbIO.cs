@@ -13,7 +13,7 @@ namespace WELVAVEX.Api.Communication
     /// </summary>
     public class AndroidUsbIO : AbstractIO
     {
-        public bool isConnecting = false;
+        public volatile bool isConnecting = false;
         public Context AppContext;
         public UsbManager UsbManager;
 
@@ -136,6 +136,8 @@ namespace WELVAVEX.Api.Communication
             }
             else
             {
+                if (connection != null)
+                    connection.Close();
                 throw new CommunicationException(CommunicationError.USB_CANNOT_CLAIM);
             }
         }

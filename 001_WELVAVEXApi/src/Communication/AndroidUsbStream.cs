@@ -77,7 +77,7 @@ namespace WELVAVEX.Api.Communication
 							segment[0] = (byte)datalen;
 					            
 			        }
-					for (int i = 0; i < datalen; i++)
+					for (int i = 0; i < datalen && !zeroByte; i++)
 					{
 						segment[data + i] = req[offset + i];
 					}
@@ -85,7 +85,7 @@ namespace WELVAVEX.Api.Communication
 					offset += datalen;
 					count -= datalen;
 					
-		            _Write(segment,datalen + 1);
+		            _Write(segment,datalen + data);
 				}
             
             
@@ -161,13 +161,20 @@ namespace WELVAVEX.Api.Communication
         int _Read()
         {
             closeMutex.WaitOne();
-            int status = UnsafeNativeMethods.RequestStatus(connection.FileDescriptor);
-            if (status > 0 && inReq != null)
+            int status;
+            try
             {
-                dequeueMethod.Invoke(inReq);
-                inReq.Queue(inReport, maxPacketLength);
+                status = UnsafeNativeMethods.RequestStatus(connection.FileDescriptor);
+                if (status > 0 && inReq != null)
+                {
+                    dequeueMethod.Invoke(inReq);
+                    inReq.Queue(inReport, maxPacketLength);
+                }
             }
-            closeMutex.ReleaseMutex();
+            finally
+            {
+                closeMutex.ReleaseMutex();
+            }
             return status;
         }
         #endregion

@@ -171,8 +171,8 @@ namespace WELVAVEX.Api.Communication
                         Match m = packetPattern.Match(Encoding.UTF8.GetString(recBytes));
                         if (s.e.Address.ToString() != "0.0.0.0" && !IsLocalhost(s.e.Address.ToString()) && m.Success)
                         {
-                            // A type number too large for int throws, which the outer catch
-                            // swallows and stops the receive loop.
+                            // A type number too large for int throws, which the catch below
+                            // swallows; receiving goes on.
                             string name = EstimateCASSYName((CASSYTypes)int.Parse(m.Groups["CASSYType"].Value));
                             if (m.Groups["CASSYName"].Value != "")
                                 name += " (" + m.Groups["CASSYName"].Value + ")";
@@ -183,7 +183,12 @@ namespace WELVAVEX.Api.Communication
                         }
                     }
                 }
-                // Re-arms receiving; an exception before this line ends listening for good.
+            }
+            catch { }
+            try
+            {
+                // Re-arms receiving, also after a packet or a receive that failed.
+                UdpState s = (UdpState)ar.AsyncState;
                 s.c.BeginReceive(new AsyncCallback(OnDeviceEvent), s);
             }
             catch { }

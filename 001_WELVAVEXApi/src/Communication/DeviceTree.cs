@@ -60,10 +60,15 @@ namespace WELVAVEX.Api.Communication
             bool exist = Iter().Any(x => node.Id == x.Id);
             if (!exist || node.IsBase)
                 return;
-            // Only sub-IO nodes are removed here; a device node that passes the checks is left in
-            // place.
             if (node.IsSubIO)
                 Root.Remove(node);
+            else
+            {
+                // A device is removed from the sub-IO it was added to.
+                var io = Iter().FirstOrDefault(x => x.IsSubIO && x.ConnectionType == node.ConnectionType);
+                if (io != null)
+                    io.Remove(node);
+            }
         }
 
         public DeviceTree()

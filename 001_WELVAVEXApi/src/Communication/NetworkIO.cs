@@ -19,7 +19,7 @@ namespace WELVAVEX.Api.Communication
         {
             ConnectivityManager connManager = (ConnectivityManager)AppContext.GetSystemService(Context.ConnectivityService);
             NetworkInfo wifi = connManager.ActiveNetworkInfo;
-            return wifi != null && wifi.IsConnected;
+            return wifi != null && wifi.IsConnected && wifi.Type == ConnectivityType.Wifi;
         }
 
         private bool sharing;
@@ -180,6 +180,7 @@ namespace WELVAVEX.Api.Communication
             {
                 this.tcp.Close();
                 this.discover.Close();
+                this.wifiLock.Release();
             }
 
             this.tcp.CloseDevice(node);
@@ -191,7 +192,7 @@ namespace WELVAVEX.Api.Communication
         public NetworkIO(Activity AppContext)
         {
             WifiManager wifiManager = (WifiManager)AppContext.GetSystemService(Context.WifiService);
-            WifiManager.WifiLock wifiLock = wifiManager.CreateWifiLock("myLock");
+            wifiLock = wifiManager.CreateWifiLock("myLock");
             wifiLock.Acquire();
 
             this.tcp = new NetworkStreamIO();
@@ -204,5 +205,6 @@ namespace WELVAVEX.Api.Communication
 
         NetworkStreamIO tcp;
         public CASSYDiscover discover;
+        WifiManager.WifiLock wifiLock;
     }
 }

@@ -27,7 +27,7 @@ namespace WELVAVEX.Api.Communication
         {
             get
             {
-                return true;
+                return stream != null;
             }
         }
 
@@ -109,7 +109,7 @@ namespace WELVAVEX.Api.Communication
                 readBufferLength = length > 0 ? length : -1;
                 readEvent.Set();
             }
-            catch { }
+            catch { readBufferLength = -1; }
         }
 
         public override void Write(byte[] buffer, int offset, int count)

@@ -64,7 +64,7 @@ namespace WELVAVEX.Api.Communication
             // Starte den Server nochmals wenn er unerwartet geschlossen wird
             worker.RunWorkerCompleted += delegate(object sender, RunWorkerCompletedEventArgs e)
             {
-                if (Sharing && e.Cancelled)
+                if (Sharing && !e.Cancelled)
                 {
                     // Starten Sie den Thread komplett neu
                     worker.RunWorkerAsync();
@@ -83,8 +83,8 @@ namespace WELVAVEX.Api.Communication
         /// </summary>
         public void Close()
         {
-            // Server schließen
-            Server.Stop();
+            // Server schließen und den verbundenen Client freigeben
+            Sharing = false;
         }
 
         /// <summary>

@@ -1580,11 +1580,12 @@ namespace WELVAVEX.Api.IOs
                 else if (measurementMode == MeasurementMode.FastOscilloscope &&
                     value >= 0.1)
                 {
-                    oscilloscopeCount = oscilloscopeCount > 0 ?
-                        (int)Math.Round((oscilloscopeCount - 1) / value * oscilloscopeInterval) + 1 :
-                        0;
-                    // Fast mode with an interval of 0.1 s or more falls back to 0.05 s.
+                    // Fast mode with an interval of 0.1 s or more falls back to 0.05 s, and the
+                    // count keeps the total recording time: 11 samples at 0.1 s become 21.
                     oscilloscopeInterval = 0.05;
+                    oscilloscopeCount = oscilloscopeCount > 0 ?
+                        (int)Math.Round((oscilloscopeCount - 1) / oscilloscopeInterval * value) + 1 :
+                        0;
                 }
 
                 // LastOscilloscopeInterval is static, so it holds the last interval set on any

@@ -168,9 +168,8 @@ namespace WELVAVEX.Api.IOs
                         return 0;
                     break;
             }
-            // With the origin on the right, a range that spans zero is shown as ending at 0 on
-            // both sides.
-            if (origin == Origin.Right && (Min < 0) && (Max > 0))
+            // With the origin on the left, a range that spans zero is shown as starting at 0.
+            if (origin == Origin.Left && (Min < 0) && (Max > 0))
                 return 0;
             else
                 return Min;

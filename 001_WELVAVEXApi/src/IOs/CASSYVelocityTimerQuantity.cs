@@ -117,8 +117,8 @@ namespace WELVAVEX.Api.IOs
     }
 
     /// <summary>
-    /// Non-positive values are ignored. Precision is taken from this quantity's range width, e.g.
-    /// width 10 gives 0.001 for every sibling.
+    /// Non-positive values are ignored. Precision is taken from each quantity's new range width,
+    /// e.g. width 10 gives 0.001.
     /// </summary>
     private void SetRangeMax(double value)
     {
@@ -127,7 +127,7 @@ namespace WELVAVEX.Api.IOs
           if (quantity is CASSYVelocityTimerQuantity)
           {
             quantity.Range.Max = value;
-            quantity.Range.Precision = Range.Width / 10000;
+            quantity.Range.Precision = quantity.Range.Width / 10000;
           }
     }
 

@@ -14,7 +14,7 @@ namespace WELVAVEX.Api.IOs
         /// <summary>
         /// <see langword="true"/> if one-shot, otherwise periodical pulses
         /// </summary>
-        private static bool singleShot;
+        private bool singleShot;
 
         /// <summary>
         /// Frequency of the waveform function in Hertz.
@@ -49,8 +49,7 @@ namespace WELVAVEX.Api.IOs
         internal event System.EventHandler WaveformFormulaChanged;
 
         /// <summary>
-        /// The backing field is static, so this value is shared by every instance of every derived
-        /// class. Setting it on one output changes what all of them report.
+        /// Each output keeps its own value, as it is saved and loaded with that output.
         /// </summary>
         internal bool SingleShot
         {

@@ -269,19 +269,20 @@ namespace WELVAVEX.Api.IOs
           Cursor.Current = Cursors.WaitCursor;
           double max = 0;
           double[] values = new double[WaveformParser.Length];
-          for (int i = 0; i < values.Length; i++)
+          bool finite = true;
+          for (int i = 0; i < values.Length && finite; i++)
           {
             values[i] = WaveformParser.GetValue(i);              
-            // Any infinite or NaN sample aborts the upload entirely, leaving the previous waveform
-            // on the device.
-            if (double.IsInfinity(values[i]) || double.IsNaN(values[i]))
-              return;
+            // Any infinite or NaN sample aborts the upload, leaving the previous waveform on the
+            // device; the generator is still set up below.
+            finite = !double.IsInfinity(values[i]) && !double.IsNaN(values[i]);
             max = Math.Max(Math.Abs(values[i]), max);
           }
           short[] waveformArray = new short[values.Length];
           for (int i = 0; i < values.Length; i++)
             waveformArray[i] = (short) (max > 0 ? Math.Round(2048 * values[i] / max) : 0);
-          (CASSY as IFunctionGenerator).SendWaveformArray(waveformArray);
+          if (finite)
+            (CASSY as IFunctionGenerator).SendWaveformArray(waveformArray);
         }
         catch (CASSYException) { /* When displaying data in external window cassy is not open, so an exception occurs. */ }
         catch (NullReferenceException) { /*Data not available*/ }

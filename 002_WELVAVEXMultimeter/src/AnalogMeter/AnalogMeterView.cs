@@ -112,6 +112,7 @@ namespace WELVAVEX.Multimeter.AnalogMeter
 				mode = 0;
 				UpdateRadius();
 				UpdateScreenSize();
+				UpdateNeedle();
 				SetMode(Mode);
 			}
 		}
@@ -402,13 +403,17 @@ namespace WELVAVEX.Multimeter.AnalogMeter
 			int startingIndex = RangeIndex;
 			DrawRange(rangeBitmaps[startingIndex], Ranges[Mode][startingIndex]);
 			renderBitmaps = true;
+			// The renderer keeps the ranges and bitmaps of this mode, even if the mode changes
+			// before it is stopped.
+			CASSYRangeUI[] modeRanges = Ranges[Mode];
+			Bitmap[] bitmaps = rangeBitmaps;
 			bitmapRenderer = new Thread(() => {
-				for (int i = 1; i < Ranges[Mode].Length; i++)
+				for (int i = 1; i < modeRanges.Length; i++)
 				{
 					if (!renderBitmaps) break;
 
-					int currentIndex = Utilities.Modulo(startingIndex + (i % 2 == 0 ? i / 2 : -(i / 2) - 1), Ranges[Mode].Length);
-					DrawRange(rangeBitmaps[currentIndex], Ranges[Mode][currentIndex]);
+					int currentIndex = Utilities.Modulo(startingIndex + (i % 2 == 0 ? i / 2 : -(i / 2) - 1), modeRanges.Length);
+					DrawRange(bitmaps[currentIndex], modeRanges[currentIndex]);
 				}
 				renderBitmaps = false;
 			});
@@ -447,6 +452,8 @@ namespace WELVAVEX.Multimeter.AnalogMeter
 
 		private void TurnToRange(int index)
 		{
+			// The render thread takes the wheel's position from the range animator.
+			rangeAnimator.Reset(index, 0);
 			rangeIndexes[Mode] = index;
 			// Reassigning TargetValue recomputes the needle target against the new CurrentRange,
 			// so the same reading moves the needle when the scale changes.
@@ -465,6 +472,7 @@ namespace WELVAVEX.Multimeter.AnalogMeter
 		{
 			bool modeChanged = mode != value;
 			mode = value;
+			rangeAnimator.Reset(rangeIndexes[value], 0);
 
 			rangeAnimator.Ranges = Ranges[value].Length;
 
@@ -689,7 +697,6 @@ namespace WELVAVEX.Multimeter.AnalogMeter
 
 			public override bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY)
 			{
-				IsScrolling = false;
 				// A horizontal fling steps the origin Left ↔ Center ↔ Right. It goes no
 				// further at either end.
 				if (Math.Abs(velocityX) > 2 * Math.Abs(velocityY))
@@ -720,6 +727,7 @@ namespace WELVAVEX.Multimeter.AnalogMeter
 				}
 				else if (Math.Abs(velocityY) > 2 * Math.Abs(velocityX) && Math.Abs(velocityY) > MINIMUM_VELOCITY)
 				{
+					IsScrolling = false;
 					IsActive = false;
 					// A vertical fling hands the current fractional position and the speed, in
 					// ranges per second, to the range animator, which then carries the wheel and
@@ -831,7 +839,12 @@ namespace WELVAVEX.Multimeter.AnalogMeter
 						// Once both animators are settled, the loop blocks in running.Wait() until
 						// a property setter calls Resume again, so an idle gauge uses no CPU.
 						if (master.rangeAnimator.IsSettled && master.needleAnimator.IsSettled)
+						{
 							Suspend();
+							// A value set just before the suspend resumes it again.
+							if (!master.rangeAnimator.IsSettled || !master.needleAnimator.IsSettled)
+								Resume();
+						}
 					}
 					else
 						Thread.Yield();

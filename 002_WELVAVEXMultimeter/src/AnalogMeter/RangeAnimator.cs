@@ -67,8 +67,8 @@ namespace WELVAVEX.Multimeter.AnalogMeter
 				}
 				// Wraps so moving past the last range continues at the first. With Ranges 4, -0.3
 				// becomes 3.7.
-				range = Utilities.Modulo(range, Ranges);
-				return range;
+				lock (lockContext)
+					return range = Utilities.Modulo(range, Ranges);
 			}
 		
 		private void CalculateFrame(long dt)

@@ -120,6 +120,9 @@ namespace WELVAVEX.Components
                 enabled = value;
                 if (Enabled)
                 {
+                    // stopEvent is still set from the last disable; the new thread must wait again.
+                    stopEvent.Reset();
+                    running = true;
                     // Timer loop that runs on its own background thread. The tick handler runs on
                     // this thread, not on the UI thread.
                     thread = new Thread(delegate()
@@ -127,10 +130,10 @@ namespace WELVAVEX.Components
                         long totalMilliseconds = 0;
                         Stopwatch stopWatch = new Stopwatch();
                         stopWatch.Start();
-                        running = true;
                         try
                         {
-                            while (running)
+                            // A thread left from before a quick disable and enable ends here.
+                            while (running && thread == Thread.CurrentThread)
                             {
                                 // The stand-by request is passed to the native side only when the
                                 // setting has changed, and always from this thread.
