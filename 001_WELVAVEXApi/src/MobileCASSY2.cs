@@ -47,7 +47,7 @@ namespace WELVAVEX.Api
         {
             get
             {
-                return 2147483647;
+                return int.MaxValue;
             }
         }
         [Browsable(false)]
@@ -65,8 +65,7 @@ namespace WELVAVEX.Api
             {
                 // The data logger is offered only over USB. Bluetooth and other links report it
                 // disabled.
-                Connection connection = this.Connection;
-                return connection == Connection.Usb;
+                return this.Connection == Connection.Usb;
             }
         }
         [Browsable(false)]
@@ -420,22 +419,22 @@ namespace WELVAVEX.Api
         }
         internal override CASSYTypes GetCASSYType()
         {
-            CASSYTypes cASSYType = base.GetCASSYType();
+            CASSYTypes type = base.GetCASSYType();
             // The battery is queried only when the unit reports this exact type. Any other type
             // leaves the level at 0.
-            if (cASSYType == this.CASSYClassType)
+            if (type == this.CASSYClassType)
             {
-                using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 6, 5))
+                using (CASSYBuffer buffer = new CASSYBuffer(this, 6, 5))
                 {
-                    cASSYBuffer.AddInt16(-17);
-                    if (!cASSYBuffer.Send())
+                    buffer.AddInt16(-17);
+                    if (!buffer.Send())
                     {
                         this.BatteryPercent = 0;
                     }
                     else
                     {
-                        this.BatteryPercent = cASSYBuffer.GetInt32(1);
-                        return cASSYType;
+                        this.BatteryPercent = buffer.GetInt32(1);
+                        return type;
                     }
                 }
             }
@@ -443,7 +442,7 @@ namespace WELVAVEX.Api
             {
                 this.BatteryPercent = 0;
             }
-            return cASSYType;
+            return type;
         }
         private void SetBatteryPercent(int value)
         {
@@ -457,11 +456,11 @@ namespace WELVAVEX.Api
         }
         public override void LogOff()
         {
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 7, 1))
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 7, 1))
             {
-                cASSYBuffer.AddByte(0);
-                cASSYBuffer.AddByte(0);
-                if (!cASSYBuffer.Send())
+                buffer.AddByte(0);
+                buffer.AddByte(0);
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.InvalidLogOff);
                 }
@@ -469,13 +468,13 @@ namespace WELVAVEX.Api
         }
         public void SetSourceRateSound(int ab, bool value)
         {
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 7, 1))
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 7, 1))
             {
                 // ab selects input A or B by its lowest bit, so the sub-command is 4 for A and 5
                 // for B.
-                cASSYBuffer.AddByte(4 + (ab & 1));
-                cASSYBuffer.AddByte(value ? 1 : 0);
-                if (!cASSYBuffer.Send())
+                buffer.AddByte(4 + (ab & 1));
+                buffer.AddByte(value ? 1 : 0);
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.InvalidSource);
                 }
@@ -483,32 +482,30 @@ namespace WELVAVEX.Api
         }
         private bool GetTouchTones()
         {
-            bool result;
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 7, 2))
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 7, 2))
             {
-                cASSYBuffer.AddByte(2);
+                buffer.AddByte(2);
                 // A value byte of -1 acts as the query marker, and the unit answers with the
                 // current setting. Every getter below using command 7 follows this pattern.
-                cASSYBuffer.AddByte(-1);
-                if (!cASSYBuffer.Send())
+                buffer.AddByte(-1);
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.InvalidTouch);
                 }
                 // Tones and sensitivity share sub-command 2. Bit 0 holds the tone flag and the
                 // bits above it hold the sensitivity.
-                result = ((int)cASSYBuffer.GetByte(1) & 1) != 0;
+                return (buffer.GetByte(1) & 1) != 0;
             }
-            return result;
         }
         private void SetTouchTones(bool value)
         {
             int sensitivity = 30 - (int)Math.Round(20.0 * GetTouchSensitivity()) << 1;
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 7, 2))
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 7, 2))
             {
-                cASSYBuffer.AddByte(2);
+                buffer.AddByte(2);
                 // The tone bit goes with the sensitivity bits as they are.
-                cASSYBuffer.AddByte(sensitivity | (value ? 1 : 0));
-                if (!cASSYBuffer.Send())
+                buffer.AddByte(sensitivity | (value ? 1 : 0));
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.InvalidTouch);
                 }
@@ -516,20 +513,18 @@ namespace WELVAVEX.Api
         }
         private double GetTouchSensitivity()
         {
-            double result;
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 7, 2))
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 7, 2))
             {
-                cASSYBuffer.AddByte(2);
-                cASSYBuffer.AddByte(-1);
-                if (!cASSYBuffer.Send())
+                buffer.AddByte(2);
+                buffer.AddByte(-1);
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.InvalidTouch);
                 }
                 // The raw level r is stored from bit 1 upward, giving (30 - r) / 20. For example,
                 // r = 10 gives 1.0, and r = 30 gives 0.0.
-                result = (double)(30 - ((int)cASSYBuffer.GetByte(1) >> 1)) / 20.0;
+                return (30 - (buffer.GetByte(1) >> 1)) / 20.0;
             }
-            return result;
         }
         private void SetTouchSensitivity(double value)
         {
@@ -542,13 +537,13 @@ namespace WELVAVEX.Api
                 value = 1.0;
             }
             int tone = GetTouchTones() ? 1 : 0;
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 7, 2))
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 7, 2))
             {
-                cASSYBuffer.AddByte(2);
+                buffer.AddByte(2);
                 // Because of operator precedence the shift applies to the whole difference. For
                 // example, 0.5 gives (30 - 10) << 1 = 40, and the tone bit is sent as it is.
-                cASSYBuffer.AddByte(30 - (int)Math.Round(20.0 * value) << 1 | tone);
-                if (!cASSYBuffer.Send())
+                buffer.AddByte(30 - (int)Math.Round(20.0 * value) << 1 | tone);
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.InvalidTouch);
                 }
@@ -556,19 +551,17 @@ namespace WELVAVEX.Api
         }
         private double GetLcdBrightness()
         {
-            double result;
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 7, 2))
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 7, 2))
             {
-                cASSYBuffer.AddByte(3);
-                cASSYBuffer.AddByte(-1);
-                if (!cASSYBuffer.Send())
+                buffer.AddByte(3);
+                buffer.AddByte(-1);
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.InvalidLcd);
                 }
                 // The unit stores brightness in percent, so 75 reads back as 0.75.
-                result = (double)cASSYBuffer.GetByte(1) / 100.0;
+                return buffer.GetByte(1) / 100.0;
             }
-            return result;
         }
         private void SetLcdBrightness(double value)
         {
@@ -580,11 +573,11 @@ namespace WELVAVEX.Api
             {
                 value = 1.0;
             }
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 7, 2))
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 7, 2))
             {
-                cASSYBuffer.AddByte(3);
-                cASSYBuffer.AddByte((int)Math.Round(100.0 * value));
-                if (!cASSYBuffer.Send())
+                buffer.AddByte(3);
+                buffer.AddByte((int)Math.Round(100.0 * value));
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.InvalidLcd);
                 }
@@ -592,28 +585,26 @@ namespace WELVAVEX.Api
         }
         private ExpertModes GetExpertModes()
         {
-            ExpertModes result;
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 7, 2))
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 7, 2))
             {
-                cASSYBuffer.AddByte(6);
-                cASSYBuffer.AddByte(-1);
-                if (!cASSYBuffer.Send())
+                buffer.AddByte(6);
+                buffer.AddByte(-1);
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.InvalidExpertMode);
                 }
                 // Only the low four bits carry mode flags. Higher bits are dropped on both read
                 // and write.
-                result = (ExpertModes)(cASSYBuffer.GetByte(1) & 15);
+                return (ExpertModes)(buffer.GetByte(1) & 15);
             }
-            return result;
         }
         private void SetExpertModes(ExpertModes value)
         {
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 7, 2))
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 7, 2))
             {
-                cASSYBuffer.AddByte(6);
-                cASSYBuffer.AddByte((int)value & 15);
-                if (!cASSYBuffer.Send())
+                buffer.AddByte(6);
+                buffer.AddByte((int)value & 15);
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.InvalidExpertMode);
                 }
@@ -657,73 +648,65 @@ namespace WELVAVEX.Api
         }
         private bool GetWiFiAvailable()
         {
-            bool result;
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 7, 2))
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 7, 2))
             {
-                cASSYBuffer.AddByte(7);
-                cASSYBuffer.AddByte(-1);
-                if (!cASSYBuffer.Send())
+                buffer.AddByte(7);
+                buffer.AddByte(-1);
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.InvalidWiFiMode);
                 }
                 // A single status byte holds the Wi-Fi state: bit 0 means available, bit 1
                 // associated, bit 2 connected. Each property queries it separately.
-                result = ((int)cASSYBuffer.GetByte(1) & 1) != 0;
+                return (buffer.GetByte(1) & 1) != 0;
             }
-            return result;
         }
         private bool GetWiFiAssociated()
         {
-            bool result;
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 7, 2))
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 7, 2))
             {
-                cASSYBuffer.AddByte(7);
-                cASSYBuffer.AddByte(-1);
-                if (!cASSYBuffer.Send())
+                buffer.AddByte(7);
+                buffer.AddByte(-1);
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.InvalidWiFiMode);
                 }
-                result = ((int)cASSYBuffer.GetByte(1) & 2) != 0;
+                return (buffer.GetByte(1) & 2) != 0;
             }
-            return result;
         }
         private bool GetWiFiConnected()
         {
-            bool result;
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 7, 2))
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 7, 2))
             {
-                cASSYBuffer.AddByte(7);
-                cASSYBuffer.AddByte(-1);
-                if (!cASSYBuffer.Send())
+                buffer.AddByte(7);
+                buffer.AddByte(-1);
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.InvalidWiFiMode);
                 }
-                result = ((int)cASSYBuffer.GetByte(1) & 4) != 0;
+                return (buffer.GetByte(1) & 4) != 0;
             }
-            return result;
         }
         private WiFiMode GetWiFiMode()
         {
-            WiFiMode result;
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 7, 2))
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 7, 2))
             {
-                cASSYBuffer.AddByte(8);
-                cASSYBuffer.AddByte(-1);
-                if (!cASSYBuffer.Send())
+                buffer.AddByte(8);
+                buffer.AddByte(-1);
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.InvalidWiFiMode);
                 }
-                result = (WiFiMode)(cASSYBuffer.GetByte(1) & 3);
+                return (WiFiMode)(buffer.GetByte(1) & 3);
             }
-            return result;
         }
         private void SetWiFiMode(WiFiMode value)
         {
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 7, 2))
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 7, 2))
             {
-                cASSYBuffer.AddByte(8);
-                cASSYBuffer.AddByte((int)value & 3);
-                if (!cASSYBuffer.Send())
+                buffer.AddByte(8);
+                buffer.AddByte((int)value & 3);
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.InvalidWiFiMode);
                 }
@@ -731,17 +714,15 @@ namespace WELVAVEX.Api
         }
         private int GetInt(int offset)
         {
-            int num;
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 6, 5))
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 6, 5))
             {
-                cASSYBuffer.AddInt16(offset);
-                if (!cASSYBuffer.Send())
+                buffer.AddInt16(offset);
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.ErrorReadingValue);
                 }
-                num = cASSYBuffer.GetInt32(1);
+                return buffer.GetInt32(1);
             }
-            return num;
         }
         private long GetLong(int offset)
         {
@@ -751,15 +732,14 @@ namespace WELVAVEX.Api
         }
         private double GetRtcCalibrationFrequency()
         {
-            double result;
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 6, 5))
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 6, 5))
             {
-                cASSYBuffer.AddInt16(-18);
-                if (!cASSYBuffer.Send())
+                buffer.AddInt16(-18);
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.ErrorReadingCalibrationFrequency);
                 }
-                int i = cASSYBuffer.GetInt32(1);
+                int i = buffer.GetInt32(1);
                 // Bit 15 is a sign flag and bits 0..8 hold a magnitude. If the flag is set, i =
                 // 512 - m; otherwise i = -m. The result is 1 - i / 2^20; for example, m = 100
                 // without the flag gives about 1.0000954.
@@ -771,23 +751,22 @@ namespace WELVAVEX.Api
                 {
                     i = -(i & 511);
                 }
-                result = 1.0 - (double)i / Math.Pow(2.0, 20.0);
+                return 1.0 - i / Math.Pow(2.0, 20.0);
             }
-            return result;
         }
         private void SetRtcCalibrationFrequency(double value)
         {
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 5, 1))
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 5, 1))
             {
-                int num = (int)Math.Round((1.0 - value) * Math.Pow(2.0, 20.0));
+                int steps = (int)Math.Round((1.0 - value) * Math.Pow(2.0, 20.0));
                 // This clamps to the encodable range of -511..512 steps of 2^-20. It is the
                 // inverse of the getter encoding.
-                num = Math.Min(512, Math.Max(-511, num));
-                cASSYBuffer.AddInt16(-18);
-                cASSYBuffer.AddInt32((num > 0) ? (32768 | 512 - num) : (-num));
+                steps = Math.Min(512, Math.Max(-511, steps));
+                buffer.AddInt16(-18);
+                buffer.AddInt32((steps > 0) ? (32768 | 512 - steps) : (-steps));
                 // This write uses a 2000 ms timeout, longer than the default, presumably for the
                 // calibration store.
-                if (!cASSYBuffer.Send(2000))
+                if (!buffer.Send(2000))
                 {
                     throw new CASSYException(Properties.Resources.ErrorWritingCalibrationFrequency);
                 }
@@ -798,32 +777,32 @@ namespace WELVAVEX.Api
             DateTime result;
             try
             {
-                int num;
-                using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 6, 5))
+                int milliseconds;
+                using (CASSYBuffer buffer = new CASSYBuffer(this, 6, 5))
                 {
-                    cASSYBuffer.AddInt16(offset);
-                    if (!cASSYBuffer.Send())
+                    buffer.AddInt16(offset);
+                    if (!buffer.Send())
                     {
                         throw new CASSYException(Properties.Resources.ErrorReadingTime);
                     }
                     // The low 27 bits hold milliseconds since midnight; higher bits carry flags
                     // such as the daylight-saving bit set by SetDateTime. The register at offset-1
                     // holds the date as yyyymmdd.
-                    num = (cASSYBuffer.GetInt32(1) & 134217727);
+                    milliseconds = (buffer.GetInt32(1) & 134217727);
                 }
-                int num2;
-                using (CASSYBuffer cASSYBuffer2 = new CASSYBuffer(this, 6, 5))
+                int date;
+                using (CASSYBuffer buffer = new CASSYBuffer(this, 6, 5))
                 {
-                    cASSYBuffer2.AddInt16(offset - 1);
-                    if (!cASSYBuffer2.Send())
+                    buffer.AddInt16(offset - 1);
+                    if (!buffer.Send())
                     {
                         throw new CASSYException(Properties.Resources.ErrorReadingTime);
                     }
-                    num2 = cASSYBuffer2.GetInt32(1);
+                    date = buffer.GetInt32(1);
                 }
                 try
                 {
-                    result = new DateTime(num2 / 10000, num2 / 100 % 100, num2 % 100, num / 3600000, num / 60000 % 60, num / 1000 % 60, num % 1000);
+                    result = new DateTime(date / 10000, date / 100 % 100, date % 100, milliseconds / 3600000, milliseconds / 60000 % 60, milliseconds / 1000 % 60, milliseconds % 1000);
                 }
                 catch (ArgumentOutOfRangeException)
                 {
@@ -837,15 +816,15 @@ namespace WELVAVEX.Api
                 // If the register protocol fails, this falls back to command 10. That command
                 // returns a packed block: h, m, s at bytes 1..3, day at 4, month at 5, and year as
                 // Int16 at 6.
-                using (CASSYBuffer cASSYBuffer3 = new CASSYBuffer(this, 10, 8))
+                using (CASSYBuffer buffer = new CASSYBuffer(this, 10, 8))
                 {
-                    if (!cASSYBuffer3.Send())
+                    if (!buffer.Send())
                     {
                         throw new CASSYException(Properties.Resources.ErrorReadingTime);
                     }
                     try
                     {
-                        return new DateTime((int)cASSYBuffer3.GetInt16(6), (int)cASSYBuffer3.GetByte(5), (int)cASSYBuffer3.GetByte(4), (int)cASSYBuffer3.GetByte(1), (int)cASSYBuffer3.GetByte(2), (int)cASSYBuffer3.GetByte(3));
+                        return new DateTime(buffer.GetInt16(6), buffer.GetByte(5), buffer.GetByte(4), buffer.GetByte(1), buffer.GetByte(2), buffer.GetByte(3));
                     }
                     catch (ArgumentOutOfRangeException)
                     {
@@ -860,25 +839,25 @@ namespace WELVAVEX.Api
             try
             {
                 // For example, 13:05:07.250 encodes as 47107250 ms, which fits in 27 bits.
-                int num = ((value.Hour * 60 + value.Minute) * 60 + value.Second) * 1000 + value.Millisecond;
-                int num2 = (value.Year * 100 + value.Month) * 100 + value.Day;
-                using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 5, 1))
+                int milliseconds = ((value.Hour * 60 + value.Minute) * 60 + value.Second) * 1000 + value.Millisecond;
+                int date = (value.Year * 100 + value.Month) * 100 + value.Day;
+                using (CASSYBuffer buffer = new CASSYBuffer(this, 5, 1))
                 {
                     // The date is written before the time, matching the register pair order that
                     // the reader expects.
-                    cASSYBuffer.AddInt16(offset - 1);
-                    cASSYBuffer.AddInt32(num2);
-                    if (!cASSYBuffer.Send())
+                    buffer.AddInt16(offset - 1);
+                    buffer.AddInt32(date);
+                    if (!buffer.Send())
                     {
                         throw new CASSYException(Properties.Resources.ErrorSettingTime);
                     }
                 }
-                using (CASSYBuffer cASSYBuffer2 = new CASSYBuffer(this, 5, 1))
+                using (CASSYBuffer buffer = new CASSYBuffer(this, 5, 1))
                 {
-                    cASSYBuffer2.AddInt16(offset);
+                    buffer.AddInt16(offset);
                     // The top bit flags daylight saving. The reader masks it off.
-                    cASSYBuffer2.AddInt32(value.IsDaylightSavingTime() ? (num | int.MinValue) : num);
-                    if (!cASSYBuffer2.Send())
+                    buffer.AddInt32(value.IsDaylightSavingTime() ? (milliseconds | int.MinValue) : milliseconds);
+                    if (!buffer.Send())
                     {
                         throw new CASSYException(Properties.Resources.ErrorSettingTime);
                     }
@@ -887,15 +866,15 @@ namespace WELVAVEX.Api
             catch (CASSYException)
             {
                 // Command 11 is the fallback with seconds precision only; milliseconds are lost.
-                using (CASSYBuffer cASSYBuffer3 = new CASSYBuffer(this, 11, 1))
+                using (CASSYBuffer buffer = new CASSYBuffer(this, 11, 1))
                 {
-                    cASSYBuffer3.AddByte(value.Hour);
-                    cASSYBuffer3.AddByte(value.Minute);
-                    cASSYBuffer3.AddByte(value.Second);
-                    cASSYBuffer3.AddByte(value.Day);
-                    cASSYBuffer3.AddByte(value.Month);
-                    cASSYBuffer3.AddInt16(value.Year);
-                    if (!cASSYBuffer3.Send())
+                    buffer.AddByte(value.Hour);
+                    buffer.AddByte(value.Minute);
+                    buffer.AddByte(value.Second);
+                    buffer.AddByte(value.Day);
+                    buffer.AddByte(value.Month);
+                    buffer.AddInt16(value.Year);
+                    if (!buffer.Send())
                     {
                         throw new CASSYException(Properties.Resources.ErrorSettingTime);
                     }
@@ -904,12 +883,12 @@ namespace WELVAVEX.Api
         }
         public void Shift(TimeSpan offset)
         {
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 5, 1))
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 5, 1))
             {
-                cASSYBuffer.AddInt16(-23);
+                buffer.AddInt16(-23);
                 // The whole offset is sent in milliseconds.
-                cASSYBuffer.AddInt32((int)offset.TotalMilliseconds);
-                if (!cASSYBuffer.Send())
+                buffer.AddInt32((int)offset.TotalMilliseconds);
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.ErrorSettingTime);
                 }
@@ -919,10 +898,10 @@ namespace WELVAVEX.Api
         {
             base.UnderRange = false;
             base.OverRange = false;
-            // The reading arrives in milli-digits of a 12-bit converter, so num is a fraction of
+            // The reading arrives in milli-digits of a 12-bit converter, so fraction is a part of
             // full scale from 0 to 1. It comes from a 10 kΩ divider: R = 10k * f / (1 - f).
-            double num = (double)milliDigits / 1000.0 / 4096.0;
-            double resistance = 10000.0 * num / (1.0 - num);
+            double fraction = milliDigits / 1000.0 / 4096.0;
+            double resistance = 10000.0 * fraction / (1.0 - fraction);
             return CASSYQuantity.Thermistor10K.ToTemperature(resistance);
         }
         private double GetNiCrNiTemperature(double ntcTemperature, int milliDigits, double gain)
@@ -930,80 +909,80 @@ namespace WELVAVEX.Api
             base.UnderRange = false;
             // The value is centred on mid-scale 2048. Readings beyond ±2000 digits are flagged as
             // over range.
-            double num = (double)milliDigits / 1000.0 - 2048.0;
-            base.OverRange = (num < -2000.0 || num > 2000.0);
+            double digits = milliDigits / 1000.0 - 2048.0;
+            base.OverRange = (digits < -2000.0 || digits > 2000.0);
             // This converts to volts at the input, using a 3.3 V reference over a ±2048-digit span
             // and divided by amplifier gain. The ×1000 passes millivolts, with the NTC reading as
             // the cold-junction temperature.
-            double num2 = 2.0 * num / 4096.0 * 3.3 / gain;
-            return CASSYQuantity.Thermoelement.ToTemperature(1000.0 * num2, ntcTemperature);
+            double voltage = 2.0 * digits / 4096.0 * 3.3 / gain;
+            return CASSYQuantity.Thermoelement.ToTemperature(1000.0 * voltage, ntcTemperature);
         }
         private double GetNtcTemperature()
         {
-            int num;
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 6, 5))
+            int milliDigits;
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 6, 5))
             {
-                cASSYBuffer.AddInt16(-14);
-                if (!cASSYBuffer.Send())
+                buffer.AddInt16(-14);
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.InvalidInput, -1);
                 }
-                num = cASSYBuffer.GetInt32(1);
+                milliDigits = buffer.GetInt32(1);
             }
-            return this.GetNtcTemperature(num);
+            return this.GetNtcTemperature(milliDigits);
         }
         private double GetNiCrNiHighTemperature()
         {
-            int num;
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 6, 5))
+            int milliDigits;
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 6, 5))
             {
-                cASSYBuffer.AddInt16(-15);
-                if (!cASSYBuffer.Send())
+                buffer.AddInt16(-15);
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.InvalidInput, -1);
                 }
-                num = cASSYBuffer.GetInt32(1);
+                milliDigits = buffer.GetInt32(1);
             }
             // Each thermocouple read also performs a separate NTC read for cold-junction
             // compensation.
-            return this.GetNiCrNiTemperature(this.NtcTemperature, num, 50.0196);
+            return this.GetNiCrNiTemperature(this.NtcTemperature, milliDigits, 50.0196);
         }
         private double GetNiCrNiLowTemperature()
         {
-            int num;
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 6, 5))
+            int milliDigits;
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 6, 5))
             {
-                cASSYBuffer.AddInt16(-16);
-                if (!cASSYBuffer.Send())
+                buffer.AddInt16(-16);
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.InvalidInput, -1);
                 }
-                num = cASSYBuffer.GetInt32(1);
+                milliDigits = buffer.GetInt32(1);
             }
-            return this.GetNiCrNiTemperature(this.NtcTemperature, num, 417.667);
+            return this.GetNiCrNiTemperature(this.NtcTemperature, milliDigits, 417.667);
         }
         public void SetDisplay(int ab, int channel, bool overRange, string display)
         {
             // The command number is 66 for input A and 67 for input B.
-            using (CASSYBuffer cASSYBuffer = new CASSYBuffer(this, 66 + (ab & 1), 1))
+            using (CASSYBuffer buffer = new CASSYBuffer(this, 66 + (ab & 1), 1))
             {
                 // Spaces are stripped, then the UTF-8 bytes are padded with zeros or truncated to
                 // exactly 17. A multibyte character may be cut in the middle.
                 byte[] bytes = System.Text.Encoding.UTF8.GetBytes(display.Replace(" ", ""));
-                cASSYBuffer.AddByte(channel);
-                cASSYBuffer.AddByte(overRange ? 1 : 0);
+                buffer.AddByte(channel);
+                buffer.AddByte(overRange ? 1 : 0);
                 for (int i = 0; i < 17; i++)
                 {
                     if (i < bytes.Length)
                     {
-                        cASSYBuffer.AddByte((int)bytes[i]);
+                        buffer.AddByte(bytes[i]);
                     }
                     else
                     {
-                        cASSYBuffer.AddByte(0);
+                        buffer.AddByte(0);
                     }
                 }
-                if (!cASSYBuffer.Send())
+                if (!buffer.Send())
                 {
                     throw new CASSYException(Properties.Resources.DisplayNotReady, ab);
                 }

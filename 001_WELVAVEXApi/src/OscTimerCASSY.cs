@@ -285,7 +285,6 @@ namespace WELVAVEX.Api
 
 		int GetOscilloscopeCounter()
 		{
-			int result;
 			using (CASSYBuffer buffer = new CASSYBuffer(this, 29, 4))
 			{
 				if (!buffer.Send())
@@ -295,22 +294,19 @@ namespace WELVAVEX.Api
 				oscilloscopeStatus = (OscilloscopeStates)buffer.GetByte(1);
 				if (OscilloscopeStatus == OscilloscopeStates.Stopped)
 					TxdDelay = NextTxdDelay = 0;
-				result = buffer.GetInt16(2);
+				return buffer.GetInt16(2);
 			}
-			return result;
 		}
 
 		ReadOnlyCollection<int> GetOscilloscopeCounter2()
 		{
-			ReadOnlyCollection<int> result;
 			using (CASSYBuffer buffer = new CASSYBuffer(this, 113, 18))
 			{
 				if (!buffer.Send())
 					throw new CASSYException(Properties.Resources.OscilloscopeError);
 				oscilloscopeStatus = (OscilloscopeStates)buffer.GetByte(1);
-				result = new ReadOnlyCollection<int>(new int[] { buffer.GetInt32(2), buffer.GetInt32(6), buffer.GetInt32(10), buffer.GetInt32(14) });
+				return new ReadOnlyCollection<int>(new int[] { buffer.GetInt32(2), buffer.GetInt32(6), buffer.GetInt32(10), buffer.GetInt32(14) });
 			}
-			return result;
 		}
 
 		/// <summary>
@@ -398,7 +394,6 @@ namespace WELVAVEX.Api
 		/// <returns>A buffer containing the decoded values.</returns>
 		public short[] GetOscilloscopeArray(int ab, int start, int count, int delta)
 		{
-			short[] result;
 			// Bit 0 of ab picks command 30 or 31; bit 1 adds 80, giving 110 or 111, so ab values 2
 			// and 3 reach a further command pair.
 			using (CASSYBuffer buffer = new CASSYBuffer(this, 30 + (ab & 1) + 40 * (ab & 2), 2))
@@ -413,9 +408,8 @@ namespace WELVAVEX.Api
 					TxdDelay = NextTxdDelay = 0;
 				// Bluetooth and LAN share the longer 1 s idle timeout in the decoder, as both are
 				// slow links.
-				result = DecodeOscilloscopeArray(buffer, count, Connection == Connection.Bluetooth || Connection == Connection.Lan);
+				return DecodeOscilloscopeArray(buffer, count, Connection == Connection.Bluetooth || Connection == Connection.Lan);
 			}
-			return result;
 		}
 
 		/// <summary>
@@ -759,7 +753,6 @@ namespace WELVAVEX.Api
 		[CLSCompliant(false)]
 		public TimerCounter GetTimerCounter(int ab)
 		{
-			TimerCounter result;
 			using (CASSYBuffer buffer = new CASSYBuffer(this, 39 + (ab & 1), 11))
 			{
 				if (!buffer.Send())
@@ -778,9 +771,8 @@ namespace WELVAVEX.Api
 						break;
 				}
 				// The first field is in 10 ms units, e.g. 250 is 2.5 s.
-				result = new TimerCounter((double)buffer.GetUInt32(3) / 100.0, buffer.GetUInt32(7));
+				return new TimerCounter(buffer.GetUInt32(3) / 100.0, buffer.GetUInt32(7));
 			}
-			return result;
 		}
 
 		/// <summary>
@@ -795,7 +787,6 @@ namespace WELVAVEX.Api
 		/// </remarks>
 		public TimerRecorder GetTimerRecorder(int ab)
 		{
-			TimerRecorder result;
 			using (CASSYBuffer buffer = new CASSYBuffer(this, 39 + (ab & 1), 11))
 			{
 				if (!buffer.Send())
@@ -815,9 +806,8 @@ namespace WELVAVEX.Api
 						break;
 				}
 				// Recorder time ticks are 0.25 µs, the same as the oscilloscope trigger time.
-				result = new TimerRecorder((double)buffer.GetUInt32(3) * 0.00000025, buffer.GetInt16(7), buffer.GetInt16(9));
+				return new TimerRecorder(buffer.GetUInt32(3) * 0.00000025, buffer.GetInt16(7), buffer.GetInt16(9));
 			}
-			return result;
 		}
 
 		/// <summary>
@@ -831,7 +821,6 @@ namespace WELVAVEX.Api
 		/// </remarks>
 		public TimerBmw GetTimerBmw(int ab)
 		{
-			TimerBmw result;
 			using (CASSYBuffer buffer = new CASSYBuffer(this, 39 + (ab & 1), 11))
 			{
 				if (!buffer.Send())
@@ -859,9 +848,8 @@ namespace WELVAVEX.Api
 					value /= 1000.0;
 				else
 					value *= 0.18;
-				result = new TimerBmw(hardwareTime, value);
+				return new TimerBmw(hardwareTime, value);
 			}
-			return result;
 		}
 
 		/// <summary>
@@ -877,7 +865,6 @@ namespace WELVAVEX.Api
 		/// </remarks>
 		public TimerRecord[] GetTimerArray(int ab, int ef, int start, int count)
 		{
-			TimerRecord[] result;
 			using (CASSYBuffer buffer = new CASSYBuffer(this, 41 + (ab & 1), 2))
 			{
 				buffer.AddByte(ef);
@@ -887,9 +874,8 @@ namespace WELVAVEX.Api
 					throw new CASSYException(Properties.Resources.TimerError);
 				timerStatus = (TimerStates)buffer.GetByte(1);
 				// The resolution is 0.25 µs per tick here and 1/72 µs for GetTimerArray2.
-				result = DecodeTimerArray(buffer, ab, ef, start, count, 0.00000025, Connection == Connection.Bluetooth || Connection == Connection.Lan);
+				return DecodeTimerArray(buffer, ab, ef, start, count, 0.00000025, Connection == Connection.Bluetooth || Connection == Connection.Lan);
 			}
-			return result;
 		}
 
 		/// <summary>
@@ -904,7 +890,6 @@ namespace WELVAVEX.Api
 		/// </remarks>
 		public TimerRecord[] GetTimerArray2(int ab, int ef, int count)
 		{
-			TimerRecord[] result;
 			using (CASSYBuffer buffer = new CASSYBuffer(this, 122 + (ab & 1), 2))
 			{
 				buffer.AddByte(ef);
@@ -912,9 +897,8 @@ namespace WELVAVEX.Api
 				if (!buffer.Send())
 					throw new CASSYException(Properties.Resources.TimerError);
 				timerStatus = (TimerStates)buffer.GetByte(1);
-				result = DecodeTimerArray(buffer, ab, ef, 0, count, 1.0 / 72000000.0, Connection == Connection.Bluetooth || Connection == Connection.Lan);
+				return DecodeTimerArray(buffer, ab, ef, 0, count, 1.0 / 72000000.0, Connection == Connection.Bluetooth || Connection == Connection.Lan);
 			}
-			return result;
 		}
 
 		/// <summary>

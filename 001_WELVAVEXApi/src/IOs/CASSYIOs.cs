@@ -2344,7 +2344,7 @@ namespace WELVAVEX.Api.IOs
             if (!Trigger || TriggerQuantity == null)
                 oscilloscopeWatch.Start();
 
-            ThreadPool.QueueUserWorkItem(param0 =>
+            ThreadPool.QueueUserWorkItem(state =>
             {
                 try
                 {

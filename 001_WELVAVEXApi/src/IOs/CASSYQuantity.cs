@@ -2522,10 +2522,9 @@ namespace WELVAVEX.Api.IOs
       double CalculateMeanValue()
       {
         double sum = 0;
-        foreach (double dummy in values)
+        foreach (double value in values)
         {
-          double d = (double)dummy;
-          sum += d;
+          sum += value;
         }
         // The explicit check returns NaN for an empty buffer.
         if (Length <= 0)
