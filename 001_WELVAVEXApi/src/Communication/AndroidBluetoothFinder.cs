@@ -23,30 +23,30 @@ namespace WELVAVEX.Api.Communication
             string action;
             if ((action = intent.Action) != null)
             {
-                if (!(action == "android.bluetooth.device.action.FOUND"))
+                if (action != BluetoothDevice.ActionFound)
                 {
-                    if (!(action == "android.bluetooth.device.action.NAME_CHANGED"))
+                    if (action != BluetoothDevice.ActionNameChanged)
                     {
-                        if (action == "android.bluetooth.adapter.action.DISCOVERY_FINISHED")
+                        if (action == BluetoothAdapter.ActionDiscoveryFinished)
                         {
                             this.BluetoothDiscoveryFinished();
                             return;
                         }
-                        if (!(action == "android.bluetooth.adapter.action.STATE_CHANGED"))
+                        if (action != BluetoothAdapter.ActionStateChanged)
                         {
                             return;
                         }
-                        // If the state extra is missing, the default of 10 is used.
-                        this.BluetoothStateChanged((State)intent.GetIntExtra("android.bluetooth.adapter.extra.STATE", 10));
+                        // If the state extra is missing, State.Off is used.
+                        this.BluetoothStateChanged((State)intent.GetIntExtra(BluetoothAdapter.ExtraState, (int)State.Off));
                         return;
                     }
                 }
                 else
                 {
-                    this.BluetoothDeviceFound((BluetoothDevice)intent.GetParcelableExtra("android.bluetooth.device.extra.DEVICE"));
+                    this.BluetoothDeviceFound((BluetoothDevice)intent.GetParcelableExtra(BluetoothDevice.ExtraDevice));
                     return;
                 }
-                this.BluetoothDeviceNameChanged((BluetoothDevice)intent.GetParcelableExtra("android.bluetooth.device.extra.DEVICE"));
+                this.BluetoothDeviceNameChanged((BluetoothDevice)intent.GetParcelableExtra(BluetoothDevice.ExtraDevice));
             }
         }
 

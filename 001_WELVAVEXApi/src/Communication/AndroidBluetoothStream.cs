@@ -62,14 +62,14 @@ namespace WELVAVEX.Api.Communication
         {
             if (this.btSocket != null && this.btSocket.IsConnected)
             {
-                int num = offset;
+                int index = offset;
                 try
                 {
-                    while (this.btSocket.IsConnected && num < cap && this.btSocket.InputStream.IsDataAvailable())
+                    while (this.btSocket.IsConnected && index < cap && this.btSocket.InputStream.IsDataAvailable())
                     {
-                        buffer[num++] = (byte)this.btSocket.InputStream.ReadByte();
+                        buffer[index++] = (byte)this.btSocket.InputStream.ReadByte();
                     }
-                    return num - offset;
+                    return index - offset;
                 }
                 catch (ObjectDisposedException)
                 {

@@ -236,7 +236,7 @@ namespace WELVAVEX.Api.Communication
 		const int O_NONBLOCK = 0x0800;
 
 		[StructLayout(LayoutKind.Sequential)]
-		struct UdbData
+		struct UrbData
 		{
 			char type;
 			char ep;
@@ -268,14 +268,14 @@ namespace WELVAVEX.Api.Communication
 		}
 
 		[DllImport("/system/lib/libc.so")]
-		static extern int ioctl(int fd, int mode, UdbData** udb);
+		static extern int ioctl(int fd, int mode, UrbData** urb);
 		[DllImport("/system/lib/libc.so")]
 		static extern int fcntl(int fd, int cmd, int arg);
 
 		public static int RequestStatus(int fd)
 		{
 			// the System.Runtime.InteropServices.Marshal class would be too slow.
-			UdbData* cr;
+			UrbData* cr;
 
 			int n = ioctl(fd, USBDEVFS_REAPURBNDELAY, &cr);
 

@@ -28,14 +28,14 @@ namespace WELVAVEX.Api.Communication
         }
         public bool HasAny()
         {
-            bool usb = false;
+            bool found = false;
             foreach (DeviceNode node in Root.Children)
             {
                 // Any sub-IO with at least one child makes this true; an empty root gives false.
                 if (node.Children.Any())
-                    usb = true;
+                    found = true;
             }
-            return usb;
+            return found;
         }
         public void Add(DeviceNode node)
         {

@@ -53,30 +53,30 @@ namespace WELVAVEX.Api.Communication
         // ******************************************
         // *  ConnectionChanged event handler stuff *
         // ******************************************
-        private static EventHandler<bool> dl;
+        private static EventHandler<bool> wifiConnectionChangedHandlers;
         private static event EventHandler<bool> wifiConnectionChanged
         {
             add
             {
                 EventHandler<bool> prev_val;
-                EventHandler<bool> cur_val = dl;
+                EventHandler<bool> cur_val = wifiConnectionChangedHandlers;
                 do
                 {
                     prev_val = cur_val;
                     EventHandler<bool> input_val = prev_val + value;
-                    cur_val = System.Threading.Interlocked.CompareExchange<EventHandler<bool>>(ref dl, input_val, prev_val);
+                    cur_val = System.Threading.Interlocked.CompareExchange<EventHandler<bool>>(ref wifiConnectionChangedHandlers, input_val, prev_val);
                 }
                 while (cur_val != prev_val);
             }
             remove
             {
                 EventHandler<bool> prev_val;
-                EventHandler<bool> cur_val = dl;
+                EventHandler<bool> cur_val = wifiConnectionChangedHandlers;
                 do
                 {
                     prev_val = cur_val;
                     EventHandler<bool> input_val = prev_val - value;
-                    cur_val = System.Threading.Interlocked.CompareExchange<EventHandler<bool>>(ref dl, input_val, prev_val);
+                    cur_val = System.Threading.Interlocked.CompareExchange<EventHandler<bool>>(ref wifiConnectionChangedHandlers, input_val, prev_val);
                 }
                 while (cur_val != prev_val);
             }
@@ -94,7 +94,7 @@ namespace WELVAVEX.Api.Communication
         /// </summary>
         public static void FireWifiConnectionChanged(bool state)
         {
-            EventHandler<bool> evt = dl;
+            EventHandler<bool> evt = wifiConnectionChangedHandlers;
             if (evt != null)
             {
                 evt(null, state);

@@ -36,7 +36,7 @@ namespace WELVAVEX.Api.IOs
             // slot and callers must check it.
             if (this.AB == 0)
             {
-                this.quantityIA = new MBox524010.I524010(this);
+                this.quantityIA = new I524010(this);
                 this.AddConfiguration(this.quantityIA);
             }
         }
@@ -75,7 +75,6 @@ namespace WELVAVEX.Api.IOs
                 // Index 2 selects the ±10 V entry, because the list is ordered from the widest
                 // range to the narrowest.
                 this.RangeIndex = 2;
-                return;
             }
          }
          /// <summary>
@@ -106,7 +105,6 @@ namespace WELVAVEX.Api.IOs
                 this.Ranges.Add(new CASSYRange(CASSYRanges.I0A1, 1.0, -0.1, 0.1, 0.05, 4, Units.Ampere));
                 // Index 1 selects the ±1 A entry in this widest-first list.
                 this.RangeIndex = 1;
-                return;
             }
              }
     }
