@@ -251,9 +251,9 @@ namespace WELVAVEX.Multimeter
 					devices.Add (node.ConnectionType, new List<string> ());
 				}else {
 					if (groups.Contains (node.ConnectionType)) {
-						var pids = devices [node.ConnectionType];
-						if (!pids.Contains(node.Id))
-							pids.Add(node.Id);
+						var ids = devices [node.ConnectionType];
+						if (!ids.Contains(node.Id))
+							ids.Add(node.Id);
 					}
 				}
 				NotifyDataSetChanged ();
@@ -264,16 +264,16 @@ namespace WELVAVEX.Multimeter
 		public void OnDeviceRemoved(object sender, DeviceNode node)
 		{
 			main.RunOnUiThread (() => {
-				List<string> pids;
-				devices.TryGetValue (node.ConnectionType, out pids);
+				List<string> ids;
+				devices.TryGetValue (node.ConnectionType, out ids);
 				if (node.IsSubIO) {
 					if (!groups.Contains (node.ConnectionType))
 						return;
 					groups.Remove (node.ConnectionType);
 					devices.Remove (node.ConnectionType);
 				}else {
-					if (pids != null && pids.Contains (node.Id)) {
-						pids.Remove (node.Id);
+					if (ids != null && ids.Contains (node.Id)) {
+						ids.Remove (node.Id);
 						//Disconnect if the removed device is currently open
 						if(main.Device.CurrentCASSY != null && main.Device.CurrentCASSY.node.Id == node.Id && main.Device.CurrentCASSY.node.IsLocalDev) {
 							main.Device.Stop();

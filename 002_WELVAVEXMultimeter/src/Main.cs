@@ -8,6 +8,7 @@ using Android.Widget;
 using WELVAVEX.Api;
 using WELVAVEX.Api.IOs;
 using WELVAVEX.Api.Communication;
+using WELVAVEX.Multimeter.AnalogMeter;
 using System;
 using System.Net;
 using System.Net.Sockets;
@@ -66,7 +67,7 @@ namespace WELVAVEX.Multimeter
 						source.Checked = !Pref.GetBoolean(prefix + "input", false);
 						// The meter mode follows the "input" key (current chosen), the same one that
 						// drives the voltage switch.
-						main.AnalogMeter.Mode = Pref.GetBoolean(prefix + "input", false) ? (byte)1 : (byte)0;
+						main.AnalogMeter.Mode = Pref.GetBoolean(prefix + "input", false) ? Mode.Amperemeter : Mode.Voltmeter;
 						var result = main.FindViewById<Switch>(Resource.Id.switchMeasurement);
 						result.Checked = Pref.GetBoolean(prefix + "mode", false);
 						main.AnalogMeter.RoundedRangeIndex = Pref.GetInt(prefix + "rangeIndex", 0);
